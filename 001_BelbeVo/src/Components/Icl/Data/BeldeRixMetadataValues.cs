@@ -1,0 +1,58 @@
+using System;
+using IntercomLib.Data.Repository.Interfaces;
+
+namespace BelbeVo.Components.Icl.Data
+{
+    /// <summary>
+    /// Typed access to update-check and version values kept in the metadata store.
+    /// </summary>
+    public class BeldeRixMetadataValues
+    {
+        private readonly IMetadataRepository _metadataRepository;
+
+        public BeldeRixMetadataValues(IMetadataRepository metadataRepository)
+        {
+            _metadataRepository = metadataRepository;
+        }
+
+        public DateTime UpdateCheckDeferredTo
+        {
+            // A missing value reads as DateTime.MinValue, so an unset deferral is always in the
+            // past.
+            get => _metadataRepository.GetValueAsDateTime("BeldeRixUpdateCheckDeferredTo") ?? DateTime.MinValue;
+            set => _metadataRepository.SetValue("BeldeRixUpdateCheckDeferredTo", value);
+        }
+
+        public string UpdateCheckMostRecentVersion
+        {
+            // Defaults to "0.0" when nothing was stored, so any real version compares as newer.
+            get => _metadataRepository.GetValue("BeldeRixUpdateCheckLastVersionAvailable") ?? "0.0";
+            set => _metadataRepository.SetValue("BeldeRixUpdateCheckLastVersionAvailable", value);
+        }
+
+        public string UpdateCheckMostRecentVersionAndroid
+        {
+            get => _metadataRepository.GetValue("BeldeRixUpdateCheckLastVersionAndroidAvailable") ?? "0.0";
+            set => _metadataRepository.SetValue("BeldeRixUpdateCheckLastVersionAndroidAvailable", value);
+        }
+
+        /// <summary>
+        /// Null means not stored; setting null deletes the key instead of writing a null.
+        /// </summary>
+        public int? LastSeenVersion
+        {
+            get => _metadataRepository.GetValueAsInt("BeldeRixLastSeenVersion");
+            set
+            {
+                if (value != null)
+                {
+                    _metadataRepository.SetValue("BeldeRixLastSeenVersion", value.Value);
+                }
+                else
+                {
+                    _metadataRepository.RemoveKey("BeldeRixLastSeenVersion");
+                }
+            }
+        }
+    }
+}

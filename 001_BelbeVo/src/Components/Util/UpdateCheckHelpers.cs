@@ -1,0 +1,136 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Threading.Tasks;
+using System.Windows;
+using BelbeVo.Components.Service;
+using LogLib;
+using Newtonsoft.Json;
+
+namespace BelbeVo.Components.Util
+{
+    public static class UpdateCheckHelpers
+    {
+        private const string LogTag = nameof(UpdateCheckHelpers);
+        
+        public static async Task PerformUpdateCheckWithResultDialog(BeldeRixService beldeRixService)
+        {
+            var updateResult = await CheckForUpdateAsync(beldeRixService);
+
+            // Null if failed and error should not be shown
+            if (updateResult == null)
+                return;
+
+	        if (!updateResult.IsSuccess)
+	        {
+	            const string errorMessagePrefix = "Update check failed with message:\r\n\r\n";
+
+	            MessageBox.Show(errorMessagePrefix + updateResult.Message, "Update check failed", MessageBoxButton.OK,
+	                MessageBoxImage.Error);
+	            return;
+	        }
+
+            try
+            {
+                if (updateResult.IsUpdateAvailable)
+                {
+                    if (MessageBox.Show("BeldeRix Client update is available!\r\n\r\nCurrent version: " + BeldeRixConstants.AppVersion.ToMajorMinorStepBuild() + ", version available: " +
+                                        updateResult.MostRecentVersion +
+                                        ".\r\n\r\nWould you like to visit BeldeRix download page to get the most recent version?", "Update check",
+                            MessageBoxButton.YesNo, MessageBoxImage.Information) ==
+                        MessageBoxResult.No)
+                    {
+                        return;
+                    }
+
+                    // Open browser at download page
+                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("https://www.vendor.example/fw?id=download"));
+                }
+                else
+                {
+                    MessageBox.Show(
+                        $"Your BeldeRix Client version {BeldeRixConstants.AppVersion.ToMajorMinorStepBuild()} is up to date.",
+                        "Update check", MessageBoxButton.OK,
+                        MessageBoxImage.Information);
+                }
+            }
+            catch (Exception e)
+            {
+                Log.E(LogTag, "Failed to decode version strings, current version: " + BeldeRixConstants.AppVersion.ToMajorMinorStepBuild() + ", update version: " + updateResult.MostRecentVersion, e);
+                MessageBox.Show("Failed to decode version strings.", "Update check failed", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+        }
+
+        public static async Task<UpdateCheckResult> CheckForUpdateAsync(BeldeRixService beldeRixService)
+        {
+            try
+            {
+                var updateCheckRequest = WebRequest.Create("https://api.vendor.example/v1/updates");
+                updateCheckRequest.Method = "POST";
+                updateCheckRequest.ContentType = "application/json";
+
+                // Create JSON data with current version
+                var updateCheckRequestData = "{\"Version\": \"" + (BeldeRixConstants.AppVersion.ToMajorMinorStepBuild() ?? string.Empty) + "\"}";
+
+                // Write JSON data to request
+                var bodyByteArray = System.Text.Encoding.UTF8.GetBytes(updateCheckRequestData);
+                updateCheckRequest.ContentLength = bodyByteArray.Length;
+
+                var dataStream = await updateCheckRequest.GetRequestStreamAsync();
+                await dataStream.WriteAsync(bodyByteArray, 0, bodyByteArray.Length);
+                dataStream.Close();
+
+                using (var webRequestResponse = await updateCheckRequest.GetResponseAsync())
+                {
+                    var updateCheckHttpResponseWeb = webRequestResponse as HttpWebResponse;
+                    if (updateCheckHttpResponseWeb == null)
+                        return UpdateCheckResult.Failed("Invalid HTTP response, not HttpWebResponse object.");
+
+                    if (updateCheckHttpResponseWeb.StatusCode != HttpStatusCode.OK)
+                        return UpdateCheckResult.Failed(
+                            $"Update check web request was not successful, received HTTP response code: {updateCheckHttpResponseWeb.StatusCode}");
+
+                    using (var dataStream2 = webRequestResponse.GetResponseStream())
+                    {
+                        if (dataStream2 == null)
+                            throw new Exception("Invalid HTTP response, data stream is NULL.");
+
+                        using (var reader = new StreamReader(dataStream2))
+                        {
+                            var body = await reader.ReadToEndAsync();
+
+                            var defaultVersionResponseJson = new { MostRecentVersion = "0.0", MostRecentVersionAndroid = "0.0" };
+                            var deviceList = JsonConvert.DeserializeAnonymousType(body, defaultVersionResponseJson);
+
+                            // Save version
+                            beldeRixService.BeldeRixMetadataValues.UpdateCheckMostRecentVersion = deviceList.MostRecentVersion;
+                            beldeRixService.BeldeRixMetadataValues.UpdateCheckMostRecentVersionAndroid = deviceList.MostRecentVersionAndroid;
+                            beldeRixService.BeldeRixMetadataValues.UpdateCheckDeferredTo = DateTime.UtcNow.AddDays(1);
+
+                            // Success
+                            return UpdateCheckResult.Success(deviceList.MostRecentVersion, deviceList.MostRecentVersionAndroid);
+                        }
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                // We failed to update-check, so defer for two hours
+                beldeRixService.BeldeRixMetadataValues.UpdateCheckDeferredTo = DateTime.UtcNow.AddHours(2);
+
+                // Failure
+                return UpdateCheckResult.Failed(e.Message);
+            }
+        }
+
+        public static bool GetIsClientUpdateAvailable(BeldeRixVersion updateVersion)
+        {
+            if (updateVersion.VersionValue <= 0)
+                return false;
+
+            return BeldeRixConstants.AppVersion.Build > 0
+                ? BeldeRixConstants.AppVersion.MajorMinorStepVersionValue <= updateVersion.MajorMinorStepVersionValue
+                : BeldeRixConstants.AppVersion.MajorMinorStepVersionValue < updateVersion.MajorMinorStepVersionValue;
+        }
+    }
+}

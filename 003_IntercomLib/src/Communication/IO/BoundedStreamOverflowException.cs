@@ -1,0 +1,10 @@
+using System;
+namespace IntercomLib.Communication.IO
+{
+    public class BoundedStreamOverflowException : Exception
+    {
+        public BoundedStreamOverflowException(string message) : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,26 @@
+using IntercomLib.Objects.Factory;
+
+namespace IntercomLib.Objects.Commands.Icl.Factory
+{
+    public class IclCommandResultCreator : IIclObjectCreator
+    {
+        /// <summary>
+        /// Maps result object names to fresh instances. An unknown name yields null, not an
+        /// exception.
+        /// </summary>
+        public IclObject Create(string iclObjectName)
+        {
+            switch (iclObjectName)
+            {
+                case "result.hello.icl":
+                    return new HelloCommandResult();
+
+                case "simple-result.icl":
+                    return new IclCommandSimpleResult();
+
+                default:
+                    return null;
+            }
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace IntercomLib.Objects.Commands
+{
+    /// <summary>
+    /// Decides what happens when a command starts while another instance of it is running.
+    /// </summary>
+    public enum MultiInstanceBehaviour
+    {
+        SerialExecution,
+        ParallelExecution,
+        ReportAlreadyRunning,
+        CancelPreviouslyRunning
+    }
+}
