@@ -14,16 +14,19 @@ namespace IntercomLib.Threading
 
         private readonly IclCommand _command;
         private readonly CommandExecutionContext _commandExecutionContext;
+        private readonly int _commandVersion;
 
         /// <summary>
         /// Creation of the Callable instance to a specific Command execution with the CommandExecutionContext.
         /// </summary>
         /// <param name="command"><see cref="IclCommand"/> the Command to execute.</param>
         /// <param name="commandExecutionContext"><see cref="CommandExecutionContext"/> to which the command was received from.</param>
-        public CommandExecutionCallable(IclCommand command, CommandExecutionContext commandExecutionContext)
+        /// <param name="commandVersion">The command version the sender used.</param>
+        public CommandExecutionCallable(IclCommand command, CommandExecutionContext commandExecutionContext, int commandVersion)
         {
             _command = command;
             _commandExecutionContext = commandExecutionContext;
+            _commandVersion = commandVersion;
         }
 
         /// <summary>
@@ -36,7 +39,7 @@ namespace IntercomLib.Threading
             // of the command itself; callers must check State before reading the result.
             try
             {
-                IclCommandResult commandResult = _command.Execute(_commandExecutionContext);
+                IclCommandResult commandResult = _command.Execute(_commandExecutionContext, _commandVersion);
                 return new CommandExecutionCallableResult(_command, commandResult);
             }
             catch (Exception e)

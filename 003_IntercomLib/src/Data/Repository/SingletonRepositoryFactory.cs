@@ -20,7 +20,7 @@ namespace IntercomLib.Data.Repository
             _repositoryConstructorArgs = new object[0];
         }
 
-        public SingletonRepositoryFactory(object[] repositoryConstructorArgs)
+        public SingletonRepositoryFactory(params object[] repositoryConstructorArgs)
         {
             _repositoryConstructorArgs = repositoryConstructorArgs;
         }
