@@ -1,8 +1,8 @@
-namespace BelbeVo.Components.Logging;
-
 using System.Windows;
 using System.Windows.Controls;
 using LogLib;
+
+namespace BelbeVo.Components.Logging;
 
 public class WpfTextBoxLogger(TextBox textBox) : TextFormatLogWriter
 {

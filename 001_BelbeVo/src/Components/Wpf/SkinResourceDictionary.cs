@@ -1,7 +1,7 @@
-namespace BelbeVo.Components.Wpf;
-
 using System;
 using System.Windows;
+
+namespace BelbeVo.Components.Wpf;
 
 public class SkinResourceDictionary : ResourceDictionary
 {
