@@ -1,6 +1,8 @@
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Documents;
+using System.Windows.Media;
 
 namespace BelbeVo.Components.Wpf.Controls.FormattedTextBlock
 {
@@ -43,7 +45,7 @@ namespace BelbeVo.Components.Wpf.Controls.FormattedTextBlock
         }
 
         public static readonly DependencyProperty HyperlinkColorProperty =
-            DependencyProperty.Register(nameof(HyperlinkColor), typeof(string), typeof(FormattedTextBlock), new PropertyMetadata("#FF0000FF"));
+            DependencyProperty.Register(nameof(HyperlinkColor), typeof(string), typeof(FormattedTextBlock), new PropertyMetadata("#FF0000FF", OnFormattedTextChanged));
 
         public string HyperlinkColor
         {
@@ -99,8 +101,18 @@ namespace BelbeVo.Components.Wpf.Controls.FormattedTextBlock
                 return;
             }
 
+            // Hyperlinks from the parser take HyperlinkColor ("#RRGGBB" or "#AARRGGBB").
+            var hyperlinkBrush = string.IsNullOrEmpty(HyperlinkColor)
+                ? null
+                : new SolidColorBrush((Color)ColorConverter.ConvertFromString(HyperlinkColor));
+
             foreach (var inline in parsedInlines)
             {
+                if (inline is Hyperlink hyperlink && hyperlinkBrush != null)
+                {
+                    hyperlink.Foreground = hyperlinkBrush;
+                }
+
                 Inlines.Add(inline);
             }
         }
