@@ -1,4 +1,5 @@
 using System;
+using BelbeVo.Properties;
 
 namespace BelbeVo.Annotations
 {

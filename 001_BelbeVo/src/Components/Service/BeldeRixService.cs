@@ -561,7 +561,7 @@ namespace BelbeVo.Components.Service
                 return null;
             }
 
-            MessageEntity messageEntity = this._beldeRixRepositoryFactory.SmsMmsMessagesRepository
+            SmsMmsMessageEntity messageEntity = this._beldeRixRepositoryFactory.SmsMmsMessagesRepository
                 .GetConversationMessageByRegisteredDeviceIdAndConversationIdAndMessageId(
                     this.CommunicationService.ConnectedRemoteDeviceInfo.RegisteredDeviceId,
                     androidConversationId,
@@ -580,7 +580,7 @@ namespace BelbeVo.Components.Service
                 return null;
             }
 
-            MessageEntity messageEntity = this._beldeRixRepositoryFactory.SmsMmsMessagesRepository
+            SmsMmsMessageEntity messageEntity = this._beldeRixRepositoryFactory.SmsMmsMessagesRepository
                 .GetConversationMessageByRegisteredDeviceIdAndConversationIdAndMessageIdAndMessageType(
                     this.CommunicationService.ConnectedRemoteDeviceInfo.RegisteredDeviceId,
                     androidConversationId, 
@@ -826,7 +826,7 @@ namespace BelbeVo.Components.Service
                 if (dataObjectSyncType == DataObjectSyncStyle.RandomSync &&
                     messageData.MessageFolderType == MessageFolderType.Inbox &&
                     ToastNotificationHandler != null &&
-                    MessageNotificationLevel != MessageNotificationLevel.None)
+                    MessageNotificationLevel != MessageNotificationLevel.Disabled)
                 {
                     // Messages from a batch arrive without a conversation object. The conversation
                     // is read from the repository so the toast can show a name and carry an id.
@@ -1385,7 +1385,7 @@ namespace BelbeVo.Components.Service
             // Create a "fake" new message data to be displayed using Data Source binding in the UI (before being sent to Android)
             switch (composedMessageData.MessageType)
             {
-                case MessageType.SmsSent:
+                case MessageType.Sms:
                 {
                     // The message is shown and stored before it is sent, with no Android message
                     // id. The returned repository id goes to Android as MessageId so its later

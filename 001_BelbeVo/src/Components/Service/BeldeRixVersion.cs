@@ -139,7 +139,7 @@ namespace BelbeVo.Components.Service {
         int minor = (parts.Length > 1 && int.TryParse(parts[1], out int mn)) ? mn : 0;
         int step = (parts.Length > 2 && int.TryParse(parts[2], out int st)) ? st : 0;
         return From(major, minor, step);
-      } catch (System.Exception) {
+      } catch (global::System.Exception) {
         return Default();
       }
     }

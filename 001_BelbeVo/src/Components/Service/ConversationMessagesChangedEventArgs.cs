@@ -1,13 +1,13 @@
 namespace BelbeVo.Components.Service
 {
-    public sealed class ConversationMessagesChangedEventArgs : System.EventArgs
+    public sealed class ConversationMessagesChangedEventArgs : global::System.EventArgs
     {
         /// <summary>
         /// Carries which messages of one conversation changed, keyed both by the phone's
         /// conversation id and by local repository ids, plus how they were synced.
         /// </summary>
         public ConversationMessagesChangedEventArgs(long androidConversationId, uint conversationRepositoryId,
-            System.Collections.Generic.IReadOnlyCollection<uint> messageRepositoryIds,
+            global::System.Collections.Generic.IReadOnlyCollection<uint> messageRepositoryIds,
             Components.Data.DataObjectSyncStyle syncStyle)
         {
             AndroidConversationId = androidConversationId;
@@ -20,7 +20,7 @@ namespace BelbeVo.Components.Service
 
         public long AndroidConversationId { get; }
         public uint ConversationRepositoryId { get; }
-        public System.Collections.Generic.IReadOnlyCollection<uint> MessageRepositoryIds { get; }
+        public global::System.Collections.Generic.IReadOnlyCollection<uint> MessageRepositoryIds { get; }
         public Components.Data.DataObjectSyncStyle SyncStyle { get; }
     }
 }

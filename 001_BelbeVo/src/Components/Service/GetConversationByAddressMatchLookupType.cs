@@ -13,6 +13,10 @@ namespace BelbeVo.Components.Service
 		/// <summary>
 		/// Search for conversations that haven't been given an Android backed conversation/thread id yet
 		/// </summary>
-		WithAndroidConversationIdIsNull
+		WithAndroidConversationIdIsNull,
+		/// <summary>
+		/// Search for conversations with a single address, with or without an Android conversation id
+		/// </summary>
+		SingleAddressConversations
 	}
 }

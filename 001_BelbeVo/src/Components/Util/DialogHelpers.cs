@@ -7,11 +7,11 @@ namespace BelbeVo.Components.Util
 	{
         public static void ShowRemoteDeviceHasDisconnected()
         {
-	        System.Windows.MessageBox.Show(
+	        global::System.Windows.MessageBox.Show(
 	            StringResources.Get("Global-RemoteDeviceHasDisconnected"),
 	            StringResources.Get("Global-Error"),
-	            System.Windows.MessageBoxButton.OK,
-	            System.Windows.MessageBoxImage.Error);
+	            global::System.Windows.MessageBoxButton.OK,
+	            global::System.Windows.MessageBoxImage.Error);
         }
 	}
 }

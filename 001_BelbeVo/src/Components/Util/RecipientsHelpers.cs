@@ -14,11 +14,11 @@ namespace BelbeVo.Components.Util
 	            .Split(new[] {";", Environment.NewLine}, StringSplitOptions.RemoveEmptyEntries);
 
 	        var allRecipientValidModels =
-	            new System.Collections.Generic.List<RecipientViewModel>();
+	            new global::System.Collections.Generic.List<RecipientViewModel>();
 	        var validRecipientValidModels =
-	            new System.Collections.Generic.List<RecipientViewModel>();
+	            new global::System.Collections.Generic.List<RecipientViewModel>();
 	        var invalidRecipientValidModels =
-	            new System.Collections.Generic.List<RecipientViewModel>();
+	            new global::System.Collections.Generic.List<RecipientViewModel>();
 
 	        foreach (var r in allRecipients)
 	        {
@@ -106,7 +106,7 @@ namespace BelbeVo.Components.Util
         /// </summary>
         /// <param name="textToGenerateFrom">String to generate unique value from</param>
         /// <returns>Hex string of the badge background color from the ColorResources</returns>
-        public static string GenerateBadgeColorHexString(string textToGenerateFrom)
+        public static string GenerateBadgeColorHexString(this string textToGenerateFrom)
         {
             // Failsafe, return no randomization if anything
             try
@@ -147,6 +147,6 @@ namespace BelbeVo.Components.Util
             return Wpf.Resources.ColorResources.Get(colorResKey).ToHexString();
         }
 
-        private static readonly System.Random Random = new Random(DateTime.Now.Millisecond);
+        private static readonly global::System.Random Random = new Random(DateTime.Now.Millisecond);
 	}
 }

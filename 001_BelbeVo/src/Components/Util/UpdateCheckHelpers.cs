@@ -44,7 +44,7 @@ namespace BelbeVo.Components.Util
                     }
 
                     // Open browser at download page
-                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("https://www.vendor.example/fw?id=download"));
+                    global::System.Diagnostics.Process.Start(new global::System.Diagnostics.ProcessStartInfo("https://www.vendor.example/fw?id=download"));
                 }
                 else
                 {
@@ -73,7 +73,7 @@ namespace BelbeVo.Components.Util
                 var updateCheckRequestData = "{\"Version\": \"" + (BeldeRixConstants.AppVersion.ToMajorMinorStepBuild() ?? string.Empty) + "\"}";
 
                 // Write JSON data to request
-                var bodyByteArray = System.Text.Encoding.UTF8.GetBytes(updateCheckRequestData);
+                var bodyByteArray = global::System.Text.Encoding.UTF8.GetBytes(updateCheckRequestData);
                 updateCheckRequest.ContentLength = bodyByteArray.Length;
 
                 var dataStream = await updateCheckRequest.GetRequestStreamAsync();

@@ -1,8 +1,9 @@
-namespace BelbeVo.Components.Data.Collections;
-
 using System;
 using System.Collections;
 using System.Diagnostics.CodeAnalysis;
+
+namespace BelbeVo.Components.Data.Collections;
+
 using BelbeVo.UI.Controls.Conversations.ViewModel;
 
 /// <summary>

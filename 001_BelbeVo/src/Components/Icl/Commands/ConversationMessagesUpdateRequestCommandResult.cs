@@ -1,5 +1,4 @@
 using BelbeVo.Components.Data;
-using BelbeVo.Components.Database;
 using BelbeVo.Components.Data.Messaging;
 using BelbeVo.Components.Icl.Data.Messaging;
 using BelbeVo.Components.Service;

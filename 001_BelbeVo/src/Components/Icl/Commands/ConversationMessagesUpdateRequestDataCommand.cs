@@ -71,7 +71,7 @@ namespace BelbeVo.Components.Icl.Commands
          {
             var conversationMessagesBatchMetadata = new ConversationMessagesBatchMetadata(
                isLastInBatch: IsLastInBatch,
-               isFollowUp: false,
+               isBatchEnd: false,
                refreshNonce: RefreshNonce,
                syncStyle: DataObjectSyncStyle.IncrementalSync,
                DataObjectRelativePosition.LastMessage);
@@ -98,13 +98,13 @@ namespace BelbeVo.Components.Icl.Commands
                {
                   // Legacy batch (nonce=-1): always schedule follow-up
                   LogLib.Log.D(Tag, () => $"Conversation messages update: legacy batch (nonce=-1), scheduling follow-up, conversationId={convId}");
-                  _beldeRixService.RequestConversationMessagesUpdate(conversationId: convId);
+                  _beldeRixService.RequestConversationMessagesUpdate(androidConversationId: convId);
                }
                else if (currentNonce != null && RefreshNonce == currentNonce.Value)
                {
                   // Nonce matches current pending refresh — proceed with follow-up
                   LogLib.Log.D(Tag, () => $"Conversation messages update: follow-up match, scheduling next, conversationId={convId}, nonce={RefreshNonce}");
-                  _beldeRixService.RequestConversationMessagesUpdate(conversationId: convId);
+                  _beldeRixService.RequestConversationMessagesUpdate(androidConversationId: convId);
                }
                else
                {

@@ -12,6 +12,10 @@ namespace BelbeVo.Components.Icl.Commands
 		/// <summary>
 		/// Sync all conversations that are older than the first sync id
 		/// </summary>
-		Older
+		Older,
+		/// <summary>
+		/// Any direction value the phone sends that is not defined above
+		/// </summary>
+		Reset
 	}
 }

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using BelbeVo.Components.Data;
 using BelbeVo.Components.Data.Messaging;
-using BelbeVo.Components.Database;
 using BelbeVo.Components.Icl.Data.Messaging;
 using BelbeVo.Components.Service;
 using IntercomLib.Communication;

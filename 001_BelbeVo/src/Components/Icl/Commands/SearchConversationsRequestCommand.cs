@@ -1,3 +1,4 @@
+using IntercomLib.Objects;
 using IntercomLib.Objects.Commands;
 
 namespace BelbeVo.Components.Icl.Commands

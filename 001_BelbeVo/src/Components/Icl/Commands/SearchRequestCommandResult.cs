@@ -1,6 +1,5 @@
 using System;
 using BelbeVo.Components.Data;
-using BelbeVo.Components.Database;
 using BelbeVo.Components.Data.Contacts;
 using BelbeVo.Components.Data.Messaging;
 using BelbeVo.Components.Icl.Data.Contacts;

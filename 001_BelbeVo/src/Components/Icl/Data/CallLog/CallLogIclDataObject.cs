@@ -32,7 +32,7 @@ namespace BelbeVo.Components.Icl.Data.CallLog
 			DataObject.Id = propertyValues.GetPropertyValueAsLong("Id", -1L);
 			DataObject.Number = propertyValues.GetPropertyValueAsString("Number");
 			// A missing DateTime becomes DateTime.MinValue, and missing Id and Duration become -1.
-			DataObject.DateTime = propertyValues.GetPropertyValueAsDateTime("DateTime", System.DateTime.MinValue);
+			DataObject.DateTime = propertyValues.GetPropertyValueAsDateTime("DateTime", global::System.DateTime.MinValue);
 			DataObject.Duration = propertyValues.GetPropertyValueAsLong("Duration", -1L);
 			// The int is cast without validation, so an unknown or missing (-1) value produces an
 			// enum value outside the declared members.

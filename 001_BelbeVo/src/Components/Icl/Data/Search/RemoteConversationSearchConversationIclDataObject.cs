@@ -39,7 +39,7 @@ namespace BelbeVo.Components.Icl.Data.Search
             // one replaces it.
             if (snippetProperty != null)
             {
-                this.DataObject.Snippets = new System.Collections.Generic.List<RemoteConversationSearchSnippet>();
+                this.DataObject.Snippets = new global::System.Collections.Generic.List<RemoteConversationSearchSnippet>();
                 foreach (var child in snippetProperty.GetChildElements())
                 {
                     // Children that are not snippet objects are skipped.
