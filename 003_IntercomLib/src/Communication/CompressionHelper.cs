@@ -56,17 +56,17 @@ namespace IntercomLib.Communication
         }
 
         /// <summary>
-        /// offset lets the caller skip leading bytes; it must lie between 0 and data.Length.
+        /// offset lets the caller skip leading bytes before what Deflate wrote; it must lie between
+        /// 0 and data.Length - 2.
         /// </summary>
         public static byte[] Inflate(byte[] data, int offset = 0)
         {
-            using (var inputStream = new MemoryStream(data, offset, data.Length - offset))
+            // The zlib header is skipped and the raw deflate data read; the Adler-32 trailer is left.
+            using (var inputStream = new MemoryStream(data, offset + ZlibHeader.Length, data.Length - offset - ZlibHeader.Length))
             {
                 using (var deflateMemoryStream = new MemoryStream())
                 {
-                    // Decompression uses a GZipStream, so the input must be gzip-framed rather
-                    // than in the zlib framing that Deflate produces.
-                    using (var deflateStream = new GZipStream(inputStream, CompressionMode.Decompress))
+                    using (var deflateStream = new DeflateStream(inputStream, CompressionMode.Decompress))
                     {
                         deflateStream.CopyTo(deflateMemoryStream);
 

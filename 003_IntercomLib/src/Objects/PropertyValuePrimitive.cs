@@ -73,8 +73,7 @@ namespace IntercomLib.Objects
                         "Cannot create property value from string array. String array items cannot contain new line character sequence (\\r\\n), this sequence is used as value separator.");
                 }
 
-                // Each item, the last one included, ends with CRLF, so reading yields one extra
-                // empty item at the end.
+                // Each item, the last one included, ends with CRLF.
                 stringBuilder.Append(value + "\r\n");
             }
 
@@ -178,9 +177,11 @@ namespace IntercomLib.Objects
 
             if (stringForSplitting == null) return null;
 
-            // Splits on Environment.NewLine, which is CRLF on .NET Framework on Windows, so it
-            // matches the writer's separator.
-            return stringForSplitting.Split(new[] {Environment.NewLine}, StringSplitOptions.None).ToArray();
+            // Each item ends with CRLF, which the XML reader may have turned into LF; the empty
+            // piece after the last separator is no item.
+            var items = stringForSplitting.Replace("\r\n", "\n").Split('\n').ToList();
+            if (items[items.Count - 1].Length == 0) items.RemoveAt(items.Count - 1);
+            return items.ToArray();
         }
     }
 }

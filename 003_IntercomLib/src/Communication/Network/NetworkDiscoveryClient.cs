@@ -59,7 +59,7 @@ namespace IntercomLib.Communication.Network
                         }
                         if (version != 1) continue;
                         if (discoveryGuid != gui) continue;
-                        OnNetworkDeviceDiscovered?.Invoke(this, new NetworkDiscoveryDeviceInfoEventArgs(new NetworkDiscoveryDeviceInfo(address, deviceName, port)));
+                        OnNetworkDeviceDiscovered?.Invoke(this, new NetworkDiscoveryDeviceInfoEventArgs(new NetworkDiscoveryDeviceInfo(deviceName, address, port)));
                     }
                     catch (Exception)
                     {

@@ -18,7 +18,7 @@ namespace IntercomLib.Communication.Usb
         public UsbCommunicationServer(BlockingCollection<ConnectedRemoteDevice> connectionQueue) : base(connectionQueue)
         {
         }
-        public override string Name => "BluetoothCommunicationServer";
+        public override string Name => "UsbCommunicationServer";
         public override ConnectionType ConnectionType => Communication.ConnectionType.UsbAdb;
 
         public override void Init()
@@ -161,8 +161,7 @@ namespace IntercomLib.Communication.Usb
         /// </summary>
         public static string GetAdbServerPath()
         {
-            var selfPath = Assembly.GetExecutingAssembly().GetName().CodeBase;
-            var selfDirectory = Path.GetDirectoryName(new Uri(selfPath).LocalPath);
+            var selfDirectory = AppContext.BaseDirectory;
             return selfDirectory == null ? null : Path.Combine(selfDirectory, "adb", "adb.exe");
         }
     }

@@ -8,6 +8,16 @@ namespace IntercomLib.Objects.Commands
         SerialExecution,
         ParallelExecution,
         ReportAlreadyRunning,
-        CancelPreviouslyRunning
+        CancelPreviouslyRunning,
+        Single,
+        KeepLast,
+        Queue,
+        AlwaysAllowMulti,
+        ZapMatchingProperties,
+        Replace,
+        ZapAtMostOneDuplicate,
+        ZapAllDuplicates,
+        KeepLastAndWaitForResult,
+        ZapNone
     }
 }

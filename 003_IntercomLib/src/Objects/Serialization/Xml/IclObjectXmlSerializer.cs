@@ -133,6 +133,9 @@ namespace IntercomLib.Objects.Serialization.Xml
                                     Convert.ToBase64String(
                                         Encoding.UTF8.GetBytes(primitive.GetValueAsString())));
                                 break;
+                            case PropertyValueEncoding.WrapWithCData:
+                                xmlWriter.WriteCData(primitive.GetValueAsString());
+                                break;
                             default:
                                 throw new SerializeException(String.Format(
                                     "Invalid PropertyValueEncoding ({0}).", _propertyValueEncoding));
@@ -298,6 +301,7 @@ namespace IntercomLib.Objects.Serialization.Xml
                         switch (_propertyValueEncoding)
                         {
                             case PropertyValueEncoding.NoEncoding:
+                            case PropertyValueEncoding.WrapWithCData:
                                 propertyValueCollection.AddPropertyValue(name, propertyValueCollectionElement.Value);
                                 break;
                             case PropertyValueEncoding.Base64:

@@ -6,6 +6,8 @@ namespace IntercomLib.Objects.Serialization.Xml
     public enum PropertyValueEncoding
     {
         NoEncoding = 0,
-        Base64 = 1
+        Base64 = 1,
+        // Primitive text written as CDATA; read like NoEncoding.
+        WrapWithCData = 2
     }
 }
