@@ -164,13 +164,13 @@ namespace BelbeVo
             Resources.MergedDictionaries.Clear();
 
             // Any skin value other than Dark falls back to the light colors.
-            switch (optionsSection.SelectedApplicationSkin == AppSkinType.Dark ? AppSkinType.Dark : AppSkinType.Light)
+            switch (optionsSection.SelectedApplicationSkin == SkinType.Dark ? SkinType.Dark : SkinType.Light)
             {
-                case AppSkinType.Light:
+                case SkinType.Light:
                     ApplyResource("Resources/Styles/Colors-Light.xaml");
                     ApplyResource("Resources/Styles/Fonts.xaml");
                     break;
-                case AppSkinType.Dark:
+                case SkinType.Dark:
                     ApplyResource("Resources/Styles/Colors-Dark.xaml");
                     ApplyResource("Resources/Styles/Fonts.xaml");
                     break;

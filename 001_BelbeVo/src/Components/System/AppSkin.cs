@@ -7,6 +7,6 @@ namespace BelbeVo.Components.System
     {
         public string Name { get; set; }
 
-        public AppSkinType Skin { get; set; }
+        public SkinType Skin { get; set; }
     }
 }

@@ -24,12 +24,12 @@ namespace BelbeVo.Components.Icl.Data
         {
             get
             {
-                var value = _metaDataRepository.GetValueAsDateTime(BeldeRixMetaDataKeys.BeldeRixUpdateCheckDeferredToKey);
+                var value = _metaDataRepository.GetValueAsDateTime(BeldeRixMetadataKeys.UpdateCheckDeferredToKey);
                 // A value that was never stored reads as DateTime.MinValue, which is earlier than
                 // any real time.
                 return value ?? DateTime.MinValue;
             }
-            set => _metaDataRepository.SetValue(BeldeRixMetaDataKeys.BeldeRixUpdateCheckDeferredToKey, value);
+            set => _metaDataRepository.SetValue(BeldeRixMetadataKeys.UpdateCheckDeferredToKey, value);
         }
     }
 }

@@ -20,7 +20,7 @@ namespace BelbeVo.UI.Windows.Options
 
         public bool DetectSystemLanguage { get; set; }
         public string SelectedLanguageCode { get; set; }
-        public AppSkinType SelectedApplicationSkin { get; set; }
+        public SkinType SelectedApplicationSkin { get; set; }
         /// <summary>
         /// The initializer value is replaced by the constructor, which sets Normal.
         /// </summary>
@@ -46,7 +46,7 @@ namespace BelbeVo.UI.Windows.Options
             DetectSystemLanguage = true;
             SelectedLanguageCode = "en";
 
-            SelectedApplicationSkin = AppSkinType.Light;
+            SelectedApplicationSkin = SkinType.Light;
             SelectedFontSize = AppFontSize.Normal;
 
             UseColorSpeechBubbles = false;
@@ -117,7 +117,7 @@ namespace BelbeVo.UI.Windows.Options
 
             // Only the stored value 1 maps to Dark; any other number, a missing element or
             // unparsable text all give Light, so a new skin value would be read back as Light.
-            SelectedApplicationSkin = int.TryParse(xElement.Element("SelectedApplicationSkin")?.Value, out var skin) && skin == 1 ? AppSkinType.Dark : AppSkinType.Light;
+            SelectedApplicationSkin = int.TryParse(xElement.Element("SelectedApplicationSkin")?.Value, out var skin) && skin == 1 ? SkinType.Dark : SkinType.Light;
             // A missing element reads as the enum value 5, not the constructor's Normal, so which
             // size this is depends on AppFontSize's numbering.
             SelectedFontSize = (AppFontSize)int.Parse(xElement.Element("SelectedFontSize")?.Value ?? "5");

@@ -49,20 +49,20 @@ namespace BelbeVo.UI.Windows.Options
                         Key = x.Name,
                         Value = x.Value
                     })),
-                SkinsAvailable = new ObservableCollection<KeyValueViewModel<AppSkinType>>(
+                SkinsAvailable = new ObservableCollection<KeyValueViewModel<SkinType>>(
                     new[]
                     {
-                        new KeyValueViewModel<AppSkinType>
+                        new KeyValueViewModel<SkinType>
                         {
                             // Key is display text from resources; Value is the enum stored in
                             // config.
                             Key = Components.Wpf.Resources.StringResources.Get("Skins-LightName"),
-                            Value = AppSkinType.Light
+                            Value = SkinType.Light
                         },
-                        new KeyValueViewModel<AppSkinType>
+                        new KeyValueViewModel<SkinType>
                         {
                             Key = Components.Wpf.Resources.StringResources.Get("Skins-DarkName"),
-                            Value = AppSkinType.Dark
+                            Value = SkinType.Dark
                         },
                     }),
                 FontSizesAvailable = new ObservableCollection<KeyValueViewModel<AppFontSize>>(
@@ -93,7 +93,7 @@ namespace BelbeVo.UI.Windows.Options
                     availableSpellCheckLanguages),
                 DetectSystemLanguage = optionsConfigSection.DetectSystemLanguage,
                 SelectedLanguageCode = optionsConfigSection.SelectedLanguageCode,
-                SelectedSkin = optionsConfigSection.SelectedApplicationSkin == AppSkinType.Dark ? AppSkinType.Dark : AppSkinType.Light,
+                SelectedSkin = optionsConfigSection.SelectedApplicationSkin == SkinType.Dark ? SkinType.Dark : SkinType.Light,
                 SelectedFontSize = optionsConfigSection.SelectedFontSize,
                 RunningLanguage = App.DetectedLanguage.Name,
                 UseColorSpeechBubbles = optionsConfigSection.UseColorSpeechBubbles,
