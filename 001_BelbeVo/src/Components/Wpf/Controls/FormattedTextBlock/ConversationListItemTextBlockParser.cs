@@ -47,9 +47,11 @@ namespace BelbeVo.Components.Wpf.Controls.FormattedTextBlock
             if (_options.ExtractEmails)
             {
                 // An address inside a URL (a query value, for example) stays part of that URL.
-                links.AddRange(EmailRegex.Matches(text)
+                var emails = EmailRegex.Matches(text)
                     .Where(m => !links.Any(l => m.Index < l.Index + l.Length && l.Index < m.Index + m.Length))
-                    .Select(m => (m.Index, m.Length, "mailto:" + m.Value)));
+                    .Select(m => (m.Index, m.Length, "mailto:" + m.Value))
+                    .ToList();
+                links.AddRange(emails);
             }
 
             int position = 0;
