@@ -103,13 +103,13 @@ namespace BelbeVo.Tests
                 SmsMmsConversationId = older.Id, AndroidMessageId = 51, MessageType = MessageType.Mms,
                 MessageFolderType = MessageFolderType.Sent, Date = new DateTime(2024, 1, 1, 11, 0, 0)
             };
-            mms.MmsParts.Add(new MmsPartEntity { AndroidPartId = 1, PartType = (int)MmsPartType.TEXT, ContentType = "text/plain", Data = Encoding.UTF8.GetBytes("lighthouse photo") });
-            mms.MmsParts.Add(new MmsPartEntity { AndroidPartId = 2, PartType = (int)MmsPartType.BINARY, ContentType = "image/png", PartName = "a.png", Data = new byte[] { 1, 2, 3 } });
+            mms.MmsParts.Add(new MmsPartEntity { AndroidPartId = 1, PartType = MmsPartType.TEXT, ContentType = "text/plain", Data = Encoding.UTF8.GetBytes("lighthouse photo") });
+            mms.MmsParts.Add(new MmsPartEntity { AndroidPartId = 2, PartType = MmsPartType.BINARY, ContentType = "image/png", PartName = "a.png", Data = new byte[] { 1, 2, 3 } });
             var mmsId = messages.AddMmsWithParts(mms);
 
             var latest = messages.GetLatestMessagesByConversationIdAndCount(older.Id, 10).ToArray();
             Assert.Equal(new[] { mmsId, smsId }, latest.Select(x => x.Id));
-            Assert.Equal(new byte[] { 1, 2, 3 }, latest[0].MmsParts.Single(x => x.PartType == (int)MmsPartType.BINARY).Data);
+            Assert.Equal(new byte[] { 1, 2, 3 }, latest[0].MmsParts.Single(x => x.PartType == MmsPartType.BINARY).Data);
             Assert.Equal("a.png", latest[0].MmsParts[1].PartName);
             Assert.Equal("See you at the harbour", messages.GetConversationMessageByRegisteredDeviceIdAndConversationIdAndMessageIdAndMessageType(device, 1, MessageType.Sms, 50).Body);
 
