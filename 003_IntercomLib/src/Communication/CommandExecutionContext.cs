@@ -1,4 +1,5 @@
 using System.Collections.Concurrent;
+using IntercomLib.Objects.Commands;
 
 namespace IntercomLib.Communication
 {
@@ -14,6 +15,15 @@ namespace IntercomLib.Communication
         {
             this._outputCommandObjectDeliveryQueue = outputCommandObjectDeliveryQueue;
             this.ConnectedRemoteDeviceInfo = connectedRemoteDeviceInfo;
+        }
+
+        /// <summary>
+        /// Queues an object for the connection's writer, which sends it to the device.
+        /// </summary>
+        public void EnqueueOutputCommandObject(IclCommandObject commandObject,
+            OutputCommandDeliveryMethod deliveryMethod = OutputCommandDeliveryMethod.ConnectedDeviceOnlineDelivery, int deliveryPriority = 100)
+        {
+            _outputCommandObjectDeliveryQueue.Add(new OutputCommandObjectDelivery(commandObject, deliveryMethod, deliveryPriority));
         }
 }
     

@@ -1,0 +1,208 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using IntercomLib.Communication;
+using IntercomLib.Communication.Service;
+using IntercomLib.Data.Repository.Sql;
+using IntercomLib.Objects;
+using IntercomLib.Objects.Commands;
+using IntercomLib.Objects.Data;
+using IntercomLib.Objects.Factory;
+using IntercomLib.Objects.Serialization.Xml;
+using PhoneStandIn;
+using Xunit;
+
+namespace BelbeVo.Tests
+{
+    // In the "Log" collection because the library logs from its threads while LogLibTests count lines.
+    [Collection("Log")]
+    public class CommunicationServiceTests : IDisposable
+    {
+        private const string PingName = "ping.test.cmd.icl";
+        private const string PingResultName = "result.ping.test.cmd.icl";
+
+        private class TestDb : IclLibSqliteContext
+        {
+            public TestDb(string fileName) : base(fileName) { }
+            protected override uint AppDbSchemaVersion => 0;
+            protected override string GetAppDbSchemaUpgradeScript(uint appDbSchemaVersion) => null;
+        }
+
+        private class PingCommand : IclCommand
+        {
+            public override string Name => PingName;
+            public override int Version => 1;
+            public override int VersionMin => 1;
+            public override bool IsExecutableOnThisPlatform => false;
+            public override MultiInstanceBehaviour MultiInstanceBehaviour => MultiInstanceBehaviour.ParallelExecution;
+            public override IclCommandResult Execute(CommandExecutionContext context, int commandVersion) => throw new NotExecutableOnThisPlatformException();
+        }
+
+        private class PingResult : IclCommandResult
+        {
+            public override string Name => PingResultName;
+            public override int Version => 1;
+            public override int VersionMin => 1;
+            public override void ProcessCommandResult(CommandExecutionContext context, int commandVersion) => Processed.Add(this);
+        }
+
+        private class TestCreator : IIclObjectCreator
+        {
+            public IclObject Create(string name) => name == PingResultName ? new PingResult() : null;
+        }
+
+        private static readonly BlockingCollection<PingResult> Processed = new BlockingCollection<PingResult>();
+        private readonly string _dir = Directory.CreateTempSubdirectory("icl-tests").FullName;
+        private readonly TestDb _db;
+        private readonly IclSqlSingletonRepositoryFactory _repositories;
+        private readonly Phone _phone;
+        private readonly ConcurrentQueue<RemoteDeviceConnectionState> _states = new ConcurrentQueue<RemoteDeviceConnectionState>();
+        private readonly BlockingCollection<PhoneObject> _pings = new BlockingCollection<PhoneObject>();
+
+        public CommunicationServiceTests()
+        {
+            _db = new TestDb(Path.Combine(_dir, "icl.db"));
+            _repositories = new IclSqlSingletonRepositoryFactory(_db.Connection);
+            _phone = StartPhone(0);
+        }
+
+        public void Dispose()
+        {
+            _phone.Dispose();
+            _db.Dispose();
+        }
+
+        private Phone StartPhone(int refuseHelloStatus)
+        {
+            var phone = new Phone(new PhoneOptions { RefuseHelloStatus = refuseHelloStatus });
+            phone.Handlers[PingName] = (session, request) =>
+            {
+                _pings.Add((PhoneObject)request);
+                session.Send(PhoneObject.Result(PingResultName, ((PhoneObject)request).Guid, 0, "pong"));
+            };
+            phone.Start();
+            return phone;
+        }
+
+        private IclCommunicationService CreateService()
+        {
+            var factory = new IclObjectFactory();
+            factory.RegisterObjectCreator(IclCommandResult.ObjectSignatureString, new TestCreator());
+            var service = new IclCommunicationService("BeldeRix", 1, 0, "pc-guid", "Test PC", Guid.NewGuid().ToString(), new HelloParameters(),
+                new IclObjectXmlSerializer(factory, PropertyValueEncoding.NoEncoding), _repositories);
+            service.RemoteDeviceConnectionStateChanged += (_, e) => _states.Enqueue(e.RemoteDeviceConnectionState);
+            service.Start();
+            return service;
+        }
+
+        private static RemoteDevice At(Phone phone) => new RemoteDevice(ConnectionType.Network, "127.0.0.1:" + phone.Port);
+
+        [Fact]
+        public void PairingRegistersTheDeviceAndDisconnectEndsInDisconnected()
+        {
+            var service = CreateService();
+            var registered = 0;
+            service.DeviceRegistered += (_, _) => registered++;
+
+            var result = service.ConnectDevice(At(_phone), true);
+
+            Assert.Equal(ConnectStatus.Connected, result.ConnectionStatus);
+            Assert.Equal(1, registered);
+            Assert.Equal(RemoteDeviceConnectionState.Connected, service.ConnectionState);
+            Assert.Equal(3, service.ConnectedRemoteDeviceInfo.AppMajorVersion);
+            var device = Assert.Single(service.GetRegisteredDevices());
+            Assert.Equal(_phone.DeviceGuid, device.DeviceGuid);
+            Assert.Equal("Network", device.ConnectionType);
+
+            service.DisconnectDevice();
+
+            Assert.Equal(RemoteDeviceConnectionState.Disconnected, service.ConnectionState);
+            Assert.Null(service.ConnectedRemoteDevice);
+            Assert.Equal(new[]
+            {
+                RemoteDeviceConnectionState.Connecting, RemoteDeviceConnectionState.ConnectionEstablished, RemoteDeviceConnectionState.Connected,
+                RemoteDeviceConnectionState.Disconnecting, RemoteDeviceConnectionState.Disconnected
+            }, _states.ToArray());
+        }
+
+        [Fact]
+        public void PlainConnectToAnUnknownDeviceIsNotRegistered()
+        {
+            var service = CreateService();
+
+            var result = service.ConnectDevice(At(_phone), false);
+
+            Assert.Equal(ConnectStatus.DeviceNotRegistered, result.ConnectionStatus);
+            Assert.Equal(RemoteDeviceConnectionState.FailedToConnect, service.ConnectionState);
+            Assert.Empty(service.GetRegisteredDevices());
+        }
+
+        [Fact]
+        public void ConnectToADisabledDeviceIsBlocked()
+        {
+            var service = CreateService();
+            service.ConnectDevice(At(_phone), true);
+            service.DisconnectDevice();
+            var device = service.GetRegisteredDevices().Single();
+            device.Enabled = false;
+            service.UpdateRegisteredDevice(device);
+
+            Assert.Equal(ConnectStatus.DeviceBlocked, service.ConnectDevice(At(_phone), false).ConnectionStatus);
+        }
+
+        [Fact]
+        public void HelloRefusedByThePhoneMapsToItsConnectStatus()
+        {
+            using (var refusing = StartPhone(502))
+            {
+                var service = CreateService();
+
+                var result = service.ConnectDevice(At(refusing), true);
+
+                Assert.Equal(ConnectStatus.DevicePairRequestRejected, result.ConnectionStatus);
+                Assert.Empty(service.GetRegisteredDevices());
+            }
+        }
+
+        [Fact]
+        public void CommandReachesThePhoneAndItsResultIsProcessed()
+        {
+            var service = CreateService();
+            service.ConnectDevice(At(_phone), true);
+            var ping = new PingCommand();
+
+            service.EnqueueOutputCommand(ping);
+
+            Assert.True(_pings.TryTake(out var received, 5000));
+            Assert.Equal(ping.Guid, received.Guid);
+            Assert.True(Processed.TryTake(out var result, 5000));
+            Assert.Equal(ping.Guid, result.SourceCommandGuid);
+            Assert.Equal("pong", result.Message);
+            service.DisconnectDevice();
+        }
+
+        [Fact]
+        public void CommandStoredForOfflineDeliveryIsSentAtTheNextConnect()
+        {
+            var factory = new IclObjectFactory();
+            var service = new CommunicationService("BeldeRix", 1, 0, "pc-guid", "Test PC", Guid.NewGuid().ToString(), new HelloParameters(),
+                new IclObjectXmlSerializer(factory, PropertyValueEncoding.NoEncoding), _repositories);
+            service.Start();
+            service.ConnectDevice(At(_phone), true);
+            service.DisconnectDevice();
+            var ping = new PingCommand();
+
+            service.EnqueueOutputCommandObject(ping, 100, OutputCommandDeliveryMethod.ConnectedDeviceOfflineDelivery);
+            Assert.False(_pings.TryTake(out _, 200));
+            service.ConnectDevice(At(_phone), false);
+
+            Assert.True(_pings.TryTake(out var received, 5000));
+            Assert.Equal(ping.Guid, received.Guid);
+            service.DisconnectDevice();
+            service.ConnectDevice(At(_phone), false);
+            Assert.False(_pings.TryTake(out _, 500));
+            service.Stop();
+        }
+    }
+}
