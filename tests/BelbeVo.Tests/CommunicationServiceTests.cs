@@ -182,6 +182,28 @@ namespace BelbeVo.Tests
             service.DisconnectDevice();
         }
 
+        [Theory]
+        [InlineData(ConnectionType.Bluetooth, "BELBEVO_BLUETOOTH_DEVICES", "00:11:22:33:44:55", "001122334455")]
+        [InlineData(ConnectionType.UsbAdb, "BELBEVO_ADB_DEVICES", "R58M12345", "R58M12345")]
+        public void ConnectThroughTheTransportStandInReachesConnected(ConnectionType type, string variable, string address, string key)
+        {
+            Environment.SetEnvironmentVariable(variable, key + "=Phone@127.0.0.1:" + _phone.Port);
+            try
+            {
+                var service = CreateService();
+
+                var result = service.ConnectDevice(new RemoteDevice(type, address), true);
+
+                Assert.Equal(ConnectStatus.Connected, result.ConnectionStatus);
+                Assert.Equal(type.ToConnectionTypeCode(), service.GetRegisteredDevices().Single().ConnectionTypeCode);
+                service.DisconnectDevice();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable(variable, null);
+            }
+        }
+
         [Fact]
         public void CommandStoredForOfflineDeliveryIsSentAtTheNextConnect()
         {
