@@ -2,11 +2,13 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using IntercomLib.Communication;
 using IntercomLib.Communication.Service;
 using IntercomLib.Data.Repository.Sql;
 using IntercomLib.Objects;
 using IntercomLib.Objects.Commands;
+using IntercomLib.Objects.Commands.Icl;
 using IntercomLib.Objects.Data;
 using IntercomLib.Objects.Factory;
 using IntercomLib.Objects.Serialization.Xml;
@@ -21,6 +23,7 @@ namespace BelbeVo.Tests
     {
         private const string PingName = "ping.test.cmd.icl";
         private const string PingResultName = "result.ping.test.cmd.icl";
+        private const string WorkName = "work.test.cmd.icl";
 
         private class TestDb : IclLibSqliteContext
         {
@@ -47,9 +50,35 @@ namespace BelbeVo.Tests
             public override void ProcessCommandResult(CommandExecutionContext context, int commandVersion) => Processed.Add(this);
         }
 
+        // Runs on the PC; a second one arriving while the first runs is refused as already running.
+        private class WorkCommand : IclCommand
+        {
+            public static readonly SemaphoreSlim Gate = new SemaphoreSlim(0);
+            public override string Name => WorkName;
+            public override int Version => 1;
+            public override int VersionMin => 1;
+            public override bool IsExecutableOnThisPlatform => true;
+            public override MultiInstanceBehaviour MultiInstanceBehaviour => MultiInstanceBehaviour.Single;
+
+            public override IclCommandResult Execute(CommandExecutionContext context, int commandVersion)
+            {
+                Gate.Wait(5000);
+                return new WorkResult(Guid);
+            }
+        }
+
+        private class WorkResult : IclCommandResult
+        {
+            public WorkResult(string sourceCommandGuid) : base(sourceCommandGuid) { }
+            public override string Name => WorkName + "-result";
+            public override int Version => 1;
+            public override int VersionMin => 1;
+            public override void ProcessCommandResult(CommandExecutionContext context, int commandVersion) { }
+        }
+
         private class TestCreator : IIclObjectCreator
         {
-            public IclObject Create(string name) => name == PingResultName ? new PingResult() : null;
+            public IclObject Create(string name) => name == PingResultName ? new PingResult() : name == WorkName ? new WorkCommand() : null;
         }
 
         private static readonly BlockingCollection<PingResult> Processed = new BlockingCollection<PingResult>();
@@ -89,8 +118,9 @@ namespace BelbeVo.Tests
         {
             var factory = new IclObjectFactory();
             factory.RegisterObjectCreator(IclCommandResult.ObjectSignatureString, new TestCreator());
+            factory.RegisterObjectCreator(IclCommand.ObjectSignatureString, new TestCreator());
             var service = new IclCommunicationService("BeldeRix", 1, 0, "pc-guid", "Test PC", Guid.NewGuid().ToString(), new HelloParameters(),
-                new IclObjectXmlSerializer(factory, PropertyValueEncoding.NoEncoding), _repositories);
+                new IclObjectXmlSerializer(factory, PropertyValueEncoding.WrapWithCData), _repositories);
             service.RemoteDeviceConnectionStateChanged += (_, e) => _states.Enqueue(e.RemoteDeviceConnectionState);
             service.Start();
             return service;
@@ -179,6 +209,29 @@ namespace BelbeVo.Tests
             Assert.True(Processed.TryTake(out var result, 5000));
             Assert.Equal(ping.Guid, result.SourceCommandGuid);
             Assert.Equal("pong", result.Message);
+            service.DisconnectDevice();
+        }
+
+        [Fact]
+        public void CommandFromThePhoneRunsOnThePcAndASecondWhileItRunsIsRefused()
+        {
+            var replies = new BlockingCollection<IclObject>();
+            _phone.Handlers[WorkName + "-result"] = (_, reply) => replies.Add(reply);
+            _phone.Handlers[IclCommandSimpleResult.CommandResultNameString] = (_, reply) => replies.Add(reply);
+            var service = CreateService();
+            service.ConnectDevice(At(_phone), true);
+            var first = PhoneObject.Command(WorkName);
+            var second = PhoneObject.Command(WorkName);
+
+            _phone.Push(first);
+            _phone.Push(second);
+
+            Assert.True(replies.TryTake(out var refused, 5000));
+            Assert.Equal(IclCommandSimpleResult.StatusCodeCommandAlreadyRunning, ((IclCommandSimpleResult)refused).StatusCode);
+            Assert.Equal(second.Guid, ((IclCommandSimpleResult)refused).SourceCommandGuid);
+            WorkCommand.Gate.Release();
+            Assert.True(replies.TryTake(out var done, 5000));
+            Assert.Equal(first.Guid, ((PhoneObject)done).Properties.GetPropertyValueAsString("SourceCommandGuid"));
             service.DisconnectDevice();
         }
 
