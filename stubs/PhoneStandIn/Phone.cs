@@ -97,12 +97,12 @@ namespace PhoneStandIn
             }
         }
 
-        /// <summary>Sends an object to every connected client.</summary>
+        /// <summary>Sends an object to every connected client that has said hello.</summary>
         public void Push(IclObject iclObject)
         {
             foreach (var session in Sessions)
             {
-                session.Send(iclObject);
+                session.TrySend(iclObject);
             }
         }
 

@@ -19,6 +19,7 @@ namespace PhoneStandIn
         private readonly Phone _phone;
         private readonly TcpClient _client;
         private IclStreamReaderWriter _stream;
+        private readonly object _sendLock = new object();
 
         internal PhoneSession(Phone phone, TcpClient client)
         {
@@ -29,6 +30,8 @@ namespace PhoneStandIn
         public Phone Phone => _phone;
         /// <summary>The client's hello, once it has come.</summary>
         public HelloCommand Hello { get; private set; }
+        /// <summary>True once the hello is answered: from then on objects may be sent.</summary>
+        public bool IsReady { get; private set; }
 
         public void Send(IclObject iclObject)
         {
@@ -38,6 +41,22 @@ namespace PhoneStandIn
                 _stream.WriteDataBlock(data.ToArray(), true);
             }
             Phone.Log("Sent " + iclObject.Name);
+        }
+
+        /// <summary>
+        /// Sends the object once the hello is answered (waiting for that answer if it is being
+        /// sent); false when the session is not ready.
+        /// </summary>
+        public bool TrySend(IclObject iclObject)
+        {
+            lock (_sendLock)
+            {
+                if (IsReady)
+                {
+                    Send(iclObject);
+                }
+                return IsReady;
+            }
         }
 
         public void Close()
@@ -62,8 +81,12 @@ namespace PhoneStandIn
                     return;
                 }
                 Phone.Log($"Hello from {Hello.DeviceName} ({Hello.DeviceGuid}), pair request: {Hello.IsPairRequest}");
-                Send(CreateHelloResult(_phone.Options.RefuseHelloStatus));
-                if (_phone.Options.RefuseHelloStatus != 0)
+                lock (_sendLock)
+                {
+                    Send(CreateHelloResult(_phone.Options.RefuseHelloStatus));
+                    IsReady = _phone.Options.RefuseHelloStatus == 0;
+                }
+                if (!IsReady)
                 {
                     return;
                 }
