@@ -38,7 +38,8 @@ namespace BelbeVo.Tests
             public override int Version => 1;
             public override int VersionMin => 1;
             public override bool IsExecutableOnThisPlatform => false;
-            public override MultiInstanceBehaviour MultiInstanceBehaviour => MultiInstanceBehaviour.ParallelExecution;
+            public MultiInstanceBehaviour Behaviour = MultiInstanceBehaviour.ZapNone;
+            public override MultiInstanceBehaviour MultiInstanceBehaviour => Behaviour;
             public override IclCommandResult Execute(CommandExecutionContext context, int commandVersion) => throw new NotExecutableOnThisPlatformException();
         }
 
@@ -213,6 +214,30 @@ namespace BelbeVo.Tests
         }
 
         [Fact]
+        public void QueuedCommandIsDroppedOnlyWhenALaterOneZapsIt()
+        {
+            var service = CreateService();
+            var pings = new[] { new PingCommand(), new PingCommand(), new PingCommand { Behaviour = MultiInstanceBehaviour.ZapAtMostOneDuplicate } };
+            // Queued before the writer starts, so all three wait in the queue together.
+            service.RemoteDeviceConnectionStateChanged += (_, e) =>
+            {
+                if (e.RemoteDeviceConnectionState == RemoteDeviceConnectionState.Connected)
+                {
+                    Array.ForEach(pings, service.EnqueueOutputCommand);
+                }
+            };
+
+            service.ConnectDevice(At(_phone), true);
+
+            Assert.True(_pings.TryTake(out var first, 5000));
+            Assert.True(_pings.TryTake(out var second, 5000));
+            Assert.Equal(new[] { pings[1].Guid, pings[2].Guid }, new[] { first.Guid, second.Guid });
+            Assert.False(_pings.TryTake(out _, 300));
+            service.DisconnectDevice();
+            while (Processed.TryTake(out _)) { }
+        }
+
+        [Fact]
         public void CommandFromThePhoneRunsOnThePcAndASecondWhileItRunsIsRefused()
         {
             var replies = new BlockingCollection<IclObject>();
@@ -258,13 +283,15 @@ namespace BelbeVo.Tests
         }
 
         [Fact]
-        public void CommandStoredForOfflineDeliveryIsSentAtTheNextConnect()
+        public void CommandStoredForOfflineDeliveryIsSentAtTheNextConnectAndConfirmed()
         {
             var factory = new IclObjectFactory();
+            factory.RegisterObjectCreator(IclCommandResult.ObjectSignatureString, new TestCreator());
             var service = new CommunicationService("BeldeRix", 1, 0, "pc-guid", "Test PC", Guid.NewGuid().ToString(), new HelloParameters(),
-                new IclObjectXmlSerializer(factory, PropertyValueEncoding.NoEncoding), _repositories);
+                new IclObjectXmlSerializer(factory, PropertyValueEncoding.WrapWithCData), _repositories);
             service.Start();
             service.ConnectDevice(At(_phone), true);
+            var deviceId = service.ConnectedRemoteDeviceInfo.RegisteredDeviceId;
             service.DisconnectDevice();
             var ping = new PingCommand();
 
@@ -274,7 +301,12 @@ namespace BelbeVo.Tests
 
             Assert.True(_pings.TryTake(out var received, 5000));
             Assert.Equal(ping.Guid, received.Guid);
+            Assert.True(Processed.TryTake(out _, 5000));
             service.DisconnectDevice();
+            var row = _repositories.RegisteredDeviceOutputCommandsRepository.GetByRegisteredDeviceIdAndObjectGuid(deviceId, ping.Guid);
+            Assert.NotNull(row.SentDate);
+            Assert.NotNull(row.ConfirmedDate);
+            Assert.Equal("pong", row.ConfirmationStatusMessage);
             service.ConnectDevice(At(_phone), false);
             Assert.False(_pings.TryTake(out _, 500));
             service.Stop();
