@@ -64,6 +64,7 @@ namespace PhoneStandIn
             }
             Serializer = new IclObjectXmlSerializer(factory, options.Encoding);
             ConsoleCommands["quit"] = _ => Dispose();
+            PhoneRequests.Register(this);
         }
 
         public PhoneOptions Options { get; }
