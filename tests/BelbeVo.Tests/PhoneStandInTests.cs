@@ -125,7 +125,7 @@ namespace BelbeVo.Tests
             var request = new ConversationMessagesUpdateRequestCommand { ConversationId = 1, LastSmsId = -1, LastMmsId = -1, RefreshNonce = 7 };
             Send(request);
             var messages = ReadData<MessageIclDataObject>(request, out var data).Select(m => m.DataObject).ToArray();
-            Assert.Equal(1, data.Properties.GetPropertyValueAsInt("IsLastInBatch", -1));
+            Assert.Equal((2, 1), (data.Version, data.Properties.GetPropertyValueAsInt("IsLastInBatch", -1)));
             Assert.Equal(7, data.Properties.GetPropertyValueAsLong("RefreshNonce", -1));
             Assert.Equal("Yes, see you at ten.", ((SmsMessageData)messages[1]).Body);
             var parts = ((MmsMessageData)messages[2]).MmsParts.ToArray();
