@@ -22,7 +22,7 @@ namespace BelbeVo.Components.Util
             {
                 // Starting a URL through the shell opens it with the default handler, such as the
                 // browser for http links.
-                Process.Start(new ProcessStartInfo(url));
+                Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
             }
             catch (global::System.Exception exception)
             {

@@ -8,8 +8,8 @@ namespace BelbeVo.UI.Pages
     public partial class ConnectingDevicePage : Page
     {
         /// <summary>
-        /// Builds the page from its XAML. The XAML wires no click handler to the cancel button, so
-        /// this class has no handler of its own.
+        /// Builds the page from its XAML. The cancel button is bound to the view model's
+        /// CancelConnectionCommand, so this class has no handler of its own.
         /// </summary>
         public ConnectingDevicePage()
         {

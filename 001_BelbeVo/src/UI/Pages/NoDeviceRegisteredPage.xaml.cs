@@ -1,11 +1,11 @@
 namespace BelbeVo.UI.Pages
 {
     using System;
-    using System.Diagnostics;
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Navigation;
 
+    using BelbeVo.Components.Util;
     using BelbeVo.UI.Windows.Main;
     using BelbeVo.UI.Wizards.PairNewDeviceWizard;
 
@@ -49,7 +49,7 @@ namespace BelbeVo.UI.Pages
         private void LinkAndroidAppPage_OnRequestNavigate(object sender, RequestNavigateEventArgs e)
         {
             // Hands the link's absolute URI to the shell, which opens it with the default handler.
-            Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri));
+            UrlHelpers.OpenUrl(e.Uri.AbsoluteUri);
             // Marks the event handled so the Hyperlink does no further navigation of its own.
             e.Handled = true;
         }

@@ -1,10 +1,9 @@
 namespace BelbeVo.UI.Pages.ViewModel.Design
 {
     /// <summary>
-    /// Design-time data for the disconnecting page. It reuses the connecting page view model with a
-    /// placeholder device name.
+    /// Design-time data for the disconnecting page, with a placeholder device name.
     /// </summary>
-    public class DisconnectingDevicePageDesignModel : ConnectingDevicePageViewModel
+    public class DisconnectingDevicePageDesignModel : DisconnectingDevicePageViewModel
     {
         private static DisconnectingDevicePageDesignModel _instance;
 
@@ -13,7 +12,7 @@ namespace BelbeVo.UI.Pages.ViewModel.Design
             get { return _instance ?? (_instance = new DisconnectingDevicePageDesignModel()); }
         }
 
-        public DisconnectingDevicePageDesignModel() : base(null)
+        public DisconnectingDevicePageDesignModel()
         {
             DeviceName = "NAME OF THE DEVICE";
         }
