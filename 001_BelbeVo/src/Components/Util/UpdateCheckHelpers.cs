@@ -44,7 +44,7 @@ namespace BelbeVo.Components.Util
                     }
 
                     // Open browser at download page
-                    global::System.Diagnostics.Process.Start(new global::System.Diagnostics.ProcessStartInfo("https://www.vendor.example/fw?id=download"));
+                    UrlHelpers.OpenUrl("https://www.vendor.example/fw?id=download");
                 }
                 else
                 {

@@ -82,14 +82,13 @@ namespace BelbeVo.UI.Windows.Main
         }
 
         /// <summary>
-        /// The hello tells the phone what this client asks for. The client holds no licence of its
-        /// own, so it never reports itself unlocked; the phone reports its own licence.
+        /// The hello tells the phone what this client asks for. IsUnlocked is left to the phone,
+        /// which reports its own licence under it; the client holds no licence to report.
         /// </summary>
         private static HelloParameters CreateHelloParameters()
         {
             bool logDebug = Environment.GetCommandLineArgs().Any(a => a.Equals("-log-debug", StringComparison.OrdinalIgnoreCase));
             var helloParameters = new HelloParameters();
-            helloParameters.Add(new HelloParameter(BeldeRixConstants.HelloParameterIsUnlocked, "0"));
             helloParameters.Add(new HelloParameter(BeldeRixConstants.HelloParameterLogRemote, logDebug ? "1" : "0"));
             helloParameters.Add(new HelloParameter(BeldeRixConstants.HelloParameterDeviceInfo, "1"));
             helloParameters.Add(new HelloParameter(BeldeRixConstants.HelloParameterActiveSubscriptionsSupported, "1"));
