@@ -26,8 +26,10 @@ using BelbeVo.Components.Icl.Data;
 using BelbeVo.Components.Icl.Data.Factory;
 using BelbeVo.Components.Icl.Data.Messaging;
 using BelbeVo.Components.Icl.SearchService;
+using BelbeVo.Components.Licensing;
 using BelbeVo.Components.System;
 using BelbeVo.Components.System.Notifications;
+using BelbeVo.Components.Telephony;
 using BelbeVo.Components.Util;
 using BelbeVo.Components.Wpf.Controls.FormattedTextBlock;
 using BelbeVo.Components.Wpf.Resources;
@@ -105,6 +107,33 @@ namespace BelbeVo.Components.Service
         internal void NotifyRemoteDeviceStatusChanged(RemoteDeviceStatus remoteDeviceStatus)
         {
             RemoteDeviceStatusChanged?.Invoke(remoteDeviceStatus);
+        }
+
+        /// <summary>
+        /// The connected phone's status from what it reported in its hello and the device's stored
+        /// options. The licence type is the one the phone reports under IsUnlocked; without a
+        /// report it is Free.
+        /// </summary>
+        private RemoteDeviceStatus GetRemoteDeviceStatus(ConnectedRemoteDeviceInfo remoteDeviceInfo)
+        {
+            HelloParameter[] helloParameters = remoteDeviceInfo?.HelloParameters?.ToArray() ?? Array.Empty<HelloParameter>();
+            string GetHelloValue(string key) => helloParameters.FirstOrDefault(x => x.Key == key)?.Value;
+
+            string activeSubscriptionsSupported = GetHelloValue(BeldeRixConstants.HelloParameterActiveSubscriptionsSupported);
+
+            return new RemoteDeviceStatus
+            {
+                LicenseType = Enum.TryParse(GetHelloValue(BeldeRixConstants.HelloParameterIsUnlocked), out BeldeRixLicenseType licenseType) &&
+                              Enum.IsDefined(licenseType)
+                    ? licenseType
+                    : BeldeRixLicenseType.Free,
+                ActiveSubscriptionsSupported = activeSubscriptionsSupported == "1" ||
+                                               (bool.TryParse(activeSubscriptionsSupported, out bool supported) && supported),
+                ActiveSubscriptions = Array.Empty<ActiveSubscriptionInfo>(),
+                RegisteredDeviceOptions = remoteDeviceInfo == null
+                    ? new RegisteredDeviceOptions()
+                    : GetRegisteredDeviceOptions(remoteDeviceInfo.RegisteredDeviceId)
+            };
         }
         
         public BeldeRixService(HelloParameters helloParameters)
@@ -203,8 +232,9 @@ namespace BelbeVo.Components.Service
                     case RemoteDeviceConnectionState.Connected:
                         // Clear toast notifications
                         this.ToastNotificationHandler?.ClearNotificationHistory();
+                        NotifyRemoteDeviceStatusChanged(GetRemoteDeviceStatus(e.RemoteDeviceInfo));
                         break;
-                    case RemoteDeviceConnectionState.Failed:
+                    case RemoteDeviceConnectionState.FailedToConnect:
                         // Search services are dropped only on failure. After a normal disconnect
                         // they stay registered.
                         lock (_remoteSearchServicesLock)
@@ -215,6 +245,7 @@ namespace BelbeVo.Components.Service
                         this.ToastNotificationHandler?.ClearNotificationHistory();
                         break;
                     case RemoteDeviceConnectionState.Disconnected:
+                        NotifyRemoteDeviceStatusChanged(null);
                         // Dispose data view model providers
                         await DisposeDataViewModelProvidersAsync();
                         break;
@@ -267,7 +298,7 @@ namespace BelbeVo.Components.Service
 
             ConnectDeviceResult result = this.CommunicationService.ConnectDevice(remoteDevice, pairRequest);
 
-            if (result.ConnectionStatus != ConnectStatus.Success)
+            if (result.ConnectionStatus != ConnectStatus.Connected)
             {
                 return result;
             }
@@ -289,7 +320,7 @@ namespace BelbeVo.Components.Service
                 return;
             }
 
-            if (CommunicationService.ConnectToLastConnectedDevice().ConnectionStatus == ConnectStatus.Success)
+            if (CommunicationService.ConnectToLastConnectedDevice(false).ConnectionStatus == ConnectStatus.Connected)
             {
                 this.ConversationMessagesDataViewModelProvider.InitAsNoConversation();
                 this.ConversationListDataViewModelProvider.InitConversationList();
@@ -561,7 +592,7 @@ namespace BelbeVo.Components.Service
                 return null;
             }
 
-            MessageEntity messageEntity = this._beldeRixRepositoryFactory.SmsMmsMessagesRepository
+            SmsMmsMessageEntity messageEntity = this._beldeRixRepositoryFactory.SmsMmsMessagesRepository
                 .GetConversationMessageByRegisteredDeviceIdAndConversationIdAndMessageId(
                     this.CommunicationService.ConnectedRemoteDeviceInfo.RegisteredDeviceId,
                     androidConversationId,
@@ -580,7 +611,7 @@ namespace BelbeVo.Components.Service
                 return null;
             }
 
-            MessageEntity messageEntity = this._beldeRixRepositoryFactory.SmsMmsMessagesRepository
+            SmsMmsMessageEntity messageEntity = this._beldeRixRepositoryFactory.SmsMmsMessagesRepository
                 .GetConversationMessageByRegisteredDeviceIdAndConversationIdAndMessageIdAndMessageType(
                     this.CommunicationService.ConnectedRemoteDeviceInfo.RegisteredDeviceId,
                     androidConversationId, 
@@ -1385,7 +1416,7 @@ namespace BelbeVo.Components.Service
             // Create a "fake" new message data to be displayed using Data Source binding in the UI (before being sent to Android)
             switch (composedMessageData.MessageType)
             {
-                case MessageType.SmsSent:
+                case MessageType.Sms:
                 {
                     // The message is shown and stored before it is sent, with no Android message
                     // id. The returned repository id goes to Android as MessageId so its later

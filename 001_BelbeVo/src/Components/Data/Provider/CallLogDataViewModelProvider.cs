@@ -122,7 +122,7 @@ namespace BelbeVo.Components.Data.Provider
         return;
       }
 
-      ViewModel.CallLogState = isLastInBatch ? CallLogState.FinishedWithResults : CallLogState.HaveResults;
+      ViewModel.CallLogState = isLastInBatch ? CallLogState.ShowingResults : CallLogState.ReceivingResults;
       Add(callLogData);
 
       // This id becomes the cursor for the next GetMoreCallLogItems request.
@@ -137,7 +137,7 @@ namespace BelbeVo.Components.Data.Provider
       _lastCallLogIdReceived = -1;
 
       if (_beldeRixService.CommunicationService.ConnectionState !=
-        RemoteDeviceConnectionState.Authenticated)
+        RemoteDeviceConnectionState.Connected)
       {
         return;
       }
@@ -161,7 +161,7 @@ namespace BelbeVo.Components.Data.Provider
     public void GetMoreCallLogItems(int requestedCount)
     {
       if (_beldeRixService.CommunicationService.ConnectionState !=
-        RemoteDeviceConnectionState.Authenticated)
+        RemoteDeviceConnectionState.Connected)
       {
         return;
       }
