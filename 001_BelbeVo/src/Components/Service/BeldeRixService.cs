@@ -857,7 +857,7 @@ namespace BelbeVo.Components.Service
                 if (dataObjectSyncType == DataObjectSyncStyle.RandomSync &&
                     messageData.MessageFolderType == MessageFolderType.Inbox &&
                     ToastNotificationHandler != null &&
-                    MessageNotificationLevel != MessageNotificationLevel.None)
+                    MessageNotificationLevel != MessageNotificationLevel.Disabled)
                 {
                     // Messages from a batch arrive without a conversation object. The conversation
                     // is read from the repository so the toast can show a name and carry an id.
