@@ -475,15 +475,15 @@ public class ConversationMessagesDataViewModelProvider : ViewModelBase {
 
         switch (part) {
             case MmsSmilPartData smil:
-                entity.PartType = MmsPartType.SMIL;
+                entity.PartType = (int)MmsPartType.SMIL;
                 entity.Data = Encoding.UTF8.GetBytes(smil.SmilData ?? "");
                 break;
             case MmsTextPartData text:
-                entity.PartType = MmsPartType.TEXT;
+                entity.PartType = (int)MmsPartType.TEXT;
                 entity.Data = Encoding.UTF8.GetBytes(text.Text ?? "");
                 break;
             case MmsBinaryPartData binary:
-                entity.PartType = MmsPartType.BINARY;
+                entity.PartType = (int)MmsPartType.BINARY;
                 entity.Data = binary.Data ?? Array.Empty<byte>();
                 break;
         }
@@ -519,7 +519,7 @@ public class ConversationMessagesDataViewModelProvider : ViewModelBase {
         }
 
         foreach (MmsPartEntity part in entity.MmsParts ?? new List<MmsPartEntity>()) {
-            switch (part.PartType) {
+            switch ((MmsPartType)part.PartType) {
                 case MmsPartType.SMIL:
                     break;
                 case MmsPartType.TEXT:

@@ -104,7 +104,7 @@ namespace BelbeVo.UI.Windows.Options
         /// <summary>
         /// Each missing element falls back to its own default, so older or partial files still
         /// load. These fallbacks differ from the constructor defaults in places: a missing
-        /// UseColorSpeechBubbles reads as on, a missing MessagesNotificationsLevel as NameContent,
+        /// UseColorSpeechBubbles reads as on, a missing MessagesNotificationsLevel as NameContentAction,
         /// and a missing SendMessageShortcut as Enter. int.Parse throws on any present but
         /// non-numeric value, and the enum casts accept any integer without range checks.
         /// </summary>
@@ -123,7 +123,7 @@ namespace BelbeVo.UI.Windows.Options
             SelectedFontSize = (AppFontSize)int.Parse(xElement.Element("SelectedFontSize")?.Value ?? "5");
             UseColorSpeechBubbles = (xElement.Element("UseColorSpeechBubbles")?.Value ?? "1").Equals("1");
 
-            MessagesNotificationsLevel = (MessageNotificationLevel)int.Parse(xElement.Element("MessagesNotificationsLevel")?.Value ?? ((int)MessageNotificationLevel.NameContent).ToString());
+            MessagesNotificationsLevel = (MessageNotificationLevel)int.Parse(xElement.Element("MessagesNotificationsLevel")?.Value ?? ((int)MessageNotificationLevel.NameContentAction).ToString());
             KeepNotificationsInHistory = (xElement.Element("KeepNotificationsInHistory")?.Value ?? "1").Equals("1");
             ActivateTaskBarIconOnNotification = (xElement.Element("ActivateTaskBarIconOnNotification")?.Value ?? "1").Equals("1");
 
