@@ -35,4 +35,12 @@ public partial class CallLogControl : ListUserControl
         // Reports the click through the base list's item-selected routed event.
         RaiseEvent(new CallLogItemClickEventArgs(ItemSelectedRoutedEvent, callLogItemControl));
     }
+
+    /// <summary>
+    /// Reaching the end of the list asks for the next page of the call log.
+    /// </summary>
+    private void CallLogControl_OnScrolledToBottom(object sender, RoutedEventArgs e)
+    {
+        GetMoreCallLogItemsCommand?.Execute(null);
+    }
 }

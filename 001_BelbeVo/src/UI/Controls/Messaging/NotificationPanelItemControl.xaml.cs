@@ -33,7 +33,7 @@ namespace BelbeVo.UI.Controls.Messaging
         public static readonly DependencyProperty IsNotificationVisibleProperty = DependencyProperty.Register("IsNotificationVisible", typeof(bool), typeof(NotificationPanelItemControl), new PropertyMetadata(true));
         public static readonly DependencyProperty NotificationMarginProperty = DependencyProperty.Register("NotificationMargin", typeof(Thickness), typeof(NotificationPanelItemControl), new PropertyMetadata(new Thickness(0)));
         public static readonly DependencyProperty NotificationPaddingProperty = DependencyProperty.Register("NotificationPadding", typeof(Thickness), typeof(NotificationPanelItemControl), new PropertyMetadata(new Thickness(6)));
-        public static readonly DependencyProperty NotificationBorderThicknessProperty = DependencyProperty.Register("BorderThickness", typeof(Thickness), typeof(NotificationPanelItemControl), new PropertyMetadata(new Thickness(1)));
+        public static readonly DependencyProperty NotificationBorderThicknessProperty = DependencyProperty.Register("NotificationBorderThickness", typeof(Thickness), typeof(NotificationPanelItemControl), new PropertyMetadata(new Thickness(1)));
         public static readonly DependencyProperty NotificationCornerRadiusProperty = DependencyProperty.Register("NotificationCornerRadius", typeof(CornerRadius), typeof(NotificationPanelItemControl), new PropertyMetadata(new CornerRadius(0)));
         /// <summary>
         /// The system brushes are read once, when the type initialises. That single instance is

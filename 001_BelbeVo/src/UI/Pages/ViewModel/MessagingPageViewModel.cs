@@ -234,7 +234,7 @@ namespace BelbeVo.UI.Pages.ViewModel
                         ? SelectedActiveSubscription.SubscriptionId
                         : (int?)null;
 
-                    await beldeRixService.SendActiveConversationMessageAsync(ComposedMessage, subscriptionId: expectedSubId);
+                    await beldeRixService.SendActiveConversationMessageAsync(ComposedMessage, customThrottlingDelay: null, scAddress: null, subscriptionId: expectedSubId);
                     // The text is cleared only after the send completes without throwing. If the
                     // send fails, the user's text stays in the compose box.
                     ComposedMessage.ClearMessageData();
@@ -687,9 +687,8 @@ namespace BelbeVo.UI.Pages.ViewModel
             BeldeRixService.RequestConversationSearch(
                 query,
                 _remoteConversationSearchService.SearchSessionGuid,
-                bySender: true,
-                includeMmsSearch: searchCfg.IncludeMmsSearch,
-                includeMetadataSearch: searchCfg.IncludeMetadataSearch,
+                includeMms: searchCfg.IncludeMmsSearch,
+                includeMetadata: searchCfg.IncludeMetadataSearch,
                 maxSnippetCount: searchCfg.MaxSnippetCount);
         }
 
@@ -925,11 +924,11 @@ namespace BelbeVo.UI.Pages.ViewModel
                         new NotificationActionViewModel(
                             StringResources.Get("Global-CheckForUpdates"),
                             new RelayCommand(() => UpdateCheckHelpers.PerformUpdateCheckWithResultDialog(beldeRixService)),
-                            closesPanelOnClick: true),
+                            closeOnExecute: true),
                         new NotificationActionViewModel(
                             StringResources.Get("Global-Dismiss"),
                             command: null,
-                            closesPanelOnClick: true)
+                            closeOnExecute: true)
                     }));
             }
             else
@@ -950,7 +949,7 @@ namespace BelbeVo.UI.Pages.ViewModel
                         new NotificationActionViewModel(
                             StringResources.Get("Global-Dismiss"),
                             command: null,
-                            closesPanelOnClick: true)
+                            closeOnExecute: true)
                     }));
             }
             else
@@ -977,13 +976,12 @@ namespace BelbeVo.UI.Pages.ViewModel
                     new NotificationActionViewModel(
                         StringResources.Get("Global-VisitDownloadPage"),
                         new RelayCommand(() => UrlHelpers.OpenUrl("https://www.vendor.example/fw?id=download")),
-                        closesPanelOnClick: false),
+                        closeOnExecute: false),
                     new NotificationActionViewModel(
                         StringResources.Get("Global-Dismiss"),
                         command: null,
-                        closesPanelOnClick: true)
-                }),
-                prepareForAnimation: true);
+                        closeOnExecute: true)
+                }));
         }
 
         /// <summary>
@@ -1016,7 +1014,7 @@ namespace BelbeVo.UI.Pages.ViewModel
                             StringResources.Get("Notifications-FreeVersionLimitationLearnMore"),
                             new RelayCommand(() => UrlHelpers.OpenUrl(
                                 "https://www.vendor.example/fw?id=free-version-upgrade")),
-                            closesPanelOnClick: false)
+                            closeOnExecute: false)
                     }));
             }
             else
@@ -1765,7 +1763,7 @@ namespace BelbeVo.UI.Pages.ViewModel
 
             // If the panel cannot be added, it is closed at once, which detaches it and refreshes
             // the menu state.
-            if (!TopNotificationPanel.Add(panel, prepareForAnimation: false, index: 0))
+            if (!TopNotificationPanel.Add(panel, index: 0))
             {
                 panel.Close();
             }

@@ -56,14 +56,14 @@ namespace BelbeVo.UI.Windows.SendNewMessage.ViewModel
                 {
                     PhoneContactItemsViewModelProvider.RemoteSearchServiceState =
                         PhoneContactItemsViewModelProvider.Items.Count == 0
-                            ? SearchServiceState.ShowingNoResults
+                            ? SearchServiceState.NoResults
                             : SearchServiceState.ShowingResults;
                     return;
                 }
                 // A session result reports a count of zero as no results, whatever items the data
                 // events have added.
                 PhoneContactItemsViewModelProvider.RemoteSearchServiceState = args.SearchResultCount == 0
-                    ? SearchServiceState.ShowingNoResults
+                    ? SearchServiceState.NoResults
                     : SearchServiceState.ShowingResults;
             };
             // The name must stay unique among registered search services. Dispose unregisters it

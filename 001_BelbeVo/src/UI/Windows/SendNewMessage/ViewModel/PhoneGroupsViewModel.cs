@@ -40,10 +40,10 @@ namespace BelbeVo.UI.Windows.SendNewMessage.ViewModel
                 // judged from the items already shown.
                 if (string.IsNullOrEmpty(args.SearchSessionGuid))
                 {
-                    ContactGroupItemsViewModelProvider.RemoteSearchServiceState = ContactGroupItemsViewModelProvider.Items.Count == 0 ? SearchServiceState.ShowingNoResults : SearchServiceState.ShowingResults;
+                    ContactGroupItemsViewModelProvider.RemoteSearchServiceState = ContactGroupItemsViewModelProvider.Items.Count == 0 ? SearchServiceState.NoResults : SearchServiceState.ShowingResults;
                     return;
                 }
-                ContactGroupItemsViewModelProvider.RemoteSearchServiceState = args.SearchResultCount == 0 ? SearchServiceState.ShowingNoResults : SearchServiceState.ShowingResults;
+                ContactGroupItemsViewModelProvider.RemoteSearchServiceState = args.SearchResultCount == 0 ? SearchServiceState.NoResults : SearchServiceState.ShowingResults;
             };
             // Each data event adds one group and switches the view to showing results, even before
             // the final result event arrives.
