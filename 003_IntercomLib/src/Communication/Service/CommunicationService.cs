@@ -7,8 +7,10 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
+using IntercomLib.Communication.Bluetooth;
 using IntercomLib.Communication.IO;
 using IntercomLib.Communication.Network;
+using IntercomLib.Communication.Usb;
 using IntercomLib.Data.Entity;
 using IntercomLib.Data.Repository.Constants;
 using IntercomLib.Data.Repository.Interfaces;
@@ -83,7 +85,9 @@ namespace IntercomLib.Communication.Service
                 _connectionQueue = new BlockingCollection<ConnectedRemoteDevice>();
                 var servers = new CommunicationServerBase[]
                 {
-                    new NetworkCommunicationServer(_connectionQueue)
+                    new BluetoothCommunicationServer(_connectionQueue, _bluetoothServiceClassId),
+                    new NetworkCommunicationServer(_connectionQueue),
+                    new UsbCommunicationServer(_connectionQueue)
                 };
                 _servers = servers.ToDictionary(x => x.ConnectionType);
                 foreach (var server in servers)
@@ -512,9 +516,31 @@ namespace IntercomLib.Communication.Service
             });
         }
 
+        /// <summary>
+        /// Queue runs serially, Single reports "already running", the replacing and zapping kinds
+        /// cancel the running one, the rest run in parallel.
+        /// </summary>
         private static MultiInstanceBehaviour ToExecutionBehaviour(MultiInstanceBehaviour behaviour)
         {
-            return behaviour;
+            switch (behaviour)
+            {
+                case MultiInstanceBehaviour.Queue:
+                    return MultiInstanceBehaviour.SerialExecution;
+                case MultiInstanceBehaviour.Single:
+                    return MultiInstanceBehaviour.ReportAlreadyRunning;
+                case MultiInstanceBehaviour.Replace:
+                case MultiInstanceBehaviour.KeepLast:
+                case MultiInstanceBehaviour.KeepLastAndWaitForResult:
+                case MultiInstanceBehaviour.ZapMatchingProperties:
+                case MultiInstanceBehaviour.ZapAtMostOneDuplicate:
+                case MultiInstanceBehaviour.ZapAllDuplicates:
+                    return MultiInstanceBehaviour.CancelPreviouslyRunning;
+                case MultiInstanceBehaviour.AlwaysAllowMulti:
+                case MultiInstanceBehaviour.ZapNone:
+                    return MultiInstanceBehaviour.ParallelExecution;
+                default:
+                    return behaviour;
+            }
         }
 
         private void OnCommandFinished(Session session, IclCommand command, Task<CommandExecutionWrapperResult> finished)
@@ -744,7 +770,22 @@ namespace IntercomLib.Communication.Service
                 }
                 switch (laterCommand.MultiInstanceBehaviour)
                 {
-                    default:
+                    case MultiInstanceBehaviour.ZapAllDuplicates:
+                    case MultiInstanceBehaviour.Replace:
+                    case MultiInstanceBehaviour.KeepLast:
+                    case MultiInstanceBehaviour.KeepLastAndWaitForResult:
+                        return true;
+                    case MultiInstanceBehaviour.ZapAtMostOneDuplicate:
+                        if (session.UsedZaps.Add(later))
+                        {
+                            return true;
+                        }
+                        break;
+                    case MultiInstanceBehaviour.ZapMatchingProperties:
+                        if (GetPropertiesWithoutGuid(command) == GetPropertiesWithoutGuid(laterCommand))
+                        {
+                            return true;
+                        }
                         break;
                 }
             }
