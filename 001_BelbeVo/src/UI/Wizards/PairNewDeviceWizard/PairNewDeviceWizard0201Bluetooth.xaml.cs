@@ -68,9 +68,9 @@ namespace BelbeVo.UI.Wizards.PairNewDeviceWizard
                 WizardWindow.SetPageIsValid(true);
                 return false;
             }
-            // A non-null result must still report Success; otherwise its status message is shown
+            // A non-null result must still report Connected; otherwise its status message is shown
             // and the page stays.
-            if (bluetoothRemoteDevice.ConnectionStatus == ConnectStatus.Success)
+            if (bluetoothRemoteDevice.ConnectionStatus == ConnectStatus.Connected)
             {
                 return true;
             }

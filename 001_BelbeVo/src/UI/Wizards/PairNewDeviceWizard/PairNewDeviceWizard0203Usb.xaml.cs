@@ -5,6 +5,7 @@ using System.Windows;
 using IntercomLib.Communication;
 using IntercomLib.Communication.Usb;
 using BelbeVo.Components.Service;
+using BelbeVo.Components.Util;
 using BelbeVo.Components.Wpf.Resources;
 using LogLib;
 
@@ -60,7 +61,7 @@ namespace BelbeVo.UI.Wizards.PairNewDeviceWizard
             progressWindow.Show();
             // The second argument is passed as true to the service; it is the same value the
             // Bluetooth page uses.
-            var usbRemoteDevice = await BeldeRixService.ConnectRemoteDeviceAsync(new RemoteDevice(ConnectionType.Usb, iclUsbDeviceInfo.DeviceAddress), true);
+            var usbRemoteDevice = await BeldeRixService.ConnectRemoteDeviceAsync(new RemoteDevice(ConnectionType.UsbAdb, iclUsbDeviceInfo.DeviceAddress), true);
             // The window is only hidden, never closed; this runs after the await whatever the
             // result.
             progressWindow.Hide();
@@ -71,9 +72,9 @@ namespace BelbeVo.UI.Wizards.PairNewDeviceWizard
                 WizardWindow.SetPageIsValid(true);
                 return false;
             }
-            // A non-null result still has to report Success; any other status shows its message
+            // A non-null result still has to report Connected; any other status shows its message
             // and blocks advancing.
-            if (usbRemoteDevice.ConnectionStatus == ConnectStatus.Success)
+            if (usbRemoteDevice.ConnectionStatus == ConnectStatus.Connected)
             {
                 return true;
             }
@@ -143,7 +144,7 @@ namespace BelbeVo.UI.Wizards.PairNewDeviceWizard
 
         private void ConnectionTypesLearnMoreHyperlink_OnClick(object sender, RoutedEventArgs e)
         {
-            System.Diagnostics.Process.Start(@"https://www.product-site.example/fw?id=connection-types");
+            UrlHelpers.OpenUrl(BeldeRixConstants.BeldeRixConnectionTypesLearnMoreFwUrl);
             // Handled stops the click from routing to parent elements as well.
             e.Handled = true;
         }

@@ -1,7 +1,7 @@
-using System.Diagnostics;
 using System.Windows;
 using IntercomLib.Communication.Bluetooth;
 using BelbeVo.Components.Service;
+using BelbeVo.Components.Util;
 
 namespace BelbeVo.UI.Wizards.PairNewDeviceWizard
 {
@@ -50,7 +50,7 @@ namespace BelbeVo.UI.Wizards.PairNewDeviceWizard
 
         private void ConnectionTypesLearnMoreHyperlink_OnClick(object sender, RoutedEventArgs e)
         {
-            Process.Start(new ProcessStartInfo("https://www.product-site.example/fw?id=connection-types"));
+            UrlHelpers.OpenUrl(BeldeRixConstants.BeldeRixConnectionTypesLearnMoreFwUrl);
             e.Handled = true;
         }
 

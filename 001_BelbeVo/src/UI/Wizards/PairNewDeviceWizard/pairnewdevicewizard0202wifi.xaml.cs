@@ -85,7 +85,7 @@ namespace BelbeVo.UI.Wizards.PairNewDeviceWizard
                 return false;
             }
 
-            if (connectDeviceResult.ConnectionStatus == ConnectStatus.Success)
+            if (connectDeviceResult.ConnectionStatus == ConnectStatus.Connected)
                 return true;
 
             MessageBox.Show(connectDeviceResult.StatusMessage, "Connection failed", MessageBoxButton.OK, MessageBoxImage.Hand);
