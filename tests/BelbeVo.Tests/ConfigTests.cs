@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using BelbeVo.Components.Config;
+using BelbeVo.Components.System;
 using BelbeVo.UI.Pages;
+using BelbeVo.UI.Windows.Options;
 using BelbeVo.UI.Windows.SendNewMessage;
 using Xunit;
 
@@ -17,43 +19,59 @@ namespace BelbeVo.Tests
             if (Directory.Exists(Path.GetDirectoryName(_path))) Directory.Delete(Path.GetDirectoryName(_path), true);
         }
 
-        // Sections App.OnStartup registers, in one config.xml.
-        private (BeldeRixConfig, SendNewMessageConfigSection, MessagingPageConfigSection) NewConfig()
+        // The sections App.OnStartup registers (but the main window's), in one config.xml.
+        private (BeldeRixConfig, OptionsConfigSection, SendNewMessageConfigSection, MessagingPageConfigSection) NewConfig()
         {
+            var options = new OptionsConfigSection();
             var sendNewMessage = new SendNewMessageConfigSection();
             var messagingPage = new MessagingPageConfigSection();
-            return (new BeldeRixConfig(_path, new List<IBeldeRixConfigSection> { sendNewMessage, messagingPage }), sendNewMessage, messagingPage);
+            return (new BeldeRixConfig(_path, new List<IBeldeRixConfigSection> { sendNewMessage, messagingPage, options }), options, sendNewMessage, messagingPage);
         }
 
         [Fact]
         public void SectionsWrittenToConfigXmlReadBackTheSameValues()
         {
-            var (config, sendNewMessage, messagingPage) = NewConfig();
+            var (config, options, sendNewMessage, messagingPage) = NewConfig();
+            options.SelectedApplicationSkin = AppSkinType.Dark;
+            options.SelectedFontSize = AppFontSize.ExtraLarge;
+            options.DetectSystemLanguage = false;
+            options.MessagesNotificationsLevel = MessageNotificationLevel.NameOnly;
+            options.SendMessageShortcut = SendMessageShortcut.Enter;
+            options.ComposeMessageMaxLines = 3;
+            options.IsKeepAliveEnabled = false;
+            options.SpellCheckLanguage = "de-DE";
+            options.MaxSnippetCount = 50;
             sendNewMessage.Window.Width = 1000;
             sendNewMessage.Window.Maximized = true;
             sendNewMessage.PickersPanelWidth = 222;
             messagingPage.ConversationListWidth = 444;
             config.WriteConfig();
 
-            var (read, s, m) = NewConfig();
+            var (read, o, s, m) = NewConfig();
             read.ReadConfig();
+            Assert.Equal((AppSkinType.Dark, AppFontSize.ExtraLarge, false, MessageNotificationLevel.NameOnly), (o.SelectedApplicationSkin, o.SelectedFontSize, o.DetectSystemLanguage, o.MessagesNotificationsLevel));
+            Assert.Equal((SendMessageShortcut.Enter, 3, false, "de-DE", 50), (o.SendMessageShortcut, o.ComposeMessageMaxLines, o.IsKeepAliveEnabled, o.SpellCheckLanguage, o.MaxSnippetCount));
             Assert.Equal((1000, true, 222, 444), (s.Window.Width, s.Window.Maximized, s.PickersPanelWidth, m.ConversationListWidth));
-            Assert.Same(m, read.GetConfigSection<MessagingPageConfigSection>(MessagingPageConfigSection.SectionName));
+            Assert.Same(o, read.GetConfigSection<OptionsConfigSection>("Options"));
         }
 
         [Fact]
         public void MissingOrUnknownValuesFallBackAsEachSectionSays()
         {
             Directory.CreateDirectory(Path.GetDirectoryName(_path));
-            File.WriteAllText(_path, "<BeldeRixConfig><SendNewMessage /><MessagingPage /></BeldeRixConfig>");
-            var (config, s, m) = NewConfig();
+            File.WriteAllText(_path, "<BeldeRixConfig><SendNewMessage /><MessagingPage /><Options><SelectedApplicationSkin>7</SelectedApplicationSkin></Options></BeldeRixConfig>");
+            var (config, o, s, m) = NewConfig();
             config.ReadConfig();
+            // An unknown skin reads as Light; missing option elements take SetConfig's fallbacks,
+            // which differ from the constructor's for speech bubbles and the send shortcut.
+            Assert.Equal((AppSkinType.Light, AppFontSize.Normal, true, SendMessageShortcut.Enter), (o.SelectedApplicationSkin, o.SelectedFontSize, o.UseColorSpeechBubbles, o.SendMessageShortcut));
+            Assert.Equal((MessageNotificationLevel.NameContentAction, OptionsConfigSection.ComposeMessageMaxLinesDefault, "en"), (o.MessagesNotificationsLevel, o.ComposeMessageMaxLines, o.SelectedLanguageCode));
             Assert.Equal((30, 30, 720, 550, false), (s.Window.Left, s.Window.Top, s.Window.Width, s.Window.Height, s.Window.Maximized));
             Assert.Equal((SendNewMessageConfigSection.PickersPanelWidthDefault, MessagingPageConfigSection.ConversationListWidthDefault), (s.PickersPanelWidth, m.ConversationListWidth));
 
             // A section that fails to parse stops the reading; sections after it keep their values.
             File.WriteAllText(_path, "<BeldeRixConfig><SendNewMessage><PickersPanelWidth>x</PickersPanelWidth></SendNewMessage><MessagingPage><ConversationListWidth>5</ConversationListWidth></MessagingPage></BeldeRixConfig>");
-            var (bad, _, badPage) = NewConfig();
+            var (bad, _, _, badPage) = NewConfig();
             bad.ReadConfig();
             Assert.Equal(MessagingPageConfigSection.ConversationListWidthDefault, badPage.ConversationListWidth);
         }
