@@ -219,7 +219,7 @@ namespace BelbeVo.UI.Windows.Main
                     {
                         _messagingPageViewModel.RemoteDeviceStatus = _viewModel.RemoteDeviceStatus;
                     }
-                    content = new MessagingPage { DataContext = _messagingPageViewModel };
+                    content = new Pages.MessagingPage { DataContext = _messagingPageViewModel };
                     break;
             }
 
@@ -332,7 +332,7 @@ namespace BelbeVo.UI.Windows.Main
 
         private void NewMessageMenuItem_OnClick(object sender, RoutedEventArgs e)
         {
-            new SendNewMessageWindow(BeldeRixService) { Owner = this }.Show();
+            new SendNewMessageWindow(BeldeRixService, _viewModel.RemoteDeviceStatus) { Owner = this }.Show();
         }
 
         private void DeviceManagerMenuItem_OnClick(object sender, RoutedEventArgs e)
