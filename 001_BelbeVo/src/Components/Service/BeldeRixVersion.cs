@@ -35,8 +35,8 @@ namespace BelbeVo.Components.Service {
     /// <summary>
     /// Weights keep fields apart, e.g. 1.10.2 build 5 packs to 1010002005.
     /// </summary>
-    public int VersionValue {
-      get { return ((Major * 1000000000) + (Minor * 1000000) + (Step * 1000) + Build); }
+    public long VersionValue {
+      get { return ((Major * 1000000000L) + (Minor * 1000000) + (Step * 1000) + Build); }
     }
 
     /// <summary>
@@ -89,7 +89,7 @@ namespace BelbeVo.Components.Service {
     /// Equal versions have equal packed values, so hashes agree with Equals.
     /// </summary>
     public override int GetHashCode() {
-      return VersionValue;
+      return VersionValue.GetHashCode();
     }
 
     public static BeldeRixVersion Default() {
