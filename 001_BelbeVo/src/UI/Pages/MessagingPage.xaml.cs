@@ -24,7 +24,8 @@ namespace BelbeVo.UI.Pages
     public partial class MessagingPage : Page
     {
         /// <summary>
-        /// Messages loaded on each side of a search hit when a conversation opens on it.
+        /// Messages loaded on each side of a search hit when a conversation opens on it, and on
+        /// each scroll to an end of the messages list.
         /// </summary>
         private const int TargetMessageWindowCount = 25;
 
@@ -52,11 +53,22 @@ namespace BelbeVo.UI.Pages
                 _conversationSearchViewModel.PropertyChanged -= ConversationSearch_OnPropertyChanged;
             }
 
-            _conversationSearchViewModel = ViewModel?.CachedMessageSearchDataViewModelProvider.ConversationSearchViewModel;
+            var viewModel = ViewModel;
+            _conversationSearchViewModel = viewModel?.CachedMessageSearchDataViewModelProvider.ConversationSearchViewModel;
 
             if (_conversationSearchViewModel != null)
             {
                 _conversationSearchViewModel.PropertyChanged += ConversationSearch_OnPropertyChanged;
+            }
+
+            // The compose box follows the user's options: send shortcut, spell check and height.
+            var options = viewModel?.BeldeRixService.GetOptionsConfig();
+            if (options != null)
+            {
+                viewModel.SendMessageShortcut = options.SendMessageShortcut;
+                viewModel.IsSpellCheckEnabled = options.IsSpellCheckEnabled;
+                viewModel.SpellCheckLanguage = options.SpellCheckLanguage;
+                viewModel.ComposeMessageMaxLines = options.ComposeMessageMaxLines;
             }
         }
 
@@ -92,7 +104,20 @@ namespace BelbeVo.UI.Pages
 
         private void ConversationMessages_OnScrolledToTop(object sender, RoutedEventArgs e)
         {
-            ViewModel?.ConversationMessagesDataViewModelProvider.LoadOlderItems();
+            ViewModel?.ConversationMessagesDataViewModelProvider.LoadOlderMessages(TargetMessageWindowCount);
+        }
+
+        /// <summary>
+        /// A conversation opened around a search hit shows a window of messages; scrolling down
+        /// brings the newer ones.
+        /// </summary>
+        private void ConversationMessages_OnScrolledToBottom(object sender, RoutedEventArgs e)
+        {
+            var provider = ViewModel?.ConversationMessagesDataViewModelProvider;
+            if (provider?.ViewModel.TargetMessageRepositoryId != null)
+            {
+                provider.LoadNewerMessages(TargetMessageWindowCount);
+            }
         }
 
         private void SearchConversationListTextBox_OnTextChanged(object sender, TextChangedEventArgs e)

@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using LogLib;
+using BelbeVo.Components.ImageLoader;
 using BelbeVo.Components.Util;
 using BelbeVo.UI.Controls.Conversations.ViewModel;
 
@@ -14,6 +15,34 @@ namespace BelbeVo.UI.Controls.Conversations
         public ConversationMessageItemImageControl()
         {
             InitializeComponent();
+            DataContextChanged += OnDataContextChanged;
+        }
+
+        /// <summary>
+        /// The picture is decoded off the UI thread and shown when ready, so long conversations
+        /// with many images keep scrolling smoothly.
+        /// </summary>
+        private async void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            PartImage.Source = null;
+
+            if (!(DataContext is ConversationMessageItemImageViewModel { Data.Length: > 0 } viewModel))
+            {
+                return;
+            }
+
+            try
+            {
+                var image = await AsyncImageLoader.Instance.DecodeImageAsync(viewModel.Data);
+                if (ReferenceEquals(DataContext, viewModel))
+                {
+                    PartImage.Source = image;
+                }
+            }
+            catch (Exception exception)
+            {
+                Log.E(LogTag, "Failed to decode image: " + exception.Message, exception);
+            }
         }
 
         /// <summary>

@@ -18,6 +18,12 @@ namespace BelbeVo.UI.Controls.Conversations
     {
         private ConversationMessagesViewModel _viewModel;
 
+        /// <summary>
+        /// The target message already brought into view, so later changes (older messages loaded
+        /// above it) do not pull the view back to it.
+        /// </summary>
+        private uint? _shownTarget;
+
         public ConversationMessagesControl()
         {
             InitializeComponent();
@@ -60,6 +66,7 @@ namespace BelbeVo.UI.Controls.Conversations
         {
             if (e.PropertyName == nameof(ConversationMessagesViewModel.TargetMessageRepositoryId))
             {
+                _shownTarget = null;
                 AfterLayout(() => ScrollToTarget());
             }
         }
@@ -82,7 +89,13 @@ namespace BelbeVo.UI.Controls.Conversations
 
         private bool ScrollToTarget()
         {
-            return _viewModel?.TargetMessageRepositoryId is uint target && ScrollToMessage(target);
+            if (!(_viewModel?.TargetMessageRepositoryId is uint target) || target == _shownTarget || !ScrollToMessage(target))
+            {
+                return false;
+            }
+
+            _shownTarget = target;
+            return true;
         }
 
         /// <summary>

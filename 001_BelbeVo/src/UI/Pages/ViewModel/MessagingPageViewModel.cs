@@ -803,6 +803,7 @@ namespace BelbeVo.UI.Pages.ViewModel
 
                 // Every property derived from the status is raised here, and both notification
                 // panels are re-synced, because none of them is notified on its own.
+                OnPropertyChanged(nameof(RemoteDeviceStatus));
                 OnPropertyChanged(nameof(IsFreeVersionConnected));
                 OnPropertyChanged(nameof(MaxComposeMessageTextLength));
                 OnPropertyChanged(nameof(SelectedActiveSubscription));

@@ -1,0 +1,20 @@
+using BelbeVo.Components.Data.Messaging;
+
+namespace BelbeVo.UI.Controls.Conversations.ViewModel.Design;
+
+/// <summary>
+/// Sample open conversation for the designer: one recipient and one message.
+/// </summary>
+public class ConversationMessagesDesignModel : ConversationMessagesViewModel
+{
+    public static ConversationMessagesDesignModel Instance => _instance ??= new ConversationMessagesDesignModel();
+    private static ConversationMessagesDesignModel _instance;
+
+    public ConversationMessagesDesignModel()
+    {
+        AndroidConversationId = 1;
+        Addresses = new[] { new RecipientAddress { Address = "800123456", DisplayName = "John Doe" } };
+        ConversationColorRgb = "FFA100";
+        Items.Add(new ConversationMessageItemDesignModel());
+    }
+}
