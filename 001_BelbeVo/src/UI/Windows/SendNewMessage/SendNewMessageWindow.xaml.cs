@@ -29,9 +29,10 @@ namespace BelbeVo.UI.Windows.SendNewMessage
         private readonly PhoneGroupMembersViewModel _phoneGroupMembersViewModel;
 
         /// <summary>
-        /// A null status (no device connected) counts as a free-version device.
+        /// The status is the connected device's latest RemoteDeviceStatus; without one the window
+        /// counts as a free-version device until the service reports a status.
         /// </summary>
-        public SendNewMessageWindow(BeldeRixService beldeRixService, RemoteDeviceStatus remoteDeviceStatus)
+        public SendNewMessageWindow(BeldeRixService beldeRixService, RemoteDeviceStatus remoteDeviceStatus = null)
         {
             _beldeRixService = beldeRixService ?? throw new ArgumentNullException(nameof(beldeRixService));
             _sendNewMessageViewModel.Initialize(_beldeRixService);
