@@ -20,7 +20,7 @@ namespace IntercomLib.Communication.Network
         public void DiscoverDevices(IPAddress[] broadcastAddresses, int discoveryPort, int discoveryReplyPort)
         {
             var discoveryGuid = Guid.NewGuid().ToString("N");
-            var udpClient = new UdpClient();
+            var udpClient = new UdpClient { EnableBroadcast = true };
             var udpListenerClient = new UdpClient();
 
             var receiveEndPoint = new IPEndPoint(IPAddress.Any, discoveryReplyPort);
