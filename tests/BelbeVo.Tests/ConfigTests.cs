@@ -32,7 +32,7 @@ namespace BelbeVo.Tests
         public void SectionsWrittenToConfigXmlReadBackTheSameValues()
         {
             var (config, options, sendNewMessage, messagingPage) = NewConfig();
-            options.SelectedApplicationSkin = AppSkinType.Dark;
+            options.SelectedApplicationSkin = SkinType.Dark;
             options.SelectedFontSize = AppFontSize.ExtraLarge;
             options.DetectSystemLanguage = false;
             options.MessagesNotificationsLevel = MessageNotificationLevel.NameOnly;
@@ -49,7 +49,7 @@ namespace BelbeVo.Tests
 
             var (read, o, s, m) = NewConfig();
             read.ReadConfig();
-            Assert.Equal((AppSkinType.Dark, AppFontSize.ExtraLarge, false, MessageNotificationLevel.NameOnly), (o.SelectedApplicationSkin, o.SelectedFontSize, o.DetectSystemLanguage, o.MessagesNotificationsLevel));
+            Assert.Equal((SkinType.Dark, AppFontSize.ExtraLarge, false, MessageNotificationLevel.NameOnly), (o.SelectedApplicationSkin, o.SelectedFontSize, o.DetectSystemLanguage, o.MessagesNotificationsLevel));
             Assert.Equal((SendMessageShortcut.Enter, 3, false, "de-DE", 50), (o.SendMessageShortcut, o.ComposeMessageMaxLines, o.IsKeepAliveEnabled, o.SpellCheckLanguage, o.MaxSnippetCount));
             Assert.Equal((1000, true, 222, 444), (s.Window.Width, s.Window.Maximized, s.PickersPanelWidth, m.ConversationListWidth));
             Assert.Same(o, read.GetConfigSection<OptionsConfigSection>("Options"));
@@ -64,7 +64,7 @@ namespace BelbeVo.Tests
             config.ReadConfig();
             // An unknown skin reads as Light; missing option elements take SetConfig's fallbacks,
             // which differ from the constructor's for speech bubbles and the send shortcut.
-            Assert.Equal((AppSkinType.Light, AppFontSize.Normal, true, SendMessageShortcut.Enter), (o.SelectedApplicationSkin, o.SelectedFontSize, o.UseColorSpeechBubbles, o.SendMessageShortcut));
+            Assert.Equal((SkinType.Light, AppFontSize.Normal, true, SendMessageShortcut.Enter), (o.SelectedApplicationSkin, o.SelectedFontSize, o.UseColorSpeechBubbles, o.SendMessageShortcut));
             Assert.Equal((MessageNotificationLevel.NameContentAction, OptionsConfigSection.ComposeMessageMaxLinesDefault, "en"), (o.MessagesNotificationsLevel, o.ComposeMessageMaxLines, o.SelectedLanguageCode));
             Assert.Equal((30, 30, 720, 550, false), (s.Window.Left, s.Window.Top, s.Window.Width, s.Window.Height, s.Window.Maximized));
             Assert.Equal((SendNewMessageConfigSection.PickersPanelWidthDefault, MessagingPageConfigSection.ConversationListWidthDefault), (s.PickersPanelWidth, m.ConversationListWidth));
