@@ -475,15 +475,15 @@ public class ConversationMessagesDataViewModelProvider : ViewModelBase {
 
         switch (part) {
             case MmsSmilPartData smil:
-                entity.PartType = (int)MmsPartType.SMIL;
+                entity.PartType = MmsPartType.SMIL;
                 entity.Data = Encoding.UTF8.GetBytes(smil.SmilData ?? "");
                 break;
             case MmsTextPartData text:
-                entity.PartType = (int)MmsPartType.TEXT;
+                entity.PartType = MmsPartType.TEXT;
                 entity.Data = Encoding.UTF8.GetBytes(text.Text ?? "");
                 break;
             case MmsBinaryPartData binary:
-                entity.PartType = (int)MmsPartType.BINARY;
+                entity.PartType = MmsPartType.BINARY;
                 entity.Data = binary.Data ?? Array.Empty<byte>();
                 break;
         }
@@ -519,7 +519,7 @@ public class ConversationMessagesDataViewModelProvider : ViewModelBase {
         }
 
         foreach (MmsPartEntity part in entity.MmsParts ?? new List<MmsPartEntity>()) {
-            switch ((MmsPartType)part.PartType) {
+            switch (part.PartType) {
                 case MmsPartType.SMIL:
                     break;
                 case MmsPartType.TEXT:
