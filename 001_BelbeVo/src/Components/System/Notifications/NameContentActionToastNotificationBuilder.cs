@@ -116,7 +116,7 @@ namespace BelbeVo.Components.System.Notifications
 
             // The query string becomes the activation argument that the activation handler in
             // ToastNotificationHandler parses back, for example
-            // "action=show-conversation&rdId=2&id=15".
+            // "action=show-conversation;rdId=2;id=15".
             toastNotificationBuilder.AddToastActivationInfo(queryString.ToString(), ToastActivationType.Foreground);
             return toastNotificationBuilder.Content;
         }
