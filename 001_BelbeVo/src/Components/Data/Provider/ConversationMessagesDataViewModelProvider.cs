@@ -396,7 +396,7 @@ public class ConversationMessagesDataViewModelProvider : ViewModelBase {
         }
 
         if (suspended) {
-            SearchPolicyGatePendingMessageUiCount = _searchPolicyGate.GraceMessageCount;
+            SearchPolicyGatePendingMessageUiCount = _searchPolicyGate.PendingMessageUiCount;
             SearchPolicyGateBannerState = batchMetadata?.IsBatchEnd == true && batchMetadata.IsLastInBatch != 0
                 ? SearchPolicyGateBannerState.NewMessagesFinished
                 : SearchPolicyGateBannerState.NewMessagesPending;
