@@ -1,0 +1,90 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using BelbeVo.Components.Config;
+using BelbeVo.Components.System;
+using BelbeVo.UI.Pages;
+using BelbeVo.UI.Windows.Options;
+using BelbeVo.UI.Windows.SendNewMessage;
+using Xunit;
+
+namespace BelbeVo.Tests
+{
+    public class ConfigTests : IDisposable
+    {
+        private readonly string _path = Path.Combine(Path.GetTempPath(), "belbevo-" + Guid.NewGuid().ToString("N"), "config.xml");
+
+        public void Dispose()
+        {
+            if (Directory.Exists(Path.GetDirectoryName(_path))) Directory.Delete(Path.GetDirectoryName(_path), true);
+        }
+
+        // The sections App.OnStartup registers (but the main window's), in one config.xml.
+        private (BeldeRixConfig, OptionsConfigSection, SendNewMessageConfigSection, MessagingPageConfigSection) NewConfig()
+        {
+            var options = new OptionsConfigSection();
+            var sendNewMessage = new SendNewMessageConfigSection();
+            var messagingPage = new MessagingPageConfigSection();
+            return (new BeldeRixConfig(_path, new List<IBeldeRixConfigSection> { sendNewMessage, messagingPage, options }), options, sendNewMessage, messagingPage);
+        }
+
+        [Fact]
+        public void SectionsWrittenToConfigXmlReadBackTheSameValues()
+        {
+            var (config, options, sendNewMessage, messagingPage) = NewConfig();
+            options.SelectedApplicationSkin = SkinType.Dark;
+            options.SelectedFontSize = AppFontSize.ExtraLarge;
+            options.DetectSystemLanguage = false;
+            options.MessagesNotificationsLevel = MessageNotificationLevel.NameOnly;
+            options.SendMessageShortcut = SendMessageShortcut.Enter;
+            options.ComposeMessageMaxLines = 3;
+            options.IsKeepAliveEnabled = false;
+            options.SpellCheckLanguage = "de-DE";
+            options.MaxSnippetCount = 50;
+            sendNewMessage.Window.Width = 1000;
+            sendNewMessage.Window.Maximized = true;
+            sendNewMessage.PickersPanelWidth = 222;
+            messagingPage.ConversationListWidth = 444;
+            config.WriteConfig();
+
+            var (read, o, s, m) = NewConfig();
+            read.ReadConfig();
+            Assert.Equal((SkinType.Dark, AppFontSize.ExtraLarge, false, MessageNotificationLevel.NameOnly), (o.SelectedApplicationSkin, o.SelectedFontSize, o.DetectSystemLanguage, o.MessagesNotificationsLevel));
+            Assert.Equal((SendMessageShortcut.Enter, 3, false, "de-DE", 50), (o.SendMessageShortcut, o.ComposeMessageMaxLines, o.IsKeepAliveEnabled, o.SpellCheckLanguage, o.MaxSnippetCount));
+            Assert.Equal((1000, true, 222, 444), (s.Window.Width, s.Window.Maximized, s.PickersPanelWidth, m.ConversationListWidth));
+            Assert.Same(o, read.GetConfigSection<OptionsConfigSection>("Options"));
+        }
+
+        [Fact]
+        public void MissingOrUnknownValuesFallBackAsEachSectionSays()
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(_path));
+            File.WriteAllText(_path, "<BeldeRixConfig><SendNewMessage /><MessagingPage /><Options><SelectedApplicationSkin>7</SelectedApplicationSkin></Options></BeldeRixConfig>");
+            var (config, o, s, m) = NewConfig();
+            config.ReadConfig();
+            // An unknown skin reads as Light; missing option elements take SetConfig's fallbacks,
+            // which differ from the constructor's for speech bubbles and the send shortcut.
+            Assert.Equal((SkinType.Light, AppFontSize.Normal, true, SendMessageShortcut.Enter), (o.SelectedApplicationSkin, o.SelectedFontSize, o.UseColorSpeechBubbles, o.SendMessageShortcut));
+            Assert.Equal((MessageNotificationLevel.NameContentAction, OptionsConfigSection.ComposeMessageMaxLinesDefault, "en"), (o.MessagesNotificationsLevel, o.ComposeMessageMaxLines, o.SelectedLanguageCode));
+            Assert.Equal((30, 30, 720, 550, false), (s.Window.Left, s.Window.Top, s.Window.Width, s.Window.Height, s.Window.Maximized));
+            Assert.Equal((SendNewMessageConfigSection.PickersPanelWidthDefault, MessagingPageConfigSection.ConversationListWidthDefault), (s.PickersPanelWidth, m.ConversationListWidth));
+
+            // A section that fails to parse stops the reading; sections after it keep their values.
+            File.WriteAllText(_path, "<BeldeRixConfig><SendNewMessage><PickersPanelWidth>x</PickersPanelWidth></SendNewMessage><MessagingPage><ConversationListWidth>5</ConversationListWidth></MessagingPage></BeldeRixConfig>");
+            var (bad, _, _, badPage) = NewConfig();
+            bad.ReadConfig();
+            Assert.Equal(MessagingPageConfigSection.ConversationListWidthDefault, badPage.ConversationListWidth);
+        }
+
+        [Fact]
+        public void DeviceOptionsRoundTripAndKeepDefaultsForMissingValues()
+        {
+            var written = new RegisteredDeviceOptionsConfigSection { ThrottlingDelay = 15, DefaultSimIndex = 2 };
+            var read = new RegisteredDeviceOptionsConfigSection(written.GetConfigAsXElement().ToString());
+            Assert.Equal((15, 2), (read.ThrottlingDelay, read.DefaultSimIndex));
+            var partial = new RegisteredDeviceOptionsConfigSection("<RemoteDeviceOptions><DefaultSimIndex>3</DefaultSimIndex></RemoteDeviceOptions>");
+            Assert.Equal((2, 3), (partial.ThrottlingDelay, partial.DefaultSimIndex));
+            Assert.Throws<BeldeRixConfigException>(() => new RegisteredDeviceOptionsConfigSection("<Other />"));
+        }
+    }
+}
