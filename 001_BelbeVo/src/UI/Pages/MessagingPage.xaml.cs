@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using BelbeVo.Components.Util;
 using BelbeVo.UI.Controls.CallLog;
 using BelbeVo.UI.Controls.CallLog.ViewModel;
@@ -37,6 +38,13 @@ namespace BelbeVo.UI.Pages
         {
             InitializeComponent();
             DataContextChanged += OnDataContextChanged;
+
+            // The conversation list keeps the width the user gave it last time.
+            var layout = App.BeldeRixConfig?.GetConfigSection<MessagingPageConfigSection>(MessagingPageConfigSection.SectionName);
+            if (layout != null)
+            {
+                ConversationListColumn.Width = new GridLength(layout.ConversationListWidth);
+            }
         }
 
         public MessagingPage(MessagingPageViewModel viewModel) : this()
@@ -69,6 +77,18 @@ namespace BelbeVo.UI.Pages
                 viewModel.IsSpellCheckEnabled = options.IsSpellCheckEnabled;
                 viewModel.SpellCheckLanguage = options.SpellCheckLanguage;
                 viewModel.ComposeMessageMaxLines = options.ComposeMessageMaxLines;
+            }
+        }
+
+        /// <summary>
+        /// The new width is stored in the config, which App writes on exit.
+        /// </summary>
+        private void ConversationListSplitter_OnDragCompleted(object sender, DragCompletedEventArgs e)
+        {
+            var layout = App.BeldeRixConfig?.GetConfigSection<MessagingPageConfigSection>(MessagingPageConfigSection.SectionName);
+            if (layout != null)
+            {
+                layout.ConversationListWidth = (int)ConversationListColumn.ActualWidth;
             }
         }
 
