@@ -13,6 +13,7 @@ using BelbeVo.UI.Controls.Conversations.ViewModel;
 using BelbeVo.UI.Controls.Messaging.Search.ViewModel;
 using BelbeVo.UI.Pages.ViewModel;
 using LogLib;
+using MessagingPageKind = BelbeVo.UI.Pages.ViewModel.MessagingPage;
 
 namespace BelbeVo.UI.Pages
 {
@@ -67,6 +68,12 @@ namespace BelbeVo.UI.Pages
             if (_conversationSearchViewModel != null)
             {
                 _conversationSearchViewModel.PropertyChanged += ConversationSearch_OnPropertyChanged;
+            }
+
+            // The page opens on the conversation list.
+            if (viewModel?.CurrentMessagingPage == MessagingPageKind.Unknown)
+            {
+                viewModel.ShowConversationsListCommand.Execute(null);
             }
 
             // The compose box follows the user's options: send shortcut, spell check and height.
