@@ -48,11 +48,6 @@ namespace BelbeVo.UI.Pages
             }
         }
 
-        public MessagingPage(MessagingPageViewModel viewModel) : this()
-        {
-            DataContext = viewModel;
-        }
-
         private MessagingPageViewModel ViewModel => DataContext as MessagingPageViewModel;
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
