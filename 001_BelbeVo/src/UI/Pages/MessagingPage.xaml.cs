@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using BelbeVo.Components.Util;
 using BelbeVo.UI.Controls.CallLog;
 using BelbeVo.UI.Controls.CallLog.ViewModel;
@@ -12,6 +13,7 @@ using BelbeVo.UI.Controls.Conversations.ViewModel;
 using BelbeVo.UI.Controls.Messaging.Search.ViewModel;
 using BelbeVo.UI.Pages.ViewModel;
 using LogLib;
+using MessagingPageKind = BelbeVo.UI.Pages.ViewModel.MessagingPage;
 
 namespace BelbeVo.UI.Pages
 {
@@ -37,11 +39,13 @@ namespace BelbeVo.UI.Pages
         {
             InitializeComponent();
             DataContextChanged += OnDataContextChanged;
-        }
 
-        public MessagingPage(MessagingPageViewModel viewModel) : this()
-        {
-            DataContext = viewModel;
+            // The conversation list keeps the width the user gave it last time.
+            var layout = App.BeldeRixConfig?.GetConfigSection<MessagingPageConfigSection>(MessagingPageConfigSection.SectionName);
+            if (layout != null)
+            {
+                ConversationListColumn.Width = new GridLength(layout.ConversationListWidth);
+            }
         }
 
         private MessagingPageViewModel ViewModel => DataContext as MessagingPageViewModel;
@@ -61,6 +65,12 @@ namespace BelbeVo.UI.Pages
                 _conversationSearchViewModel.PropertyChanged += ConversationSearch_OnPropertyChanged;
             }
 
+            // The page opens on the conversation list.
+            if (viewModel?.CurrentMessagingPage == MessagingPageKind.Unknown)
+            {
+                viewModel.ShowConversationsListCommand.Execute(null);
+            }
+
             // The compose box follows the user's options: send shortcut, spell check and height.
             var options = viewModel?.BeldeRixService.GetOptionsConfig();
             if (options != null)
@@ -69,6 +79,18 @@ namespace BelbeVo.UI.Pages
                 viewModel.IsSpellCheckEnabled = options.IsSpellCheckEnabled;
                 viewModel.SpellCheckLanguage = options.SpellCheckLanguage;
                 viewModel.ComposeMessageMaxLines = options.ComposeMessageMaxLines;
+            }
+        }
+
+        /// <summary>
+        /// The new width is stored in the config, which App writes on exit.
+        /// </summary>
+        private void ConversationListSplitter_OnDragCompleted(object sender, DragCompletedEventArgs e)
+        {
+            var layout = App.BeldeRixConfig?.GetConfigSection<MessagingPageConfigSection>(MessagingPageConfigSection.SectionName);
+            if (layout != null)
+            {
+                layout.ConversationListWidth = (int)ConversationListColumn.ActualWidth;
             }
         }
 
