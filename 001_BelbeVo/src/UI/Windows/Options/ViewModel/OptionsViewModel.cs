@@ -15,13 +15,13 @@ namespace BelbeVo.UI.Windows.Options.ViewModel
     {
         private ObservableCollection<KeyValueViewModel<string>> _languagesAvailable;
         private ObservableCollection<KeyValueViewModel<string>> _spellCheckLanguagesAvailable;
-        private ObservableCollection<KeyValueViewModel<AppSkinType>> _skinsAvailable;
+        private ObservableCollection<KeyValueViewModel<SkinType>> _skinsAvailable;
         private ObservableCollection<KeyValueViewModel<AppFontSize>> _fontSizesAvailable;
         private bool _detectSystemLanguage, _useColorSpeechBubbles, _notificationsSupported, _keepNotificationsInHistory,
             _activateTaskBarIconOnNotification, _isKeepAliveEnabled, _isExtractUrlLinksEnabled, _isExtractEmailLinksEnabled,
             _isSpellCheckEnabled, _includeMmsSearch, _includeMetadataSearch;
         private string _selectedLanguageCode, _runningLanguage, _selectedSpellCheckLanguage;
-        private AppSkinType _selectedSkin;
+        private SkinType _selectedSkin;
         private AppFontSize _selectedFontSize;
         private MessageNotificationLevel _selectedMessageNotificationLevel;
         private SendMessageShortcut _selectedSendMessageShortcut;
@@ -29,7 +29,7 @@ namespace BelbeVo.UI.Windows.Options.ViewModel
 
         public ObservableCollection<KeyValueViewModel<string>> LanguagesAvailable { get => _languagesAvailable; set => Set(ref _languagesAvailable, value); }
         public ObservableCollection<KeyValueViewModel<string>> SpellCheckLanguagesAvailable { get => _spellCheckLanguagesAvailable; set => Set(ref _spellCheckLanguagesAvailable, value); }
-        public ObservableCollection<KeyValueViewModel<AppSkinType>> SkinsAvailable { get => _skinsAvailable; set => Set(ref _skinsAvailable, value); }
+        public ObservableCollection<KeyValueViewModel<SkinType>> SkinsAvailable { get => _skinsAvailable; set => Set(ref _skinsAvailable, value); }
         public ObservableCollection<KeyValueViewModel<AppFontSize>> FontSizesAvailable { get => _fontSizesAvailable; set => Set(ref _fontSizesAvailable, value); }
 
         public ObservableCollection<KeyValueViewModel<MessageNotificationLevel>> MessageNotificationLevelsAvailable { get; } = new ObservableCollection<KeyValueViewModel<MessageNotificationLevel>>
@@ -65,7 +65,7 @@ namespace BelbeVo.UI.Windows.Options.ViewModel
         public string SelectedLanguageCode { get => _selectedLanguageCode; set => Set(ref _selectedLanguageCode, value); }
         public string RunningLanguage { get => _runningLanguage; set => Set(ref _runningLanguage, value); }
         public string SelectedSpellCheckLanguage { get => _selectedSpellCheckLanguage; set => Set(ref _selectedSpellCheckLanguage, value); }
-        public AppSkinType SelectedSkin { get => _selectedSkin; set => Set(ref _selectedSkin, value); }
+        public SkinType SelectedSkin { get => _selectedSkin; set => Set(ref _selectedSkin, value); }
         public AppFontSize SelectedFontSize { get => _selectedFontSize; set => Set(ref _selectedFontSize, value); }
         public MessageNotificationLevel SelectedMessageNotificationLevel { get => _selectedMessageNotificationLevel; set => Set(ref _selectedMessageNotificationLevel, value); }
         public SendMessageShortcut SelectedSendMessageShortcut { get => _selectedSendMessageShortcut; set => Set(ref _selectedSendMessageShortcut, value); }
