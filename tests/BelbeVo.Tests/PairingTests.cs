@@ -1,15 +1,32 @@
+using System;
+using System.IO;
 using System.Net;
 using System.Threading.Tasks;
+using IntercomLib.Communication;
 using IntercomLib.Communication.Network;
+using IntercomLib.Communication.Service;
+using IntercomLib.Data.Repository.Sql;
+using IntercomLib.Objects.Data;
+using IntercomLib.Objects.Factory;
+using IntercomLib.Objects.Serialization.Xml;
+using PhoneStandIn;
 using Xunit;
 
 namespace BelbeVo.Tests
 {
     /// <summary>
-    /// Issue 12: what the pairing wizard's pages call below the view.
+    /// Issue 12: what the pairing wizard and the device manager call below their views.
     /// </summary>
+    [Collection("Log")]
     public class PairingTests
     {
+        private class TestDb : IclLibSqliteContext
+        {
+            public TestDb(string fileName) : base(fileName) { }
+            protected override uint AppDbSchemaVersion => 0;
+            protected override string GetAppDbSchemaUpgradeScript(uint appDbSchemaVersion) => null;
+        }
+
         /// <summary>
         /// The Wi-Fi page sends its discovery to the broadcast addresses; 127.255.255.255 is the
         /// loopback net's own broadcast address, so the send stays on this machine.
@@ -18,6 +35,28 @@ namespace BelbeVo.Tests
         public async Task DiscoverySendsToABroadcastAddress()
         {
             await new NetworkDiscoveryClient().DiscoverDevicesAsync(new[] { IPAddress.Parse("127.255.255.255") }, 47910, 47911);
+        }
+
+        /// <summary>
+        /// After its options change, the device manager reconnects the connected device by
+        /// connecting it again.
+        /// </summary>
+        [Fact]
+        public void ConnectingTheConnectedDeviceAgainReconnectsIt()
+        {
+            using var db = new TestDb(Path.Combine(Directory.CreateTempSubdirectory("i12").FullName, "icl.db"));
+            using var phone = new Phone(new PhoneOptions());
+            phone.Start();
+            var service = new IclCommunicationService("BeldeRix", 1, 0, "pc-guid", "Test PC", Guid.NewGuid().ToString(), new HelloParameters(),
+                new IclObjectXmlSerializer(new IclObjectFactory(), PropertyValueEncoding.WrapWithCData), new IclSqlSingletonRepositoryFactory(db.Connection));
+            service.Start();
+            var device = new RemoteDevice(ConnectionType.Network, "127.0.0.1:" + phone.Port);
+            Assert.Equal(ConnectStatus.Connected, service.ConnectDevice(device, true).ConnectionStatus);
+
+            var again = service.ConnectDevice(new RemoteDevice(device.DeviceAddressGuid), false);
+
+            Assert.Equal(ConnectStatus.Connected, again.ConnectionStatus);
+            service.Stop();
         }
     }
 }

@@ -128,11 +128,13 @@ namespace IntercomLib.Communication.Service
         {
             lock (_connectLock)
             {
-                if (_servers == null || _session != null)
+                if (_servers == null)
                 {
-                    return new ConnectDeviceResult(ConnectStatus.FailedToConnect,
-                        _servers == null ? "The communication service is not started." : "A device is already connected.");
+                    return new ConnectDeviceResult(ConnectStatus.FailedToConnect, "The communication service is not started.");
                 }
+                // A connected device is disconnected first: the device manager reconnects a device
+                // (after its options change) and switches devices through this call.
+                DisconnectDevice();
 
                 ConnectingRemoteDevice = remoteDevice;
                 SetState(RemoteDeviceConnectionState.Connecting, remoteDevice, null, null);
