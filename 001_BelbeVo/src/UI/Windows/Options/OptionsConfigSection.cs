@@ -20,7 +20,7 @@ namespace BelbeVo.UI.Windows.Options
 
         public bool DetectSystemLanguage { get; set; }
         public string SelectedLanguageCode { get; set; }
-        public AppSkinType SelectedApplicationSkin { get; set; }
+        public SkinType SelectedApplicationSkin { get; set; }
         /// <summary>
         /// The initializer value is replaced by the constructor, which sets Normal.
         /// </summary>
@@ -46,7 +46,7 @@ namespace BelbeVo.UI.Windows.Options
             DetectSystemLanguage = true;
             SelectedLanguageCode = "en";
 
-            SelectedApplicationSkin = AppSkinType.Light;
+            SelectedApplicationSkin = SkinType.Light;
             SelectedFontSize = AppFontSize.Normal;
 
             UseColorSpeechBubbles = false;
@@ -104,8 +104,7 @@ namespace BelbeVo.UI.Windows.Options
         /// <summary>
         /// Each missing element falls back to its own default, so older or partial files still
         /// load. These fallbacks differ from the constructor defaults in places: a missing
-        /// UseColorSpeechBubbles reads as on, a missing MessagesNotificationsLevel as NameContent,
-        /// and a missing SendMessageShortcut as Enter. int.Parse throws on any present but
+        /// UseColorSpeechBubbles reads as on, and a missing SendMessageShortcut as Enter. int.Parse throws on any present but
         /// non-numeric value, and the enum casts accept any integer without range checks.
         /// </summary>
         protected override void SetConfig(XElement xElement)
@@ -117,13 +116,13 @@ namespace BelbeVo.UI.Windows.Options
 
             // Only the stored value 1 maps to Dark; any other number, a missing element or
             // unparsable text all give Light, so a new skin value would be read back as Light.
-            SelectedApplicationSkin = int.TryParse(xElement.Element("SelectedApplicationSkin")?.Value, out var skin) && skin == 1 ? AppSkinType.Dark : AppSkinType.Light;
+            SelectedApplicationSkin = int.TryParse(xElement.Element("SelectedApplicationSkin")?.Value, out var skin) && skin == 1 ? SkinType.Dark : SkinType.Light;
             // A missing element reads as the enum value 5, not the constructor's Normal, so which
             // size this is depends on AppFontSize's numbering.
             SelectedFontSize = (AppFontSize)int.Parse(xElement.Element("SelectedFontSize")?.Value ?? "5");
             UseColorSpeechBubbles = (xElement.Element("UseColorSpeechBubbles")?.Value ?? "1").Equals("1");
 
-            MessagesNotificationsLevel = (MessageNotificationLevel)int.Parse(xElement.Element("MessagesNotificationsLevel")?.Value ?? ((int)MessageNotificationLevel.NameContent).ToString());
+            MessagesNotificationsLevel = (MessageNotificationLevel)int.Parse(xElement.Element("MessagesNotificationsLevel")?.Value ?? ((int)MessageNotificationLevel.NameContentAction).ToString());
             KeepNotificationsInHistory = (xElement.Element("KeepNotificationsInHistory")?.Value ?? "1").Equals("1");
             ActivateTaskBarIconOnNotification = (xElement.Element("ActivateTaskBarIconOnNotification")?.Value ?? "1").Equals("1");
 
