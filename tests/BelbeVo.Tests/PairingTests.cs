@@ -34,7 +34,10 @@ namespace BelbeVo.Tests
         [Fact]
         public async Task DiscoverySendsToABroadcastAddress()
         {
-            await new NetworkDiscoveryClient().DiscoverDevicesAsync(new[] { IPAddress.Parse("127.255.255.255") }, 47910, 47911);
+            int replyPort;
+            using (var probe = new System.Net.Sockets.UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+                replyPort = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+            await new NetworkDiscoveryClient().DiscoverDevicesAsync(new[] { IPAddress.Parse("127.255.255.255") }, replyPort + 1, replyPort);
         }
 
         /// <summary>

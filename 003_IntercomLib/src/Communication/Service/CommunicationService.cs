@@ -49,6 +49,12 @@ namespace IntercomLib.Communication.Service
         private readonly IIclRepositoryFactory _repositoryFactory;
 
         private readonly object _connectLock = new object();
+
+        /// <summary>
+        /// The writer (sent) and the reader (confirmed) update the same stored row; each reads
+        /// it fresh under this lock, so neither overwrites the other's fields.
+        /// </summary>
+        private readonly object _outputRowLock = new object();
         private BlockingCollection<ConnectedRemoteDevice> _connectionQueue;
         private Dictionary<ConnectionType, CommunicationServerBase> _servers;
         private Session _session;
@@ -578,6 +584,19 @@ namespace IntercomLib.Communication.Service
 
         private void ProcessCommandResult(Session session, IclCommandResult result, int resultVersion)
         {
+            var repository = _repositoryFactory.RegisteredDeviceOutputCommandsRepository;
+            lock (_outputRowLock)
+            {
+                var row = result.SourceCommandGuid == null ? null : repository.GetByRegisteredDeviceIdAndObjectGuid(session.Info.RegisteredDeviceId, result.SourceCommandGuid);
+                if (row != null)
+                {
+                    row.ConfirmedDate = DateTime.Now;
+                    row.ConfirmationStatusCode = result.StatusCode;
+                    row.ConfirmationStatusMessage = result.Message;
+                    repository.Update(row);
+                }
+            }
+
             try
             {
                 result.ProcessCommandResult(session.Context, resultVersion);
@@ -586,17 +605,6 @@ namespace IntercomLib.Communication.Service
             {
                 Log.E(Tag, "Processing result " + result.Name + " failed: " + e.Message);
             }
-
-            var repository = _repositoryFactory.RegisteredDeviceOutputCommandsRepository;
-            var row = result.SourceCommandGuid == null ? null : repository.GetByRegisteredDeviceIdAndObjectGuid(session.Info.RegisteredDeviceId, result.SourceCommandGuid);
-            if (row == null)
-            {
-                return;
-            }
-            row.ConfirmedDate = DateTime.Now;
-            row.ConfirmationStatusCode = result.StatusCode;
-            row.ConfirmationStatusMessage = result.Message;
-            repository.Update(row);
         }
 
         private void WriterLoop(Session session)
@@ -740,16 +748,21 @@ namespace IntercomLib.Communication.Service
 
         private void MarkSent(RegisteredDeviceOutputCommandEntity row, OutputCommandObjectDeliveryStatus status)
         {
-            if (status == OutputCommandObjectDeliveryStatus.Success)
+            var repository = _repositoryFactory.RegisteredDeviceOutputCommandsRepository;
+            lock (_outputRowLock)
             {
-                row.SentDate = DateTime.Now;
-                row.State = RegisteredDeviceOutputCommandEntity.RegisteredDeviceOutputCommandEntityState.Ok;
+                row = repository.GetById(row.Id) ?? row;
+                if (status == OutputCommandObjectDeliveryStatus.Success)
+                {
+                    row.SentDate = DateTime.Now;
+                    row.State = RegisteredDeviceOutputCommandEntity.RegisteredDeviceOutputCommandEntityState.Ok;
+                }
+                else
+                {
+                    row.State = RegisteredDeviceOutputCommandEntity.RegisteredDeviceOutputCommandEntityState.SendFailure;
+                }
+                repository.Update(row);
             }
-            else
-            {
-                row.State = RegisteredDeviceOutputCommandEntity.RegisteredDeviceOutputCommandEntityState.SendFailure;
-            }
-            _repositoryFactory.RegisteredDeviceOutputCommandsRepository.Update(row);
         }
 
         /// <summary>
