@@ -283,6 +283,27 @@ namespace BelbeVo.Tests
         }
 
         [Fact]
+        public void DisconnectWhileThePhoneHasNotAnsweredCancelsTheConnect()
+        {
+            // A peer that accepts and never answers the handshake: the connecting page's cancel
+            // (DisconnectDevice) must end the connect at once, not after the handshake timeout.
+            var silent = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            silent.Start();
+            var service = CreateService();
+            var connect = System.Threading.Tasks.Task.Run(() => service.ConnectDevice(
+                new RemoteDevice(ConnectionType.Network, "127.0.0.1:" + ((System.Net.IPEndPoint)silent.LocalEndpoint).Port), true));
+            using (silent.AcceptTcpClient())
+            {
+                SpinWait.SpinUntil(() => service.ConnectionState == RemoteDeviceConnectionState.ConnectionEstablished, 5000);
+                service.DisconnectDevice();
+
+                Assert.True(connect.Wait(5000));
+                Assert.Equal(ConnectStatus.FailedToConnect, connect.Result.ConnectionStatus);
+            }
+            silent.Stop();
+        }
+
+        [Fact]
         public void CommandStoredForOfflineDeliveryIsSentAtTheNextConnectAndConfirmed()
         {
             var factory = new IclObjectFactory();

@@ -58,6 +58,8 @@ namespace IntercomLib.Communication.Service
         private BlockingCollection<ConnectedRemoteDevice> _connectionQueue;
         private Dictionary<ConnectionType, CommunicationServerBase> _servers;
         private Session _session;
+        /// <summary>The link of a connection still in its handshake; DisconnectDevice closes it.</summary>
+        private volatile ConnectedRemoteDevice _connectingLink;
         private volatile bool _keepAliveEnabled;
 
         public event EventHandler<DeviceRegistrationChangedEventArgs> OnDeviceRegistered;
@@ -158,6 +160,7 @@ namespace IntercomLib.Communication.Service
                         throw new ConnectDeviceException(connectResult.ConnectionStatus, connectResult.StatusMessage);
                     }
                     link = connectResult.ConnectedRemoteDevice;
+                    _connectingLink = link;
                     SetState(RemoteDeviceConnectionState.ConnectionEstablished, remoteDevice, null, null);
 
                     var dataStream = link.DataStream;
@@ -206,15 +209,27 @@ namespace IntercomLib.Communication.Service
                     SetState(RemoteDeviceConnectionState.FailedToConnect, remoteDevice, null, e.Message);
                     return new ConnectDeviceResult(status, e.Message);
                 }
+                finally
+                {
+                    _connectingLink = null;
+                }
             }
         }
 
+        /// <summary>
+        /// Ends the session, or cancels a connection still in its handshake (the connecting page's
+        /// cancel): closing its link ends the connect as failed.
+        /// </summary>
         public void DisconnectDevice()
         {
             var session = _session;
             if (session != null)
             {
                 EndSession(session, null);
+            }
+            else
+            {
+                _connectingLink?.Close();
             }
         }
 
