@@ -726,19 +726,13 @@ namespace BelbeVo.Components.Service
             lock (this.ConversationMessagesDataViewModelProvider.ConversationStateSyncRoot)
             {
                 // -1 marks a conversation started on the desktop that Android has not yet assigned
-                // an id. Only such a view can be upgraded to the incoming conversation.
+                // an id. Only such a view can be upgraded to the incoming conversation, and only
+                // when both have one address; any other conversation is still stored below.
                 if (this.ConversationMessagesDataViewModelProvider.ViewModel.AndroidConversationId != null &&
-                    this.ConversationMessagesDataViewModelProvider.ViewModel.AndroidConversationId == -1)
+                    this.ConversationMessagesDataViewModelProvider.ViewModel.AndroidConversationId == -1 &&
+                    this.ConversationMessagesDataViewModelProvider.ViewModel.Addresses.Length == 1 &&
+                    conversationData.Addresses.Length == 1)
                 {
-                    // Returning here skips storing the conversation altogether, not just the
-                    // upgrade. This happens while a new conversation is open and either side has
-                    // more or fewer than one address.
-                    if (this.ConversationMessagesDataViewModelProvider.ViewModel.Addresses.Length != 1 ||
-                        conversationData.Addresses.Length != 1)
-                    {
-                        return;
-                    }
-
                     string viewModelPhoneNumber = this.ConversationMessagesDataViewModelProvider.ViewModel.Addresses.First().Address;
                     string conversationDataPhoneNumber = conversationData.Addresses.First().ConversationAddress.Address;
 
