@@ -223,6 +223,7 @@ namespace BelbeVo.Components.Service
                 new IclObjectXmlSerializer(objectFactory, PropertyValueEncoding.WrapWithCData),
                 _iclRepositoryFactory
             );
+
             // The stored keep-alive option holds from the start, not only after the options
             // window is confirmed (UpdateOptionsConfig).
             this.CommunicationService.SetKeepAliveEnabled(optionsConfig.IsKeepAliveEnabled);
