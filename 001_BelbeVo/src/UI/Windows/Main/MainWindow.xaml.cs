@@ -332,7 +332,7 @@ namespace BelbeVo.UI.Windows.Main
 
         private void NewMessageMenuItem_OnClick(object sender, RoutedEventArgs e)
         {
-            new SendNewMessageWindow(BeldeRixService, _viewModel.RemoteDeviceStatus) { Owner = this }.Show();
+            new SendNewMessageWindow(BeldeRixService, _viewModel.RemoteDeviceStatus) { Owner = this }.ShowDialog();
         }
 
         private void DeviceManagerMenuItem_OnClick(object sender, RoutedEventArgs e)
