@@ -34,6 +34,7 @@ namespace BelbeVo.UI.Controls.Conversations
             try
             {
                 var image = await AsyncImageLoader.Instance.DecodeImageAsync(viewModel.Data);
+                viewModel.ImageSource = image;
                 if (ReferenceEquals(DataContext, viewModel))
                 {
                     PartImage.Source = image;

@@ -1,10 +1,7 @@
-using System;
-using System.IO;
 using System.Windows.Media.Imaging;
 using BelbeVo.Components.Util;
 using BelbeVo.Components.Wpf;
 using BelbeVo.Components.Wpf.Controls.FormattedTextBlock;
-using LogLib;
 
 namespace BelbeVo.UI.Controls.Conversations.ViewModel
 {
@@ -65,46 +62,16 @@ namespace BelbeVo.UI.Controls.Conversations.ViewModel
     }
 
     /// <summary>
-    /// An image part; the picture is decoded on first use and kept.
+    /// An image part; ImageSource holds the picture once the image control has decoded it.
     /// </summary>
     public class ConversationMessageItemImageViewModel : ConversationMessageItemBinaryViewModel
     {
-        private const string Tag = "ConvMsgImageVM";
-        private BitmapSource _imageSource;
-
         public ConversationMessageItemImageViewModel(MessageDirection direction, bool useConversationBackground,
             string contentType, byte[] data, string fileName = null)
             : base(direction, useConversationBackground, contentType, data, fileName)
         {
         }
 
-        public BitmapSource ImageSource
-        {
-            get
-            {
-                if (_imageSource != null || Data == null || Data.Length == 0)
-                {
-                    return _imageSource;
-                }
-
-                try
-                {
-                    using var stream = new MemoryStream(Data);
-                    var image = new BitmapImage();
-                    image.BeginInit();
-                    image.CacheOption = BitmapCacheOption.OnLoad;
-                    image.StreamSource = stream;
-                    image.EndInit();
-                    image.Freeze();
-                    _imageSource = image;
-                }
-                catch (Exception e)
-                {
-                    Log.E(Tag, "Failed to decode image part: " + e.Message, e);
-                }
-
-                return _imageSource;
-            }
-        }
+        public BitmapSource ImageSource { get; set; }
     }
 }
