@@ -21,12 +21,9 @@ namespace BelbeVo.UI.Controls.Messaging.Search.ViewModel
             ConversationRepositoryId = result.ConversationRepositoryId;
             AndroidConversationId = result.AndroidConversationId;
             MessageRepositoryId = result.MessageRepositoryId;
-            AndroidMessageId = result.AndroidMessageId;
-            MessageType = result.MessageType;
             Date = result.Date;
             ConversationDisplayName = result.ConversationDisplayName.SafeNormalize();
             ConversationAddressText = result.ConversationAddressText.SafeNormalize();
-            MatchedField = result.MatchedField;
             Snippet = (result.Snippet ?? result.MatchText).SafeNormalize();
             SearchQuery = searchQuery.SafeNormalize();
         }
@@ -39,17 +36,11 @@ namespace BelbeVo.UI.Controls.Messaging.Search.ViewModel
 
         public long? MessageRepositoryId { get; }
 
-        public long? AndroidMessageId { get; }
-
-        public int? MessageType { get; }
-
         public DateTime Date { get; }
 
         public string ConversationDisplayName { get; }
 
         public string ConversationAddressText { get; }
-
-        public string MatchedField { get; }
 
         public string Snippet { get; }
 
@@ -61,10 +52,6 @@ namespace BelbeVo.UI.Controls.Messaging.Search.ViewModel
         public string DisplayName => string.IsNullOrWhiteSpace(ConversationDisplayName)
             ? ConversationAddressText
             : ConversationDisplayName;
-
-        public bool IsConversationResult => ResultType == SearchResultType.Conversation;
-
-        public bool IsMessageResult => ResultType == SearchResultType.Message;
 
         public SnippetHighlightParser SnippetHighlightParser => _snippetParser ??= new SnippetHighlightParser(SearchQuery);
 
