@@ -1,4 +1,3 @@
-using System.Windows;
 using System.Xml.Linq;
 
 namespace BelbeVo.Components.Config
@@ -23,16 +22,6 @@ namespace BelbeVo.Components.Config
 		}
 
 		public WindowConfigSection Window { get; }
-
-		public void ApplyConfigToWindow(Window window)
-		{
-			Window.ApplyConfigToWindow(window);
-		}
-
-		public void GetConfigFromWindow(Window window)
-		{
-			Window.GetConfigFromWindow(window);
-		}
 
 		protected override XElement GetConfig()
 		{

@@ -52,7 +52,7 @@ namespace BelbeVo.UI.Windows.Main
             DataContext = _viewModel;
 
             _configSection = App.BeldeRixConfig.GetConfigSection<MainWindowConfigSection>(MainWindowConfigSection.SectionName);
-            _configSection.ApplyConfigToWindow(this);
+            _configSection.Window.ApplyConfigToWindow(this);
 
             BeldeRixService = new BeldeRixService(CreateHelloParameters());
 
@@ -357,7 +357,7 @@ namespace BelbeVo.UI.Windows.Main
 
         protected override void OnClosing(CancelEventArgs e)
         {
-            _configSection.GetConfigFromWindow(this);
+            _configSection.Window.GetConfigFromWindow(this);
             base.OnClosing(e);
         }
 
