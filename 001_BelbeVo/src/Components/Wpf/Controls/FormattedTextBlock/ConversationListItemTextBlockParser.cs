@@ -24,7 +24,7 @@ namespace BelbeVo.Components.Wpf.Controls.FormattedTextBlock
 
         public ConversationListItemTextBlockParser(ConversationListItemTextBlockParserOptions options)
         {
-            _options = options ?? new ConversationListItemTextBlockParserOptions();
+            _options = options;
         }
 
         public IEnumerable<Inline> Parse(string text)
