@@ -498,11 +498,9 @@ public class ConversationMessagesDataViewModelProvider : ViewModelBase {
         var item = new ConversationMessageItemViewModel {
             RepositoryId = entity.Id,
             AndroidMessageId = entity.AndroidMessageId,
-            MessageType = entity.MessageType,
             Direction = direction,
             Status = GetOutgoingMessageStatus(entity, direction),
             MessageDateTime = entity.Date,
-            IsRead = entity.Read,
             BadgeText = ViewModel.ContactInitials,
             BadgeBackgroundRgb = ViewModel.ConversationColorRgb,
             BadgeForegroundRgb = BadgeForegroundRgb,

@@ -11,62 +11,17 @@ namespace BelbeVo.UI.Controls.Conversations.ViewModel
     /// </summary>
     public class ConversationMessageItemViewModel : ViewModelBase
     {
-        private DateTime _messageDateTime;
-        private long? _androidMessageId;
-        private OutgoingMessageStatus _status;
-        private bool _isRead;
-
         public uint? RepositoryId { get; set; }
 
-        public long? AndroidMessageId
-        {
-            get => _androidMessageId;
-            set
-            {
-                if (value == _androidMessageId) return;
-                _androidMessageId = value;
-                OnPropertyChanged();
-            }
-        }
-
-        public MessageType MessageType { get; set; }
+        public long? AndroidMessageId { get; set; }
 
         public MessageDirection Direction { get; set; }
 
         public bool IsSent => Direction == MessageDirection.Sent;
 
-        public OutgoingMessageStatus Status
-        {
-            get => _status;
-            set
-            {
-                if (value == _status) return;
-                _status = value;
-                OnPropertyChanged();
-            }
-        }
+        public OutgoingMessageStatus Status { get; set; }
 
-        public DateTime MessageDateTime
-        {
-            get => _messageDateTime;
-            set
-            {
-                if (value == _messageDateTime) return;
-                _messageDateTime = value;
-                OnPropertyChanged();
-            }
-        }
-
-        public bool IsRead
-        {
-            get => _isRead;
-            set
-            {
-                if (value == _isRead) return;
-                _isRead = value;
-                OnPropertyChanged();
-            }
-        }
+        public DateTime MessageDateTime { get; set; }
 
         public string BadgeText { get; set; }
 
