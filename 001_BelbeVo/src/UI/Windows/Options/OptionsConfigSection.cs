@@ -104,8 +104,9 @@ namespace BelbeVo.UI.Windows.Options
         /// <summary>
         /// Each missing element falls back to its own default, so older or partial files still
         /// load. These fallbacks differ from the constructor defaults in places: a missing
-        /// UseColorSpeechBubbles reads as on, and a missing SendMessageShortcut as Enter. int.Parse throws on any present but
-        /// non-numeric value, and the enum casts accept any integer without range checks.
+        /// UseColorSpeechBubbles reads as on, and a missing SendMessageShortcut as Enter.
+        /// int.Parse throws on any present but non-numeric value, and the enum casts accept any
+        /// integer without range checks.
         /// </summary>
         protected override void SetConfig(XElement xElement)
         {
