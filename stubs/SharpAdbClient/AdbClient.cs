@@ -14,16 +14,7 @@ namespace SharpAdbClient
 {
     public enum DeviceState
     {
-        Offline,
-        BootLoader,
-        Online,
-        Host,
-        Recovery,
-        NoPermissions,
-        Sideload,
-        Unauthorized,
-        Authorizing,
-        Unknown
+        Online
     }
 
     public class DeviceData

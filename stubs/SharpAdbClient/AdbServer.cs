@@ -8,9 +8,7 @@ namespace SharpAdbClient
 
     public enum StartServerResult
     {
-        AlreadyRunning,
-        RestartedOutdatedDaemon,
-        Started
+        AlreadyRunning
     }
 
     public class AdbServer
