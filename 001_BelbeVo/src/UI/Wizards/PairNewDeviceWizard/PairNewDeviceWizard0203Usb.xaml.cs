@@ -144,7 +144,7 @@ namespace BelbeVo.UI.Wizards.PairNewDeviceWizard
 
         private void ConnectionTypesLearnMoreHyperlink_OnClick(object sender, RoutedEventArgs e)
         {
-            UrlHelpers.OpenUrl(BeldeRixConstants.BeldeRixConnectionTypesLearnMoreFwUrl);
+            UrlHelpers.OpenUrl("https://www.product-site.example/fw?id=connection-types");
             // Handled stops the click from routing to parent elements as well.
             e.Handled = true;
         }

@@ -50,7 +50,7 @@ namespace BelbeVo.UI.Wizards.PairNewDeviceWizard
 
         private void ConnectionTypesLearnMoreHyperlink_OnClick(object sender, RoutedEventArgs e)
         {
-            UrlHelpers.OpenUrl(BeldeRixConstants.BeldeRixConnectionTypesLearnMoreFwUrl);
+            UrlHelpers.OpenUrl("https://www.product-site.example/fw?id=connection-types");
             e.Handled = true;
         }
 
