@@ -92,9 +92,8 @@ namespace BelbeVo.UI.Windows.Options
                     {
                         // Restart
                         App.BeldeRixConfig.WriteConfig();
-                        // Starts a new instance of the application's own executable (the
-                        // process path; the assembly location is the .dll) before shutting this
-                        // one down.
+                        // Starts a new instance of the application's own executable before
+                        // shutting this one down.
                         System.Diagnostics.Process.Start(Environment.ProcessPath);
                         Application.Current?.Shutdown();
                     }
