@@ -25,7 +25,7 @@ namespace BelbeVo.Tests
         private const string PingResultName = "result.ping.test.cmd.icl";
         private const string WorkName = "work.test.cmd.icl";
 
-        private class TestDb : IclLibSqliteContext
+        internal class TestDb : IclLibSqliteContext
         {
             public TestDb(string fileName) : base(fileName) { }
             protected override uint AppDbSchemaVersion => 0;

@@ -20,13 +20,6 @@ namespace BelbeVo.Tests
     [Collection("Log")]
     public class PairingTests
     {
-        private class TestDb : IclLibSqliteContext
-        {
-            public TestDb(string fileName) : base(fileName) { }
-            protected override uint AppDbSchemaVersion => 0;
-            protected override string GetAppDbSchemaUpgradeScript(uint appDbSchemaVersion) => null;
-        }
-
         /// <summary>
         /// The Wi-Fi page sends its discovery to the broadcast addresses; 127.255.255.255 is the
         /// loopback net's own broadcast address, so the send stays on this machine.
@@ -47,7 +40,7 @@ namespace BelbeVo.Tests
         [Fact]
         public void ConnectingTheConnectedDeviceAgainReconnectsIt()
         {
-            using var db = new TestDb(Path.Combine(Directory.CreateTempSubdirectory("i12").FullName, "icl.db"));
+            using var db = new CommunicationServiceTests.TestDb(Path.Combine(Directory.CreateTempSubdirectory("i12").FullName, "icl.db"));
             using var phone = new Phone(new PhoneOptions());
             phone.Start();
             var service = new IclCommunicationService("BeldeRix", 1, 0, "pc-guid", "Test PC", Guid.NewGuid().ToString(), new HelloParameters(),
