@@ -7,9 +7,6 @@ namespace BelbeVo.UI.Controls.Conversations.ViewModel.Design;
 /// </summary>
 public class ConversationMessagesDesignModel : ConversationMessagesViewModel
 {
-    public static ConversationMessagesDesignModel Instance => _instance ??= new ConversationMessagesDesignModel();
-    private static ConversationMessagesDesignModel _instance;
-
     public ConversationMessagesDesignModel()
     {
         AndroidConversationId = 1;
