@@ -32,7 +32,7 @@ namespace BelbeVo.UI.Windows.SendNewMessage
         /// The status is the connected device's latest RemoteDeviceStatus; without one the window
         /// counts as a free-version device until the service reports a status.
         /// </summary>
-        public SendNewMessageWindow(BeldeRixService beldeRixService, RemoteDeviceStatus remoteDeviceStatus = null)
+        public SendNewMessageWindow(BeldeRixService beldeRixService, RemoteDeviceStatus remoteDeviceStatus)
         {
             _beldeRixService = beldeRixService ?? throw new ArgumentNullException(nameof(beldeRixService));
             _sendNewMessageViewModel.Initialize(_beldeRixService);
