@@ -324,7 +324,7 @@ namespace BelbeVo.Components.Service
                 return;
             }
 
-            if (CommunicationService.ConnectToLastConnectedDevice(false).ConnectionStatus == ConnectStatus.Connected)
+            if (CommunicationService.ConnectToLastConnectedDevice().ConnectionStatus == ConnectStatus.Connected)
             {
                 this.ConversationMessagesDataViewModelProvider.InitAsNoConversation();
                 this.ConversationListDataViewModelProvider.InitConversationList();

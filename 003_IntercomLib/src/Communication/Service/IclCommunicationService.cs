@@ -69,7 +69,7 @@ namespace IntercomLib.Communication.Service
             return Task.Run(() => DisconnectDevice());
         }
 
-        public ConnectDeviceResult ConnectToLastConnectedDevice(bool pairRequest)
+        public ConnectDeviceResult ConnectToLastConnectedDevice(bool pairRequest = false)
         {
             if (!IsAnyLastConnectedDevice)
             {
