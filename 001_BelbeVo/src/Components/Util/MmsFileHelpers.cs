@@ -85,7 +85,7 @@ namespace BelbeVo.Components.Util
             }
 
             File.WriteAllBytes(fileNameFull, data);
-            Process.Start(fileNameFull);
+            Process.Start(new ProcessStartInfo(fileNameFull) { UseShellExecute = true });
         }
 
         /// <summary>
