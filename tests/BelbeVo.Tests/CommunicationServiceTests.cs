@@ -183,6 +183,21 @@ namespace BelbeVo.Tests
         }
 
         [Fact]
+        public void NameGivenToARegisteredDeviceStaysAfterTheNextConnect()
+        {
+            var service = CreateService();
+            service.ConnectDevice(At(_phone), true);
+            service.DisconnectDevice();
+            var device = service.GetRegisteredDevices().Single();
+            device.DeviceName = "Renamed Phone";
+            service.UpdateRegisteredDevice(device);
+
+            Assert.Equal(ConnectStatus.Connected, service.ConnectDevice(At(_phone), false).ConnectionStatus);
+
+            Assert.Equal("Renamed Phone", service.GetRegisteredDevices().Single().DeviceName);
+        }
+
+        [Fact]
         public void HelloRefusedByThePhoneMapsToItsConnectStatus()
         {
             using (var refusing = StartPhone(502))

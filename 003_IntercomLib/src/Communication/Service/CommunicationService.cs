@@ -351,6 +351,7 @@ namespace IntercomLib.Communication.Service
                     throw new ConnectDeviceException(ConnectStatus.DeviceNotRegistered, "The device is not registered; pair it first.");
                 }
                 deviceEntity = new RegisteredDeviceEntity { DeviceGuid = helloResult.DeviceGuid, RegisteredDate = DateTime.Now, Enabled = true };
+                deviceEntity.DeviceName = string.IsNullOrEmpty(helloResult.DeviceName) ? remoteDevice.DeviceName ?? address.DeviceAddress : helloResult.DeviceName;
             }
             else if (!deviceEntity.Enabled)
             {
@@ -358,7 +359,6 @@ namespace IntercomLib.Communication.Service
             }
 
             deviceEntity.LastUsedDate = DateTime.Now;
-            deviceEntity.DeviceName = string.IsNullOrEmpty(helloResult.DeviceName) ? remoteDevice.DeviceName ?? address.DeviceAddress : helloResult.DeviceName;
             deviceEntity.DeviceAddress = address.DeviceAddress;
             deviceEntity.ConnectionTypeId = _repositoryFactory.ConnectionTypesRepository
                 .GetConnectionTypeByConnectionTypeCode(address.ConnectionType.ToConnectionTypeCode()).Id;
