@@ -105,6 +105,7 @@ namespace BelbeVo.UI.Pages.ViewModel
             // These subscriptions keep this instance reachable from the long-lived service and
             // provider. Dispose removes them in the same pairs.
             BeldeRixService.OnInitConversationByAndroidConversationIdRequested += BeldeRixService_OnInitConversationByAndroidConversationIdRequested;
+            BeldeRixService.ConversationMessagesChanged += BeldeRixService_OnConversationMessagesChanged;
             ConversationMessagesDataViewModelProvider.PropertyChanged += ProviderBannerState_OnPropertyChanged;
 
             _searchContactsService.OnRemoteSearchServiceDataReceived += SearchContactsService_OnDataReceived;
@@ -715,6 +716,7 @@ namespace BelbeVo.UI.Pages.ViewModel
             }
 
             BeldeRixService.OnInitConversationByAndroidConversationIdRequested -= BeldeRixService_OnInitConversationByAndroidConversationIdRequested;
+            BeldeRixService.ConversationMessagesChanged -= BeldeRixService_OnConversationMessagesChanged;
             ConversationMessagesDataViewModelProvider.PropertyChanged -= ProviderBannerState_OnPropertyChanged;
 
             _searchContactsService.OnRemoteSearchServiceDataReceived -= SearchContactsService_OnDataReceived;
@@ -1449,6 +1451,25 @@ namespace BelbeVo.UI.Pages.ViewModel
             // Fire and forget, because the event handler cannot await. Errors from the Init method
             // are not observed here.
             _ = InitConversationByAndroidConversationId(args.Item1, args.Item2);
+        }
+
+        /// <summary>
+        /// Changed messages of the conversation that the in-conversation search runs on are
+        /// searched again, so its hits follow them.
+        /// </summary>
+        private void BeldeRixService_OnConversationMessagesChanged(object sender, ConversationMessagesChangedEventArgs args)
+        {
+            if (_isDisposed || args.ConversationRepositoryId != ConversationMessagesDataViewModelProvider.ViewModel.RepositoryConversationId)
+            {
+                return;
+            }
+
+            var searchProvider = BeldeRixService.CachedMessageSearchDataViewModelProvider;
+            _ = searchProvider.RefreshConversationSearchForMessages(
+                BeldeRixService.CommunicationService.ConnectedRemoteDeviceInfo.RegisteredDeviceId,
+                args.ConversationRepositoryId,
+                searchProvider.ConversationSearchViewModel.SearchText,
+                args.MessageRepositoryIds);
         }
 
         private void SearchContactsService_OnDataReceived(object sender, RemoteSearchServiceDataEventArgs<ContactData> args)
