@@ -54,8 +54,8 @@ namespace PhoneStandIn
             var device = Data["device"];
             DeviceGuid = options.DeviceGuid ?? (string)device?["guid"] ?? "5f0c6a3e2b7d4c1e9a8b7c6d5e4f3a2b";
             DeviceName = options.DeviceName ?? (string)device?["name"] ?? "Stand-in Phone";
-            AppMajorVersion = (int?)device?["appMajorVersion"] ?? 3;
-            AppMinorVersion = (int?)device?["appMinorVersion"] ?? 2;
+            AppMajorVersion = (int?)device?["appMajorVersion"] ?? 1;
+            AppMinorVersion = (int?)device?["appMinorVersion"] ?? 11;
 
             var factory = new IclObjectFactory();
             foreach (var signature in new[] { IclCommand.ObjectSignatureString, IclCommandResult.ObjectSignatureString, IclDataObject.ObjectSignatureString })
@@ -93,7 +93,7 @@ namespace PhoneStandIn
             new Thread(AcceptLoop) { IsBackground = true, Name = "Phone accept" }.Start();
             if (Options.DiscoveryPort != 0)
             {
-                _discoveryClient = new UdpClient(new IPEndPoint(IPAddress.Parse(Options.Address), Options.DiscoveryPort));
+                _discoveryClient = new UdpClient(new IPEndPoint(IPAddress.Any, Options.DiscoveryPort));
                 new Thread(DiscoveryLoop) { IsBackground = true, Name = "Phone discovery" }.Start();
             }
         }
@@ -167,17 +167,19 @@ namespace PhoneStandIn
 
         /// <summary>
         /// Answers "VALREVIO-DISCOVERY|1|guid|ticks" with the reply line that NetworkDiscoveryClient
-        /// reads, sent to the asker's address at the reply port.
+        /// reads, sent to the asker's address at the reply port. The guid names one discovery, so
+        /// only its first probe is answered.
         /// </summary>
         private void DiscoveryLoop()
         {
+            var answered = new HashSet<string>();
             try
             {
                 while (true)
                 {
                     var sender = new IPEndPoint(IPAddress.Any, 0);
                     var request = Encoding.ASCII.GetString(_discoveryClient.Receive(ref sender)).Split('|');
-                    if (request.Length != 4 || request[0] != "VALREVIO-DISCOVERY" || request[1] != "1")
+                    if (request.Length != 4 || request[0] != "VALREVIO-DISCOVERY" || request[1] != "1" || !answered.Add(request[2]))
                     {
                         continue;
                     }

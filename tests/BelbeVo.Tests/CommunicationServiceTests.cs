@@ -141,7 +141,7 @@ namespace BelbeVo.Tests
             Assert.Equal(ConnectStatus.Connected, result.ConnectionStatus);
             Assert.Equal(1, registered);
             Assert.Equal(RemoteDeviceConnectionState.Connected, service.ConnectionState);
-            Assert.Equal(3, service.ConnectedRemoteDeviceInfo.AppMajorVersion);
+            Assert.Equal(1, service.ConnectedRemoteDeviceInfo.AppMajorVersion);
             var device = Assert.Single(service.GetRegisteredDevices());
             Assert.Equal(_phone.DeviceGuid, device.DeviceGuid);
             Assert.Equal("Network", device.ConnectionType);
