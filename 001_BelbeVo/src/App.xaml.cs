@@ -131,7 +131,13 @@ namespace BelbeVo
 
             // The buffer holds 100000 entries when "-log-debug" is passed (in any letter case) and
             // 10000 otherwise.
-            LogBuffer = new CircularLogBuffer(e.Args.Any((a) => a.Equals("-log-debug", StringComparison.OrdinalIgnoreCase)) ? 100000 : 10000);
+            bool logDebug = e.Args.Any((a) => a.Equals("-log-debug", StringComparison.OrdinalIgnoreCase));
+            LogBuffer = new CircularLogBuffer(logDebug ? 100000 : 10000);
+            // "-log-debug" also lets debug lines, the phone's included, through to the log.
+            if (logDebug)
+            {
+                Log.CurrentLogLevel = Log.LogLevel.Debug;
+            }
             // The buffer is registered before the first log line so that startup messages are
             // captured.
             Log.AddSyslogWriter(LogBuffer);

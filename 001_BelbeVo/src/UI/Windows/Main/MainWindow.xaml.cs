@@ -49,6 +49,8 @@ namespace BelbeVo.UI.Windows.Main
         public MainWindow()
         {
             InitializeComponent();
+            // App sets the debug log level for "-log-debug", which also shows the debug menu.
+            _viewModel.IsDebugMode = Log.CurrentLogLevel == Log.LogLevel.Debug;
             DataContext = _viewModel;
 
             _configSection = App.BeldeRixConfig.GetConfigSection<MainWindowConfigSection>(MainWindowConfigSection.SectionName);
