@@ -71,7 +71,15 @@ namespace BelbeVo.UI.Pages
                 viewModel.ShowConversationsListCommand.Execute(null);
             }
 
-            // The compose box follows the user's options: send shortcut, spell check and height.
+            ApplyComposeOptions(viewModel);
+        }
+
+        /// <summary>
+        /// The compose box follows the user's options: send shortcut, spell check and height. The
+        /// main window calls this again when the options window closes with OK.
+        /// </summary>
+        public static void ApplyComposeOptions(MessagingPageViewModel viewModel)
+        {
             var options = viewModel?.BeldeRixService.GetOptionsConfig();
             if (options != null)
             {

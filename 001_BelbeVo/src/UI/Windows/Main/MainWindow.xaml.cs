@@ -344,7 +344,10 @@ namespace BelbeVo.UI.Windows.Main
 
         private void OptionsMenuItem_OnClick(object sender, RoutedEventArgs e)
         {
-            new OptionsWindow(BeldeRixService) { Owner = this }.ShowDialog();
+            if (new OptionsWindow(BeldeRixService) { Owner = this }.ShowDialog() == true)
+            {
+                Pages.MessagingPage.ApplyComposeOptions(_messagingPageViewModel);
+            }
         }
 
         private async void CheckForUpdatesMenuItem_OnClick(object sender, RoutedEventArgs e)
