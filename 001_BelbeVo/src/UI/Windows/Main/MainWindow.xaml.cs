@@ -119,6 +119,9 @@ namespace BelbeVo.UI.Windows.Main
 
             if (BeldeRixService.BeldeRixMetadataValues.UpdateCheckDeferredTo > DateTime.UtcNow)
             {
+                // While deferred, the notice follows the version the last check stored.
+                SetIsUpdateAvailable(UpdateCheckHelpers.GetIsClientUpdateAvailable(
+                    BeldeRixVersion.From(BeldeRixService.BeldeRixMetadataValues.UpdateCheckMostRecentVersion)));
                 return;
             }
 
@@ -129,10 +132,15 @@ namespace BelbeVo.UI.Windows.Main
                 return;
             }
 
-            _viewModel.IsUpdateAvailable = result.IsUpdateAvailable;
+            SetIsUpdateAvailable(result.IsUpdateAvailable);
+        }
+
+        private void SetIsUpdateAvailable(bool isUpdateAvailable)
+        {
+            _viewModel.IsUpdateAvailable = isUpdateAvailable;
             if (_messagingPageViewModel != null)
             {
-                _messagingPageViewModel.IsUpdateAvailable = result.IsUpdateAvailable;
+                _messagingPageViewModel.IsUpdateAvailable = isUpdateAvailable;
             }
         }
 
