@@ -39,6 +39,10 @@ namespace BelbeVo.UI.Pages
         {
             InitializeComponent();
             DataContextChanged += OnDataContextChanged;
+            // A replaced page lets go of the shared search view model; a page loaded again takes
+            // it back.
+            Loaded += (_, _) => SetConversationSearchViewModel(ViewModel);
+            Unloaded += (_, _) => SetConversationSearchViewModel(null);
 
             // The conversation list keeps the width the user gave it last time.
             var layout = App.BeldeRixConfig?.GetConfigSection<MessagingPageConfigSection>(MessagingPageConfigSection.SectionName);
@@ -52,18 +56,8 @@ namespace BelbeVo.UI.Pages
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            if (_conversationSearchViewModel != null)
-            {
-                _conversationSearchViewModel.PropertyChanged -= ConversationSearch_OnPropertyChanged;
-            }
-
             var viewModel = ViewModel;
-            _conversationSearchViewModel = viewModel?.CachedMessageSearchDataViewModelProvider.ConversationSearchViewModel;
-
-            if (_conversationSearchViewModel != null)
-            {
-                _conversationSearchViewModel.PropertyChanged += ConversationSearch_OnPropertyChanged;
-            }
+            SetConversationSearchViewModel(viewModel);
 
             // The page opens on the conversation list.
             if (viewModel?.CurrentMessagingPage == MessagingPageKind.Unknown)
@@ -72,6 +66,21 @@ namespace BelbeVo.UI.Pages
             }
 
             ApplyComposeOptions(viewModel);
+        }
+
+        private void SetConversationSearchViewModel(MessagingPageViewModel viewModel)
+        {
+            if (_conversationSearchViewModel != null)
+            {
+                _conversationSearchViewModel.PropertyChanged -= ConversationSearch_OnPropertyChanged;
+            }
+
+            _conversationSearchViewModel = viewModel?.CachedMessageSearchDataViewModelProvider.ConversationSearchViewModel;
+
+            if (_conversationSearchViewModel != null)
+            {
+                _conversationSearchViewModel.PropertyChanged += ConversationSearch_OnPropertyChanged;
+            }
         }
 
         /// <summary>

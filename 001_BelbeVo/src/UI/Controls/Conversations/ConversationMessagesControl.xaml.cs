@@ -28,6 +28,10 @@ namespace BelbeVo.UI.Controls.Conversations
         {
             InitializeComponent();
             DataContextChanged += OnDataContextChanged;
+            // The messages view model is shared by the pages of every connection, so an unloaded
+            // control lets go of it and takes it back when loaded again.
+            Loaded += (_, _) => SetViewModel(DataContext as ConversationMessagesViewModel);
+            Unloaded += (_, _) => SetViewModel(null);
         }
 
         /// <summary>
@@ -47,13 +51,18 @@ namespace BelbeVo.UI.Controls.Conversations
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            SetViewModel(DataContext as ConversationMessagesViewModel);
+        }
+
+        private void SetViewModel(ConversationMessagesViewModel viewModel)
+        {
             if (_viewModel != null)
             {
                 _viewModel.Items.CollectionChanged -= Items_OnCollectionChanged;
                 _viewModel.PropertyChanged -= ViewModel_OnPropertyChanged;
             }
 
-            _viewModel = DataContext as ConversationMessagesViewModel;
+            _viewModel = viewModel;
 
             if (_viewModel != null)
             {

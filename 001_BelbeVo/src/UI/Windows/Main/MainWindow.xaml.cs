@@ -333,7 +333,7 @@ namespace BelbeVo.UI.Windows.Main
 
         private void PageFrame_OnNavigated(object sender, NavigationEventArgs e)
         {
-            // Pages are not navigated back to; dropping the journal lets replaced pages go.
+            // Pages are not navigated back to, so the journal is emptied after each navigation.
             while (PageFrame.CanGoBack)
             {
                 PageFrame.RemoveBackEntry();
