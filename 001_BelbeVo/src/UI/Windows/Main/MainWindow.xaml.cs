@@ -49,6 +49,8 @@ namespace BelbeVo.UI.Windows.Main
         public MainWindow()
         {
             InitializeComponent();
+            // App sets the debug log level for "-log-debug", which also shows the debug menu.
+            _viewModel.IsDebugMode = Log.CurrentLogLevel == Log.LogLevel.Debug;
             DataContext = _viewModel;
 
             _configSection = App.BeldeRixConfig.GetConfigSection<MainWindowConfigSection>(MainWindowConfigSection.SectionName);
@@ -117,6 +119,9 @@ namespace BelbeVo.UI.Windows.Main
 
             if (BeldeRixService.BeldeRixMetadataValues.UpdateCheckDeferredTo > DateTime.UtcNow)
             {
+                // While deferred, the notice follows the version the last check stored.
+                SetIsUpdateAvailable(UpdateCheckHelpers.GetIsClientUpdateAvailable(
+                    BeldeRixVersion.From(BeldeRixService.BeldeRixMetadataValues.UpdateCheckMostRecentVersion)));
                 return;
             }
 
@@ -127,10 +132,15 @@ namespace BelbeVo.UI.Windows.Main
                 return;
             }
 
-            _viewModel.IsUpdateAvailable = result.IsUpdateAvailable;
+            SetIsUpdateAvailable(result.IsUpdateAvailable);
+        }
+
+        private void SetIsUpdateAvailable(bool isUpdateAvailable)
+        {
+            _viewModel.IsUpdateAvailable = isUpdateAvailable;
             if (_messagingPageViewModel != null)
             {
-                _messagingPageViewModel.IsUpdateAvailable = result.IsUpdateAvailable;
+                _messagingPageViewModel.IsUpdateAvailable = isUpdateAvailable;
             }
         }
 
@@ -323,7 +333,7 @@ namespace BelbeVo.UI.Windows.Main
 
         private void PageFrame_OnNavigated(object sender, NavigationEventArgs e)
         {
-            // Pages are not navigated back to; dropping the journal lets replaced pages go.
+            // Pages are not navigated back to, so the journal is emptied after each navigation.
             while (PageFrame.CanGoBack)
             {
                 PageFrame.RemoveBackEntry();
@@ -342,7 +352,10 @@ namespace BelbeVo.UI.Windows.Main
 
         private void OptionsMenuItem_OnClick(object sender, RoutedEventArgs e)
         {
-            new OptionsWindow(BeldeRixService) { Owner = this }.ShowDialog();
+            if (new OptionsWindow(BeldeRixService) { Owner = this }.ShowDialog() == true)
+            {
+                Pages.MessagingPage.ApplyComposeOptions(_messagingPageViewModel);
+            }
         }
 
         private async void CheckForUpdatesMenuItem_OnClick(object sender, RoutedEventArgs e)
