@@ -15,7 +15,8 @@ using Xunit;
 namespace BelbeVo.Tests
 {
     /// <summary>
-    /// Issue 12: what the pairing wizard and the device manager call below their views.
+    /// What the pairing wizard and the device manager call below their views: the Wi-Fi page's
+    /// discovery probe and the device manager's reconnect.
     /// </summary>
     [Collection("Log")]
     public class PairingTests
@@ -25,12 +26,18 @@ namespace BelbeVo.Tests
         /// loopback net's own broadcast address, so the send stays on this machine.
         /// </summary>
         [Fact]
-        public async Task DiscoverySendsToABroadcastAddress()
+        public async Task DiscoveryProbeSentToABroadcastAddressReachesAListener()
         {
+            using var phone = new System.Net.Sockets.UdpClient(new IPEndPoint(IPAddress.Any, 0));
             int replyPort;
             using (var probe = new System.Net.Sockets.UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
                 replyPort = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
-            await new NetworkDiscoveryClient().DiscoverDevicesAsync(new[] { IPAddress.Parse("127.255.255.255") }, replyPort + 1, replyPort);
+            var discovery = new NetworkDiscoveryClient().DiscoverDevicesAsync(new[] { IPAddress.Parse("127.255.255.255") }, ((IPEndPoint)phone.Client.LocalEndPoint).Port, replyPort);
+
+            var request = await phone.ReceiveAsync().WaitAsync(TimeSpan.FromSeconds(10));
+
+            Assert.StartsWith("VALREVIO-DISCOVERY|1|", System.Text.Encoding.ASCII.GetString(request.Buffer));
+            await discovery;
         }
 
         /// <summary>
