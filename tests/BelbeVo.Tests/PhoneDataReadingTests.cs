@@ -21,14 +21,14 @@ namespace BelbeVo.Tests
     // The client's creators and data objects read what the phone sends (groups, group members,
     // conversation search, call log); the phone stand-in with its shipped data answers over loopback.
     [Collection("Log")]
-    public class PhoneStandInTests : IDisposable
+    public class PhoneDataReadingTests : IDisposable
     {
         private readonly Phone _phone = new Phone(new PhoneOptions { DataFile = Path.Combine(AppContext.BaseDirectory, "phone-data.json") });
         private readonly TcpClient _client = new TcpClient { ReceiveTimeout = 10000 };
         private readonly IclStreamReaderWriter _stream;
         private readonly IclObjectXmlSerializer _serializer;
 
-        public PhoneStandInTests()
+        public PhoneDataReadingTests()
         {
             var factory = new IclObjectFactory();
             factory.RegisterObjectCreator(IclCommand.ObjectSignatureString, new BeldeRixCommandCreator(null));
