@@ -197,6 +197,23 @@ namespace BelbeVo.Tests
             Assert.Equal("Renamed Phone", service.GetRegisteredDevices().Single().DeviceName);
         }
 
+        /// <summary>
+        /// After its options change, the device manager reconnects the connected device by
+        /// connecting it again.
+        /// </summary>
+        [Fact]
+        public void ConnectingTheConnectedDeviceAgainReconnectsIt()
+        {
+            var service = CreateService();
+            var device = At(_phone);
+            Assert.Equal(ConnectStatus.Connected, service.ConnectDevice(device, true).ConnectionStatus);
+
+            var again = service.ConnectDevice(new RemoteDevice(device.DeviceAddressGuid), false);
+
+            Assert.Equal(ConnectStatus.Connected, again.ConnectionStatus);
+            service.DisconnectDevice();
+        }
+
         [Fact]
         public void HelloRefusedByThePhoneMapsToItsConnectStatus()
         {

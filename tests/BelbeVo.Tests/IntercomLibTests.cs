@@ -78,10 +78,14 @@ namespace BelbeVo.Tests
             Assert.Equal(data, CompressionHelper.Inflate(prefixed, 3));
         }
 
+        /// <summary>
+        /// The Wi-Fi page sends its discovery to the broadcast addresses; 127.255.255.255 is the
+        /// loopback net's own broadcast address, so the probe stays on this machine.
+        /// </summary>
         [Fact]
-        public async Task DiscoveryReplyOnLoopbackYieldsNameAddressAndPort()
+        public async Task DiscoveryProbeToABroadcastAddressIsAnsweredWithNameAddressAndPort()
         {
-            using var phone = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+            using var phone = new UdpClient(new IPEndPoint(IPAddress.Any, 0));
             int discoveryPort = ((IPEndPoint)phone.Client.LocalEndPoint).Port;
             int replyPort;
             using (var probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
@@ -91,9 +95,10 @@ namespace BelbeVo.Tests
             var client = new NetworkDiscoveryClient();
             var found = new TaskCompletionSource<NetworkDiscoveryDeviceInfo>();
             client.OnNetworkDeviceDiscovered += (s, e) => found.TrySetResult(e.DiscoveredDevice);
-            var discovery = client.DiscoverDevicesAsync(new[] { IPAddress.Loopback }, discoveryPort, replyPort);
+            var discovery = client.DiscoverDevicesAsync(new[] { IPAddress.Parse("127.255.255.255") }, discoveryPort, replyPort);
 
-            var request = await phone.ReceiveAsync();
+            var request = await phone.ReceiveAsync().WaitAsync(TimeSpan.FromSeconds(10));
+            Assert.StartsWith("VALREVIO-DISCOVERY|1|", Encoding.ASCII.GetString(request.Buffer));
             var guid = Encoding.ASCII.GetString(request.Buffer).Split('|')[2];
             var reply = Encoding.UTF8.GetBytes($"VALREVIO-DISCOVERY-REPLY|1|{guid}|phone-guid|Pixel 7|9000|127.0.0.1");
             await phone.SendAsync(reply, reply.Length, new IPEndPoint(IPAddress.Loopback, replyPort));
