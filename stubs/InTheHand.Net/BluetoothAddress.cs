@@ -17,16 +17,6 @@ namespace InTheHand.Net
         {
             return Value.ToString("X12");
         }
-
-        public override bool Equals(object obj)
-        {
-            return obj is BluetoothAddress other && other.Value == Value;
-        }
-
-        public override int GetHashCode()
-        {
-            return Value.GetHashCode();
-        }
     }
 
     public class BluetoothEndPoint
@@ -34,10 +24,8 @@ namespace InTheHand.Net
         public BluetoothEndPoint(BluetoothAddress address, Guid service)
         {
             Address = address;
-            Service = service;
         }
 
         public BluetoothAddress Address { get; }
-        public Guid Service { get; }
     }
 }

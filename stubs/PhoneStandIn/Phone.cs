@@ -68,7 +68,7 @@ namespace PhoneStandIn
         }
 
         public PhoneOptions Options { get; }
-        /// <summary>The phone's data, as read from the data file; handlers read and change it.</summary>
+        /// <summary>The data file as read; the device entry names the phone, PhoneRequests loads the rest.</summary>
         public JsonNode Data { get; }
         public string DeviceGuid { get; }
         public string DeviceName { get; }

@@ -15,19 +15,18 @@ namespace PhoneStandIn
     {
         private int _version;
 
-        public PhoneObject(string objectSignature, string name, int version = 1, int versionMin = 1)
+        public PhoneObject(string objectSignature, string name, int version = 1)
         {
             ObjectSignature = objectSignature;
             Name = name;
             _version = version;
-            VersionMin = versionMin;
             Properties = new PropertyValueCollection(name);
         }
 
         public override string ObjectSignature { get; }
         public override string Name { get; }
         public override int Version => _version;
-        public override int VersionMin { get; }
+        public override int VersionMin => 1;
 
         public PropertyValueCollection Properties { get; private set; }
 

@@ -55,7 +55,6 @@ namespace IntercomLib.Communication.Service
         /// it fresh under this lock, so neither overwrites the other's fields.
         /// </summary>
         private readonly object _outputRowLock = new object();
-        private BlockingCollection<ConnectedRemoteDevice> _connectionQueue;
         private Dictionary<ConnectionType, CommunicationServerBase> _servers;
         private Session _session;
         /// <summary>The link of a connection still in its handshake; DisconnectDevice closes it.</summary>
@@ -90,12 +89,12 @@ namespace IntercomLib.Communication.Service
         {
             lock (_connectLock)
             {
-                _connectionQueue = new BlockingCollection<ConnectedRemoteDevice>();
+                var connectionQueue = new BlockingCollection<ConnectedRemoteDevice>();
                 var servers = new CommunicationServerBase[]
                 {
-                    new BluetoothCommunicationServer(_connectionQueue, _bluetoothServiceClassId),
-                    new NetworkCommunicationServer(_connectionQueue),
-                    new UsbCommunicationServer(_connectionQueue)
+                    new BluetoothCommunicationServer(connectionQueue, _bluetoothServiceClassId),
+                    new NetworkCommunicationServer(connectionQueue),
+                    new UsbCommunicationServer(connectionQueue)
                 };
                 _servers = servers.ToDictionary(x => x.ConnectionType);
                 foreach (var server in servers)
@@ -576,24 +575,17 @@ namespace IntercomLib.Communication.Service
             {
                 return;
             }
-            try
+            if (finished.IsCanceled)
             {
-                if (finished.IsCanceled)
-                {
-                    session.Context.EnqueueOutputCommandObject(new IclCommandSimpleResult(command.Guid, IclCommandResult.StatusCodeFailed, "Command cancelled."));
-                }
-                else if (finished.Result.Result == CommandExecutionResult.Failed)
-                {
-                    session.Context.EnqueueOutputCommandObject(new IclCommandSimpleResult(command.Guid, IclCommandResult.StatusCodeFailed, finished.Result.Exception?.Message));
-                }
-                else if (finished.Result.IclCommandResult != null)
-                {
-                    session.Context.EnqueueOutputCommandObject(finished.Result.IclCommandResult);
-                }
+                session.Context.EnqueueOutputCommandObject(new IclCommandSimpleResult(command.Guid, IclCommandResult.StatusCodeFailed, "Command cancelled."));
             }
-            catch (InvalidOperationException e)
+            else if (finished.Result.Result == CommandExecutionResult.Failed)
             {
-                Log.W(Tag, "Result of " + command.Name + " not queued: " + e.Message);
+                session.Context.EnqueueOutputCommandObject(new IclCommandSimpleResult(command.Guid, IclCommandResult.StatusCodeFailed, finished.Result.Exception?.Message));
+            }
+            else if (finished.Result.IclCommandResult != null)
+            {
+                session.Context.EnqueueOutputCommandObject(finished.Result.IclCommandResult);
             }
         }
 
