@@ -1,15 +1,13 @@
-using System.ComponentModel;
+using BelbeVo.Components.Wpf;
 
 namespace BelbeVo.Components.Data.Messaging
 {
     /// <summary>
     /// The message being written in a compose box. Only SMS can be sent.
     /// </summary>
-    public class ComposedMessageData : INotifyPropertyChanged
+    public class ComposedMessageData : ViewModelBase
     {
         private string _messageText = string.Empty;
-
-        public event PropertyChangedEventHandler PropertyChanged;
 
         public string MessageText
         {
@@ -18,7 +16,7 @@ namespace BelbeVo.Components.Data.Messaging
             {
                 if (_messageText == value) return;
                 _messageText = value;
-                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(MessageText)));
+                OnPropertyChanged();
             }
         }
 

@@ -1,29 +1,14 @@
 using System;
-using System.Windows.Input;
 
 namespace BelbeVo.Components.Wpf.Commands
 {
     /// <summary>
     /// Command that hands its command parameter to the delegate; it can always execute.
     /// </summary>
-    public class RelayParameterizedCommand : ICommand
+    public class RelayParameterizedCommand : RelayCommand
     {
-        private readonly Action<object> _execute;
-
-        public RelayParameterizedCommand(Action<object> execute)
+        public RelayParameterizedCommand(Action<object> execute) : base(execute, null)
         {
-            _execute = execute;
         }
-
-        // Never raised: the command can always execute.
-        public event EventHandler CanExecuteChanged
-        {
-            add { }
-            remove { }
-        }
-
-        public bool CanExecute(object parameter) => true;
-
-        public void Execute(object parameter) => _execute(parameter);
     }
 }

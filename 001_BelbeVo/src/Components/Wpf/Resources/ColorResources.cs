@@ -9,16 +9,11 @@ namespace BelbeVo.Components.Wpf.Resources
     public static class ColorResources
     {
         /// <summary>
-        /// A solid brush gives its colour; a missing key gives transparent black.
+        /// A missing key gives transparent black.
         /// </summary>
         public static Color Get(string key)
         {
-            return Application.Current?.TryFindResource(key) switch
-            {
-                Color color => color,
-                SolidColorBrush brush => brush.Color,
-                _ => default
-            };
+            return Application.Current?.TryFindResource(key) is Color color ? color : default;
         }
     }
 }

@@ -89,7 +89,7 @@ namespace BelbeVo.UI.Windows.Main
         /// </summary>
         private static HelloParameters CreateHelloParameters()
         {
-            bool logDebug = Environment.GetCommandLineArgs().Any(a => a.Equals("-log-debug", StringComparison.OrdinalIgnoreCase));
+            bool logDebug = Log.CurrentLogLevel == Log.LogLevel.Debug;
             var helloParameters = new HelloParameters();
             helloParameters.Add(new HelloParameter(BeldeRixConstants.HelloParameterLogRemote, logDebug ? "1" : "0"));
             helloParameters.Add(new HelloParameter(BeldeRixConstants.HelloParameterDeviceInfo, "1"));
