@@ -64,8 +64,6 @@ namespace BelbeVo.UI.Pages
             {
                 viewModel.ShowConversationsListCommand.Execute(null);
             }
-
-            ApplyComposeOptions(viewModel);
         }
 
         private void SetConversationSearchViewModel(MessagingPageViewModel viewModel)
@@ -80,22 +78,6 @@ namespace BelbeVo.UI.Pages
             if (_conversationSearchViewModel != null)
             {
                 _conversationSearchViewModel.PropertyChanged += ConversationSearch_OnPropertyChanged;
-            }
-        }
-
-        /// <summary>
-        /// The compose box follows the user's options: send shortcut, spell check and height. The
-        /// main window calls this again when the options window closes with OK.
-        /// </summary>
-        public static void ApplyComposeOptions(MessagingPageViewModel viewModel)
-        {
-            var options = viewModel?.BeldeRixService.GetOptionsConfig();
-            if (options != null)
-            {
-                viewModel.SendMessageShortcut = options.SendMessageShortcut;
-                viewModel.IsSpellCheckEnabled = options.IsSpellCheckEnabled;
-                viewModel.SpellCheckLanguage = options.SpellCheckLanguage;
-                viewModel.ComposeMessageMaxLines = options.ComposeMessageMaxLines;
             }
         }
 

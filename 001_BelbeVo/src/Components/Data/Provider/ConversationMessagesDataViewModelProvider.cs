@@ -101,7 +101,6 @@ public class ConversationMessagesDataViewModelProvider : ViewModelBase {
             ViewModel.RepositoryConversationId = null;
             ViewModel.Addresses = null;
             ViewModel.TargetMessageRepositoryId = null;
-            ViewModel.ConversationState = ConversationState.NoConversation;
         }
 
         SearchPolicyGateBannerState = SearchPolicyGateBannerState.Hidden;
@@ -142,7 +141,6 @@ public class ConversationMessagesDataViewModelProvider : ViewModelBase {
             ViewModel.Addresses = ToRecipientAddresses(entity);
             ViewModel.ConversationColorRgb = conversationColorRgb;
             ViewModel.TargetMessageRepositoryId = target;
-            ViewModel.ConversationState = ConversationState.ExistingConversation;
         }
 
         SearchPolicyGateBannerState = SearchPolicyGateBannerState.Hidden;
@@ -174,7 +172,6 @@ public class ConversationMessagesDataViewModelProvider : ViewModelBase {
             ViewModel.Addresses = new[] { new RecipientAddress { Address = phoneNumber, DisplayName = displayName } };
             ViewModel.ConversationColorRgb = conversationColorRgb;
             ViewModel.TargetMessageRepositoryId = null;
-            ViewModel.ConversationState = ConversationState.NewConversation;
         }
 
         SearchPolicyGateBannerState = SearchPolicyGateBannerState.Hidden;

@@ -119,6 +119,7 @@ namespace BelbeVo.UI.Pages.ViewModel
             beldeRixService.RegisterRemoteSearchService(RemoteConversationSearchServiceName, _remoteConversationSearchService);
 
             IsSearchContactsInputEnabled = true;
+            ApplyComposeOptions();
 
             ShowConversationsListCommand = new RelayCommand(() =>
             {
@@ -1096,6 +1097,19 @@ namespace BelbeVo.UI.Pages.ViewModel
             MessagingPage.FavoritesList      => false,
             _                                => throw new ArgumentOutOfRangeException()
         };
+
+        /// <summary>
+        /// The compose box follows the user's options: send shortcut, spell check and height. The
+        /// main window calls this again when the options window closes with OK.
+        /// </summary>
+        public void ApplyComposeOptions()
+        {
+            var options = BeldeRixService.GetOptionsConfig();
+            SendMessageShortcut = options.SendMessageShortcut;
+            IsSpellCheckEnabled = options.IsSpellCheckEnabled;
+            SpellCheckLanguage = options.SpellCheckLanguage;
+            ComposeMessageMaxLines = options.ComposeMessageMaxLines;
+        }
 
         public int ComposeMessageMaxLines
         {

@@ -354,7 +354,7 @@ namespace BelbeVo.UI.Windows.Main
         {
             if (new OptionsWindow(BeldeRixService) { Owner = this }.ShowDialog() == true)
             {
-                Pages.MessagingPage.ApplyComposeOptions(_messagingPageViewModel);
+                _messagingPageViewModel?.ApplyComposeOptions();
             }
         }
 

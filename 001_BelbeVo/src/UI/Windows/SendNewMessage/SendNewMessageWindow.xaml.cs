@@ -116,12 +116,7 @@ namespace BelbeVo.UI.Windows.SendNewMessage
         {
             foreach (var item in items.OfType<RecipientViewModel>().ToArray())
             {
-                _recipientsViewModel.Recipients.Add(new RecipientViewModel
-                {
-                    DisplayName = item.DisplayName,
-                    Address = item.Address,
-                    AddressType = item.AddressType
-                });
+                _recipientsViewModel.Recipients.Add(item);
             }
         }
 

@@ -20,7 +20,6 @@ namespace BelbeVo.UI.Controls.Conversations.ViewModel
         private uint? _repositoryConversationId;
         private RecipientAddress[] _addresses;
         private string _conversationColorRgb;
-        private ConversationState _conversationState;
         private uint? _targetMessageRepositoryId;
         private ScrollViewerOnScrollBehaviour _scrollBehaviour;
 
@@ -78,17 +77,6 @@ namespace BelbeVo.UI.Controls.Conversations.ViewModel
             {
                 if (value == _conversationColorRgb) return;
                 _conversationColorRgb = value;
-                OnPropertyChanged();
-            }
-        }
-
-        public ConversationState ConversationState
-        {
-            get => _conversationState;
-            set
-            {
-                if (value == _conversationState) return;
-                _conversationState = value;
                 OnPropertyChanged();
             }
         }

@@ -6,6 +6,5 @@ namespace BelbeVo.UI.Windows.SendNewMessage.ViewModel
     /// </summary>
     public class ContactGroupMemberViewModel : RecipientViewModel
     {
-        public string? GroupTitle { get; set; }
     }
 }

@@ -73,8 +73,7 @@ namespace BelbeVo.UI.Windows.SendNewMessage.ViewModel
                 {
                     DisplayName = member.ContactData.DisplayName,
                     Address = contactItem.GetItemAddress,
-                    AddressType = contactItem.GetItemAddressType,
-                    GroupTitle = member.ContactGroupData?.Title
+                    AddressType = contactItem.GetItemAddressType
                 });
             }
         }
