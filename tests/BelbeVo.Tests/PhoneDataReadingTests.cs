@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using BelbeVo.Components.Data.CallLog;
+using BelbeVo.Components.Data.Messaging;
 using BelbeVo.Components.Icl.Commands;
 using BelbeVo.Components.Icl.Commands.Factory;
 using BelbeVo.Components.Icl.Data.Factory;
@@ -19,7 +20,7 @@ using Xunit;
 namespace BelbeVo.Tests
 {
     // The client's creators and data objects read what the phone sends (groups, group members,
-    // conversation search, call log); the phone stand-in with its shipped data answers over loopback.
+    // conversation search, call log, a send's answer and what the phone pushes); the phone stand-in with its shipped data answers over loopback.
     [Collection("Log")]
     public class PhoneDataReadingTests : IDisposable
     {
@@ -85,6 +86,25 @@ namespace BelbeVo.Tests
 
             var call = Ask<CallLogUpdateRequestDataCommand>(new CallLogUpdateRequestCommand { SearchSessionGuid = "c1", LastCallLogId = -1, RequestedCount = 1 }).DataObjects.Single().DataObject;
             Assert.Equal((5L, "+420604777888", "Dave Kral", CallLogType.Missed), (call.Id, call.Number, call.CachedName, call.Type));
+        }
+
+        [Fact]
+        public void SentMessageAndPushedSmsAndMissedCallReadIntoTheClientsData()
+        {
+            Send(new SendSmsCommand { MessageId = 42, Recipients = new[] { "+420602333444" }, Body = "On my way" });
+            var answer = new[] { Read(), Read() };
+            Assert.Equal(42L, answer.OfType<SendSmsCommandResult>().Single().MessageId);
+            var sent = answer.OfType<ConversationMessageOnlineUpdateDataCommand>().Single().DataObjects.Single();
+            var sentSms = Assert.IsType<SmsMessageData>(sent.MessageIclDataObject.DataObject);
+            Assert.Equal(("On my way", 2L, 2L, MessageFolderType.Sent), (sentSms.Body, sentSms.ConversationId, sent.ConversationIclDataObject.DataObject.Id, sentSms.MessageFolderType));
+
+            _phone.RunConsole(new StringReader("sms +420123456789 Dinner at eight?\ncall +420603555666\n"));
+            var pushed = new[] { Read(), Read() };
+            var received = pushed.OfType<ConversationMessageOnlineUpdateDataCommand>().Single().DataObjects.Single();
+            Assert.Equal(("Dinner at eight?", MessageFolderType.Inbox), (((SmsMessageData)received.MessageIclDataObject.DataObject).Body, received.MessageIclDataObject.DataObject.MessageFolderType));
+            Assert.Equal("+420123456789", received.ConversationIclDataObject.DataObject.Addresses.Single().ConversationAddress.Address);
+            var call = pushed.OfType<CallLogOnlineUpdateDataCommand>().Single().DataObjects.Single().DataObject;
+            Assert.Equal(("+420603555666", CallLogType.Missed), (call.Number, call.Type));
         }
     }
 }
