@@ -58,6 +58,12 @@ namespace BelbeVo.Tests
             Assert.Equal((1000, true, 222, 444), (s.Window.Width, s.Window.Maximized, s.PickersPanelWidth, m.ConversationListWidth));
             Assert.Equal((100, 50, 700), (w.Window.Left, w.Window.Top, w.Window.Height));
             Assert.Same(o, read.GetConfigSection<OptionsConfigSection>("Options"));
+
+            // A bare file name has no directory part to create and is saved beside the process.
+            var bareName = Path.GetFileName(Path.GetDirectoryName(_path)) + ".xml";
+            new BeldeRixConfig(bareName, new List<IBeldeRixConfigSection> { new OptionsConfigSection() }).WriteConfig();
+            Assert.True(File.Exists(bareName));
+            File.Delete(bareName);
         }
 
         [Fact]

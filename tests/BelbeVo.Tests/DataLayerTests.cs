@@ -49,7 +49,7 @@ namespace BelbeVo.Tests
                 RegisteredDeviceId = deviceId, AndroidConversationId = androidId, Date = date, MessageCount = 1,
                 LastMessagePreview = "preview " + androidId, LastMessageAndroidId = 7, LastMessageType = (int)MessageType.Sms,
                 Addresses = addresses.Select(a => new SmsMmsCanonicalAddressEntity
-                    { RegisteredDeviceId = deviceId, AndroidCanonicalAddressId = long.Parse(a), Address = a, DisplayName = "N " + a }).ToList()
+                    { AndroidCanonicalAddressId = long.Parse(a), Address = a, DisplayName = "N " + a }).ToList()
             };
         }
 

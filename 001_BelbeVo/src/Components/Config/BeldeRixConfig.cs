@@ -76,9 +76,9 @@ namespace BelbeVo.Components.Config
 				}
 
 				// Creates the parent directory on first save; GetDirectoryName returns null for a
-				// root path.
+				// root path and an empty string for a bare file name.
 				var directory = Path.GetDirectoryName(_configPath);
-				if (directory != null && !Directory.Exists(directory))
+				if (!string.IsNullOrEmpty(directory) && !Directory.Exists(directory))
 					Directory.CreateDirectory(directory);
 
 				document.Save(_configPath);

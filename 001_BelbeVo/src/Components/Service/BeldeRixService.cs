@@ -1009,12 +1009,16 @@ namespace BelbeVo.Components.Service
             ConversationListItemViewModel selectedItem = this.ConversationListDataViewModelProvider.ViewModel.SelectedItem;
 
             // The list item is reused for its cached initials colour. If it is missing or has no
-            // Android id, the entry is loaded from the repository, which assumes the conversation
-            // is stored.
+            // Android id, the entry is loaded from the repository; a conversation that is not
+            // stored there is not opened.
             if (selectedItem is not {AndroidConversationId: not null})
             {
                 SmsMmsConversationEntity entity =
                     _beldeRixRepositoryFactory.SmsMmsConversationsRepository.GetByRegisteredDeviceAndAndroidConversationId(registeredDeviceId, androidConversationId);
+                if (entity == null)
+                {
+                    return;
+                }
                 selectedItem = new ConversationListItemViewModel(entity.ToConversationData(), entity.Id);
             }
 

@@ -42,12 +42,12 @@ namespace BelbeVo.Components.Service {
     /// <summary>
     /// Drops Step and Build so that versions differing only there compare equal.
     /// </summary>
-    public int MajorMinorVersionValue {
-      get { return ((Major * 1000000000) + (Minor * 1000000)); }
+    public long MajorMinorVersionValue {
+      get { return ((Major * 1000000000L) + (Minor * 1000000)); }
     }
 
-    public int MajorMinorStepVersionValue {
-      get { return ((Major * 1000000000) + (Minor * 1000000) + (Step * 1000)); }
+    public long MajorMinorStepVersionValue {
+      get { return ((Major * 1000000000L) + (Minor * 1000000) + (Step * 1000)); }
     }
 
     /// <summary>
@@ -118,11 +118,11 @@ namespace BelbeVo.Components.Service {
     /// <summary>
     /// Inverse of MajorMinorVersionValue, e.g. 1010000000 gives 1.10; negative input gives 0.0.
     /// </summary>
-    public static BeldeRixVersion FromMajorMinorVersionValue(int versionValue) {
+    public static BeldeRixVersion FromMajorMinorVersionValue(long versionValue) {
       if (versionValue < 0) {
         return Default();
       }
-      return From((versionValue / 1000000000), ((versionValue / 1000000) % 1000));
+      return From((int)(versionValue / 1000000000), (int)((versionValue / 1000000) % 1000));
     }
 
     /// <summary>

@@ -84,6 +84,13 @@ namespace BelbeVo.Components.Util
             catch (Exception e)
             {
                 Log.E(LogTag, $"App update handler {handler.Method.Name} failed.", e);
+
+                // A handler that failed before it signalled completion does not hold up the rest.
+                if (!completed)
+                {
+                    completed = true;
+                    RunHandlers(handlers, index + 1, lastSeenVersion, onCompleted);
+                }
             }
         }
 

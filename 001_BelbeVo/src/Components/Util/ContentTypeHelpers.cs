@@ -37,6 +37,8 @@ namespace BelbeVo.Components.Util
                 case ImageHeifContentType: return "heif";
                 case ImageAvifContentType: return "avif";
                 case TextXvCardContentType: return "vcf";
+                case Audio3GpContentType: return "3gp";
+                case VideoMp4ContentType: return "mp4";
                 default: return null;
             }
         }

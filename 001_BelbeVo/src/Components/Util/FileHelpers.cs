@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 using System.IO;
 using Microsoft.Win32;
@@ -6,6 +7,9 @@ namespace BelbeVo.Components.Util
 {
     public static class FileHelpers
     {
+        private static readonly string[] KnownExtensions =
+            { ".jpg", ".png", ".gif", ".bmp", ".tiff", ".webp", ".heic", ".heif", ".avif", ".vcf", ".3gp", ".mp4" };
+
         public static void SaveMmsItemAs(string fileName, byte[] data)
         {
             var fileExtension = Path.GetExtension(fileName);
@@ -51,14 +55,22 @@ namespace BelbeVo.Components.Util
             var baseDirectoryWithSeparator = baseDirectory.EndsWith(Path.DirectorySeparatorChar.ToString())
                 ? baseDirectory
                 : baseDirectory + Path.DirectorySeparatorChar;
-            if (!tempFileName.StartsWith(baseDirectoryWithSeparator, global::System.StringComparison.OrdinalIgnoreCase))
+            if (!tempFileName.StartsWith(baseDirectoryWithSeparator, StringComparison.OrdinalIgnoreCase))
             {
+                return;
+            }
+
+            // Only a name with an extension that ContentTypeHelpers gives for a known type is
+            // opened, so a sender's program is never launched; any other file is saved instead.
+            if (Array.IndexOf(KnownExtensions, Path.GetExtension(tempFileName).ToLowerInvariant()) < 0)
+            {
+                SaveMmsItemAs(fileName, data);
                 return;
             }
 
             File.WriteAllBytes(tempFileName, data);
             // Opens the file with its associated application.
-            Process.Start(tempFileName);
+            Process.Start(new ProcessStartInfo(tempFileName) { UseShellExecute = true });
         }
     }
 }

@@ -53,7 +53,7 @@ namespace BelbeVo.Components.Util
         }
 
         /// <summary>
-        /// Creates temp file and opens it with the Windows-associated application.
+        /// Without a content type the item is saved instead of opened, as the overload below does.
         /// </summary>
         public static void DirectOpenMmsItem(string fileName, byte[] data)
         {
@@ -62,8 +62,8 @@ namespace BelbeVo.Components.Util
 
         /// <summary>
         /// Creates temp file and opens it with the Windows-associated application.
-        /// When no filename is provided, the content type is used to generate a
-        /// fallback filename so that the shell can open it appropriately.
+        /// The file takes the extension of its content type, never one the sender chose, so the
+        /// shell opens it appropriately; a type without a known extension is saved instead.
         /// </summary>
         public static void DirectOpenMmsItem(string fileName, string contentType, byte[] data)
         {
@@ -73,7 +73,14 @@ namespace BelbeVo.Components.Util
                 return;
             }
 
-            fileName = NormalizeFileName(Path.GetFileName(fileName), contentType);
+            var extension = string.IsNullOrWhiteSpace(contentType) ? null : ContentTypeHelpers.GetExtensionFromContentType(contentType);
+            if (extension == null)
+            {
+                SaveMmsItemAs(fileName, contentType, data);
+                return;
+            }
+
+            fileName = Path.ChangeExtension(NormalizeFileName(Path.GetFileName(fileName), contentType), extension);
 
             var fileNameFull = Path.GetFullPath(Path.Combine(tempDir, fileName));
             var baseDir = Path.GetFullPath(tempDir).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar)

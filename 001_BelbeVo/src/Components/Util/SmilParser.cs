@@ -20,7 +20,7 @@ namespace BelbeVo.Components.Util
 
                 var smilFileNames = bodyElement.Descendants()
                     .Where(x => x.Attributes().Any(xx => xx.Name.LocalName.ToLower().Equals("src")))
-                    .Select(x => x.Attributes().First(xx => xx.Name.LocalName.Equals("src")).Value).ToArray();
+                    .Select(x => x.Attributes().First(xx => xx.Name.LocalName.ToLower().Equals("src")).Value).ToArray();
 
                 return smilFileNames;
             }

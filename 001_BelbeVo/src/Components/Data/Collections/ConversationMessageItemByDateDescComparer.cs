@@ -32,7 +32,7 @@ public class ConversationMessageItemByDateDescComparer : IComparer
             throw new ArgumentNullException(nameof(itemB), $"Failed to cast compare {nameof(itemB)} ({y}) to {nameof(ConversationMessageItemViewModel)}");
         }
 
-        // Returns a negative value when x has the earlier MessageDateTime.
-        return itemA.MessageDateTime.CompareTo(itemB.MessageDateTime);
+        // Returns a negative value when x has the later MessageDateTime, so the newest comes first.
+        return itemB.MessageDateTime.CompareTo(itemA.MessageDateTime);
     }
 }

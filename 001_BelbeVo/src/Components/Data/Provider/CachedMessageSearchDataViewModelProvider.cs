@@ -191,8 +191,9 @@ public class CachedMessageSearchDataViewModelProvider {
             ?? ConversationSearchViewModel.CurrentResult?.MessageRepositoryId;
 
         // Merging can grow the list past the limit; e.g. 500 kept plus 3 refreshed gives 503,
-        // trimmed to 500 with more results flagged.
-        bool hasMoreResults = results.Count > ConversationSearchLimit;
+        // trimmed to 500 with more results flagged. A search that already had more results keeps
+        // the flag, since the refresh re-queried only the changed messages.
+        bool hasMoreResults = ConversationSearchViewModel.HasMoreResults || results.Count > ConversationSearchLimit;
 
         if (hasMoreResults) {
             results = results.Take(ConversationSearchLimit).ToList();
@@ -206,7 +207,9 @@ public class CachedMessageSearchDataViewModelProvider {
     }
 
     public async Task LoadMoreGlobalSearchAsync(uint registeredDeviceId, string query) {
-        if (string.IsNullOrWhiteSpace(query) || !GlobalSearchViewModel.HasMoreResults) {
+        // A load-more still running holds IsSearching, so a second one does not fetch the same
+        // offset again.
+        if (string.IsNullOrWhiteSpace(query) || !GlobalSearchViewModel.HasMoreResults || GlobalSearchViewModel.IsSearching) {
             return;
         }
 

@@ -39,9 +39,9 @@ namespace BelbeVo.Components.Icl.Data
         /// <summary>
         /// Null means not stored; setting null deletes the key instead of writing a null.
         /// </summary>
-        public int? LastSeenVersion
+        public long? LastSeenVersion
         {
-            get => _metadataRepository.GetValueAsInt("BeldeRixLastSeenVersion");
+            get => _metadataRepository.GetValueAsLong("BeldeRixLastSeenVersion");
             set
             {
                 if (value != null)

@@ -49,6 +49,7 @@ namespace BelbeVo.Components.System.Notifications
                 // Get main windows, re-open or get current instance
                 var mainWindow = GetMainWindowInstanceOrCreateNew();
                 // Show window if hidden
+                mainWindow.Show();
                 mainWindow.Activate();
                 // Restores a minimized window to normal size.
                 mainWindow.WindowState = WindowState.Normal;

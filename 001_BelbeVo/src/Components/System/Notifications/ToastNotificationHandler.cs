@@ -224,6 +224,7 @@ namespace BelbeVo.Components.System.Notifications
                     var window = Application.Current?.Windows.OfType<MainWindow>().FirstOrDefault() ?? new MainWindow();
 
                     // Restore main window if it was hidden
+                    window.Show();
                     window.Activate();
                     // Normal state restores a minimized window before the conversation is opened.
                     window.WindowState = WindowState.Normal;

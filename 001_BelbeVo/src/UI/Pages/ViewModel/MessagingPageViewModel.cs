@@ -854,12 +854,12 @@ namespace BelbeVo.UI.Pages.ViewModel
         {
             get
             {
-                int clientVersion = BeldeRixConstants.AppVersion.MajorMinorVersionValue;
-                int rawRemoteVersion = BeldeRixService?.CommunicationService?.ConnectedRemoteDevice == null
+                long clientVersion = BeldeRixConstants.AppVersion.MajorMinorVersionValue;
+                long rawRemoteVersion = BeldeRixService?.CommunicationService?.ConnectedRemoteDevice == null
                     ? -1
                     : BeldeRixVersion.From(BeldeRixService.CommunicationService.ConnectedRemoteDeviceInfo)
                         .MajorMinorVersionValue;
-                int metadataLatestVersion = BeldeRixVersion
+                long metadataLatestVersion = BeldeRixVersion
                     .From(BeldeRixService?.BeldeRixMetadataValues.UpdateCheckMostRecentVersionAndroid)
                     .MajorMinorVersionValue;
                 // Outdated check. The threshold is the lower of the client version and the latest
@@ -867,7 +867,7 @@ namespace BelbeVo.UI.Pages.ViewModel
                 // 12, metadata at 11 and the phone at 10, the threshold is 11 and the result is
                 // true. With the phone at 11 the result is false. Capping at the metadata value
                 // stops a warning from asking for a phone version that has not been published.
-                int remoteVersion = metadataLatestVersion > 0
+                long remoteVersion = metadataLatestVersion > 0
                     ? Math.Min(clientVersion, metadataLatestVersion)
                     : clientVersion;
                 // A value of -1 means no device, so no warning is raised without a connection.
@@ -879,12 +879,12 @@ namespace BelbeVo.UI.Pages.ViewModel
         {
             get
             {
-                int clientVersion = BeldeRixConstants.AppVersion.MajorMinorVersionValue;
-                int rawRemoteVersion = BeldeRixService?.CommunicationService?.ConnectedRemoteDevice == null
+                long clientVersion = BeldeRixConstants.AppVersion.MajorMinorVersionValue;
+                long rawRemoteVersion = BeldeRixService?.CommunicationService?.ConnectedRemoteDevice == null
                     ? -1
                     : BeldeRixVersion.From(BeldeRixService.CommunicationService.ConnectedRemoteDeviceInfo)
                         .MajorMinorVersionValue;
-                int metadataLatestVersion = BeldeRixVersion
+                long metadataLatestVersion = BeldeRixVersion
                     .From(BeldeRixService?.BeldeRixMetadataValues.UpdateCheckMostRecentVersion)
                     .MajorMinorVersionValue;
                 // Newer check. The phone version is capped at the latest known desktop version,
@@ -892,7 +892,7 @@ namespace BelbeVo.UI.Pages.ViewModel
                 // the client at 12, the capped value is 12 and the result is false. With the
                 // client at 11 the result is true. Without a device, rawRemoteVersion stays -1 and
                 // the result is false.
-                int remoteVersion = metadataLatestVersion > 0
+                long remoteVersion = metadataLatestVersion > 0
                     ? Math.Min(rawRemoteVersion, metadataLatestVersion)
                     : rawRemoteVersion;
                 return rawRemoteVersion >= 0 && clientVersion < remoteVersion;

@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using System.Net.Sockets;
 using System.Windows;
 
 namespace BelbeVo.UI.Windows.DeviceManager;
@@ -34,15 +35,15 @@ public partial class DeviceManagerEditDeviceNetworkWindow : Window
         TbDevicePort.Text = TbDevicePort.Text.Trim();
         TbDeviceName.Text = TbDeviceName.Text.Trim();
         // On either parse failure the dialog stays open and the public properties keep their
-        // previous values.
-        if (!IPAddress.TryParse(TbDeviceAddress.Text, out var ipAddress))
+        // previous values. Only IPv4 is taken, since the address is stored and connected to as
+        // "ip:port".
+        if (!IPAddress.TryParse(TbDeviceAddress.Text, out var ipAddress) || ipAddress.AddressFamily != AddressFamily.InterNetwork)
         {
             MessageBox.Show("Invalid IP address.", "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
             return;
         }
 
-        // Only text that is not an int is rejected here. The value's range is not checked.
-        if (!int.TryParse(TbDevicePort.Text, out var port))
+        if (!int.TryParse(TbDevicePort.Text, out var port) || port < 1 || port > IPEndPoint.MaxPort)
         {
             MessageBox.Show("Invalid port number", "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
             return;

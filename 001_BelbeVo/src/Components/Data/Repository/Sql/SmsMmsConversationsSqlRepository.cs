@@ -53,9 +53,10 @@ namespace BelbeVo.Components.Data.Repository.Sql
                         // inserted.
                         if (incomingAddress.AndroidCanonicalAddressId != null)
                         {
-                            // update/create from registered device id and android canonical address id
+                            // update/create from the conversation's registered device id and android
+                            // canonical address id, the device id a new row below is stored with
                             existingAddress = canonicalAddressesRepository.GetByDeviceIdAndAndroidCanonicalAddressId(
-                                incomingAddress.RegisteredDeviceId,
+                                smsMmsConversationEntity.RegisteredDeviceId,
                                 (long)incomingAddress.AndroidCanonicalAddressId
                             );
                         }

@@ -93,13 +93,15 @@ namespace BelbeVo.UI.Windows.SendNewMessage.ViewModel
             set
             {
                 // The change is refused only when a connected device lacks scheduling support;
-                // with no device connected any value is accepted. This reads _beldeRixService,
-                // so Initialize must run before the setter is used.
+                // with no device connected any value is accepted. A refused change is still
+                // raised, so the bound checkbox goes back to the kept value. This reads
+                // _beldeRixService, so Initialize must run before the setter is used.
                 if (_beldeRixService.IsRemoteDeviceConnected &&
                     !_beldeRixService.GetIsConnectedDeviceCompatible(BeldeRixCompatibility
                         .CompatibilityFeature.ScheduleMessages))
                 {
                     BeldeRixCompatibility.ShowCompatibilityError();
+                    OnPropertyChanged(nameof(IsScheduleEnabled));
                     return;
                 }
 
