@@ -76,9 +76,10 @@ namespace BelbeVo.Components.Util
                 var bodyByteArray = global::System.Text.Encoding.UTF8.GetBytes(updateCheckRequestData);
                 updateCheckRequest.ContentLength = bodyByteArray.Length;
 
-                var dataStream = await updateCheckRequest.GetRequestStreamAsync();
-                await dataStream.WriteAsync(bodyByteArray, 0, bodyByteArray.Length);
-                dataStream.Close();
+                using (var dataStream = await updateCheckRequest.GetRequestStreamAsync())
+                {
+                    await dataStream.WriteAsync(bodyByteArray, 0, bodyByteArray.Length);
+                }
 
                 using (var webRequestResponse = await updateCheckRequest.GetResponseAsync())
                 {

@@ -52,6 +52,12 @@ namespace BelbeVo.UI.Controls
             set { SetValue(BackgroundProperty, value); }
         }
 
+        public Brush Foreground
+        {
+            get { return (Brush) GetValue(ForegroundProperty); }
+            set { SetValue(ForegroundProperty, value); }
+        }
+
         public Brush DisabledBackground
         {
             get { return (Brush) GetValue(DisabledBackgroundProperty); }

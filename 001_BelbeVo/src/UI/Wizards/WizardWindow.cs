@@ -69,6 +69,7 @@ namespace BelbeVo.UI.Wizards
                 return;
             }
             _wizardPagesStack.Push(CurrentWizardPage);
+            GetPreviousButton().IsEnabled = true;
             CurrentWizardPage = nextWizardPage;
             GetFrameControl().Navigate(CurrentWizardPage);
             CurrentWizardPage.OnPageActivated();

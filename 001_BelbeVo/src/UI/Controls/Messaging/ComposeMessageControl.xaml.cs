@@ -335,10 +335,11 @@ namespace BelbeVo.UI.Controls.Messaging
                      !isShiftDown && !isCtrlDown && !isAltDown) ||
                     (SendMessageShortcut == SendMessageShortcut.CtrlEnter && isCtrlDown))
                 {
-                    // An empty message sends nothing. The key is still marked handled, so the send
-                    // shortcut never inserts a line break. When text is present, both the bound
-                    // command and the event fire.
-                    if (!string.IsNullOrEmpty(ComposedMessage.MessageText))
+                    // An empty message, or a bound command that cannot execute (which disables the
+                    // Send button), sends nothing. The key is still marked handled, so the send
+                    // shortcut never inserts a line break. Otherwise both the bound command and the
+                    // event fire.
+                    if (!string.IsNullOrEmpty(ComposedMessage.MessageText) && SendMessageCommand?.CanExecute(null) != false)
                     {
                         SendMessageCommand?.Execute(null);
                         SendMessageButtonClick?.Invoke(sender, e);
@@ -376,7 +377,10 @@ namespace BelbeVo.UI.Controls.Messaging
                         // As with Backspace, a length of 1 falls through to the built-in Delete.
                         if (clusterLength <= 1) return;
 
-                        textBox.Text = textBox.Text.Remove(textBox.CaretIndex, clusterLength);
+                        // Setting Text moves the caret to the start, so it is put back where it was.
+                        int caretIndex = textBox.CaretIndex;
+                        textBox.Text = textBox.Text.Remove(caretIndex, clusterLength);
+                        textBox.CaretIndex = caretIndex;
                         e.Handled = true;
                         return;
                     }

@@ -54,8 +54,8 @@ namespace BelbeVo.UI.Wizards.PairNewDeviceWizard
             WizardWindow.IsEnabled = false;
             progressWindow.Show();
             var bluetoothRemoteDevice = await BeldeRixService.ConnectRemoteDeviceAsync(new RemoteDevice(ConnectionType.Bluetooth, bluetoothDeviceInfo.DeviceAddress), true);
-            // Hidden after the await in every outcome, before the result is inspected.
-            progressWindow.Hide();
+            // Closed after the await in every outcome, before the result is inspected.
+            progressWindow.Close();
             WizardWindow.IsEnabled = true;
             if (bluetoothRemoteDevice == null)
             {
@@ -94,10 +94,10 @@ namespace BelbeVo.UI.Wizards.PairNewDeviceWizard
         /// </summary>
         private async void BtnDiscoverBluetoothDevices_OnClick(object sender, RoutedEventArgs e)
         {
+            var oldContent = BtnDiscoverBluetoothDevices.Content;
             try
             {
                 BtnDiscoverBluetoothDevices.IsEnabled = false;
-                var oldContent = BtnDiscoverBluetoothDevices.Content;
                 BtnDiscoverBluetoothDevices.Content = StringResources.Get("PairNewDeviceWizard-DiscoveringThreeDots");
                 var iclBluetoothDeviceInfos = await DiscoverBluetoothDevices();
                 LvDiscoveredDevices.ItemsSource = new System.Collections.Generic.List<IclBluetoothDeviceInfo>(iclBluetoothDeviceInfos);
@@ -113,6 +113,8 @@ namespace BelbeVo.UI.Wizards.PairNewDeviceWizard
                    MessageBoxButton.OK,
                    MessageBoxImage.Error
                    );
+                BtnDiscoverBluetoothDevices.Content = oldContent;
+                BtnDiscoverBluetoothDevices.IsEnabled = true;
             }
         }
 
@@ -171,6 +173,7 @@ namespace BelbeVo.UI.Wizards.PairNewDeviceWizard
             {
                 Log.E(LogTag, "Failed to unpair bluetooth device.", ex);
                 MessageBox.Show("Failed to unpair bluetooth device.");
+                BtnUnpairBluetoothDevice.IsEnabled = true;
             }
         }
 
@@ -202,6 +205,7 @@ namespace BelbeVo.UI.Wizards.PairNewDeviceWizard
             {
                 Log.E(LogTag, "Failed to pair bluetooth device.", ex);
                 MessageBox.Show("Failed to pair bluetooth device.");
+                BtnPairBluetoothDevice.IsEnabled = true;
             }
         }
 

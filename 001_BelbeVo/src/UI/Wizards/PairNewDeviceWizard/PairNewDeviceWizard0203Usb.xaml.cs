@@ -62,9 +62,9 @@ namespace BelbeVo.UI.Wizards.PairNewDeviceWizard
             // The second argument is passed as true to the service; it is the same value the
             // Bluetooth page uses.
             var usbRemoteDevice = await BeldeRixService.ConnectRemoteDeviceAsync(new RemoteDevice(ConnectionType.UsbAdb, iclUsbDeviceInfo.DeviceAddress), true);
-            // The window is only hidden, never closed; this runs after the await whatever the
-            // result.
-            progressWindow.Hide();
+            // The window is closed after the await whatever the result; the next attempt makes a
+            // new one.
+            progressWindow.Close();
             WizardWindow.IsEnabled = true;
             if (usbRemoteDevice == null)
             {
@@ -99,10 +99,10 @@ namespace BelbeVo.UI.Wizards.PairNewDeviceWizard
         /// </summary>
         private async void BtnDiscoverUsbDevices_OnClick(object sender, RoutedEventArgs e)
         {
+            var oldContent = BtnDiscoverDevices.Content;
             try
             {
                 BtnDiscoverDevices.IsEnabled = false;
-                var oldContent = BtnDiscoverDevices.Content;
                 BtnDiscoverDevices.Content = StringResources.Get("PairNewDeviceWizard-DiscoveringThreeDots");
                 var iclUsbDeviceInfos = await UsbCommunicationServer.DiscoverDevicesAsync();
                 // An empty result keeps the earlier list and shows hints about USB debugging.
@@ -139,6 +139,8 @@ namespace BelbeVo.UI.Wizards.PairNewDeviceWizard
                    MessageBoxButton.OK,
                    MessageBoxImage.Error
                    );
+                BtnDiscoverDevices.Content = oldContent;
+                BtnDiscoverDevices.IsEnabled = true;
             }
         }
 

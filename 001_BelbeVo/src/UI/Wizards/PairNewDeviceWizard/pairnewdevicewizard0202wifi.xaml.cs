@@ -1,6 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Net;
+using System.Net.Sockets;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -40,9 +41,9 @@ namespace BelbeVo.UI.Wizards.PairNewDeviceWizard
             // The address is trimmed before parsing and the same trimmed text goes into the remote
             // device string, so stray spaces never reach the connection.
             var remoteAddress = tbIpAddress.Text.Trim();
-            // Only the parse result matters; the parsed address is discarded.
-            IPAddress _;
-            if (!IPAddress.TryParse(remoteAddress, out _))
+            // Only IPv4 is taken, since the address is stored and connected to as "ip:port".
+            IPAddress ipAddress;
+            if (!IPAddress.TryParse(remoteAddress, out ipAddress) || ipAddress.AddressFamily != AddressFamily.InterNetwork)
             {
                 MessageBox.Show("Invalid IP address. Please correct your input and try again.", "Invalid remote address", MessageBoxButton.OK, MessageBoxImage.Hand);
                 WizardWindow.SetPageIsValid(true);
@@ -50,9 +51,7 @@ namespace BelbeVo.UI.Wizards.PairNewDeviceWizard
             }
 
             int remotePort;
-            // Any integer passes, including zero, negative or above 65535; only non-numeric text
-            // is rejected here.
-            if (!int.TryParse(tbPort.Text.Trim(), out remotePort))
+            if (!int.TryParse(tbPort.Text.Trim(), out remotePort) || remotePort < 1 || remotePort > IPEndPoint.MaxPort)
             {
                 MessageBox.Show("Invalid port number. Please correct your input and try again.", "Invalid address", MessageBoxButton.OK, MessageBoxImage.Hand);
                 WizardWindow.SetPageIsValid(true);
@@ -70,9 +69,9 @@ namespace BelbeVo.UI.Wizards.PairNewDeviceWizard
                     ConnectionType.Network,
                     remoteAddress + ":" + remotePort),
                     true);
-            // Hide and re-enable run only when the await returns normally; an exception here
+            // Close and re-enable run only when the await returns normally; an exception here
             // leaves the wizard disabled and the progress window owned by it.
-            progressWindow.Hide();
+            progressWindow.Close();
             WizardWindow.IsEnabled = true;
 
             // A null result means the connection could not even be set up, as opposed to a failed
@@ -104,10 +103,10 @@ namespace BelbeVo.UI.Wizards.PairNewDeviceWizard
         /// </summary>
         private async void BtnDiscoverNetworkDevices_OnClick(object sender, RoutedEventArgs e)
         {
+            var oldContent = BtnDiscoverDevices.Content;
             try
             {
                 BtnDiscoverDevices.IsEnabled = false;
-                var oldContent = BtnDiscoverDevices.Content;
                 BtnDiscoverDevices.Content = "Discovering...";
                 LvDiscoveredDevices.ItemsSource = new ObservableCollection<NetworkDiscoveryDeviceInfo>();
                 var networkDiscoveryClient = new NetworkDiscoveryClient();
@@ -116,8 +115,6 @@ namespace BelbeVo.UI.Wizards.PairNewDeviceWizard
                 networkDiscoveryClient.OnNetworkDeviceDiscovered += (o, args) => ((ObservableCollection<NetworkDiscoveryDeviceInfo>) LvDiscoveredDevices.ItemsSource).AddOnUiThread(args.DiscoveredDevice);
                 // Probes every broadcast address this machine has, on ports 1910 and 1911.
                 await networkDiscoveryClient.DiscoverDevicesAsync(NetworkCommunicationServer.GetBroadcastAddresses(), 1910, 1911);
-                // The button is restored only on success; after an exception it stays disabled and
-                // reads "Discovering...".
                 BtnDiscoverDevices.Content = oldContent;
                 BtnDiscoverDevices.IsEnabled = true;
             }
@@ -125,6 +122,8 @@ namespace BelbeVo.UI.Wizards.PairNewDeviceWizard
             {
                 Log.E(LogTag, "Failed to discover devices.", ex);
                 MessageBox.Show(string.Format(StringResources.Get("PairNewDeviceWizard-FailedToDiscoverDevices"), ex.Message), StringResources.Get("Global-Error"), MessageBoxButton.OK, MessageBoxImage.Hand);
+                BtnDiscoverDevices.Content = oldContent;
+                BtnDiscoverDevices.IsEnabled = true;
             }
         }
 

@@ -62,7 +62,8 @@ namespace BelbeVo.UI.Wizards.PairNewDeviceWizard
 
         /// <summary>
         /// Both navigation buttons are disabled for the whole await to block double clicks. Next is
-        /// not re-enabled here; pages turn it back on through SetPageIsValid.
+        /// re-enabled here only after a failure; otherwise pages turn it back on through
+        /// SetPageIsValid.
         /// </summary>
         private async void BtnNext_OnClick(object sender, RoutedEventArgs e)
         {
@@ -71,13 +72,15 @@ namespace BelbeVo.UI.Wizards.PairNewDeviceWizard
                 BtnPrevious.IsEnabled = false;
                 BtnNext.IsEnabled = false;
                 await NavigateNext();
-                // After an exception Previous stays disabled.
                 BtnPrevious.IsEnabled = true;
             }
             catch (Exception ex)
             {
                 Log.E(LogTag, "Failed to navigate to the next wizard page", ex);
                 MessageBox.Show("Failed to navigate to the next wizard page", "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
+                // The page stays as it was, so both buttons come back for another try.
+                BtnPrevious.IsEnabled = true;
+                BtnNext.IsEnabled = true;
             }
         }
 

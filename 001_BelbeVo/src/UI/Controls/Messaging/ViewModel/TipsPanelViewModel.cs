@@ -49,7 +49,7 @@ public sealed class TipsPanelViewModel : HostedNotificationPanelViewModel
             new Tip(
                 title: StringResources.Get("Tips-Contribute-Title"),
                 text: StringResources.Get("Tips-Contribute-Text"),
-                cta1Text: null,
+                cta1Text: StringResources.Get("Tips-Contribute-Cta1"),
                 cta1Action: () => UrlHelpers.OpenUrl("https://www.product-site.example/fw?id=feedback")
             ),
             new Tip(StringResources.Get("Tips-Last-Title"), StringResources.Get("Tips-Last-Text"))
