@@ -70,6 +70,24 @@ namespace BelbeVo.Tests
         }
 
         [Fact]
+        public void RepositoryCountsChangedRowsAndRemovesAllInsideATransaction()
+        {
+            using var context = new BeldeRixSqliteContext(DbFile);
+            var devices = new IclSqlSingletonRepositoryFactory(context.Connection).RegisteredDevicesRepository;
+            AddDevice(context, "dev-1");
+            AddDevice(context, "dev-2");
+            var device = devices.GetRegisteredDeviceByGuid("dev-1");
+            Assert.Equal(1, devices.Update(device));
+            Assert.Equal(1, devices.Remove(device));
+            using (var transaction = context.Connection.BeginTransaction())
+            {
+                Assert.Equal(1, devices.RemoveAll(transaction));
+                transaction.Commit();
+            }
+            Assert.Empty(devices.GetAll());
+        }
+
+        [Fact]
         public void StoresConversationsMessagesAndOptionsAndSearchesThem()
         {
             using var context = new BeldeRixSqliteContext(DbFile);

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using IntercomLib.Communication;
 using IntercomLib.Communication.Network;
@@ -12,6 +13,7 @@ using IntercomLib.Objects.Data;
 using IntercomLib.Objects.Data.Icl;
 using IntercomLib.Objects.Factory;
 using IntercomLib.Objects.Serialization.Xml;
+using IntercomLib.Threading;
 using Xunit;
 
 namespace BelbeVo.Tests
@@ -106,6 +108,24 @@ namespace BelbeVo.Tests
 
             Assert.Equal(("Pixel 7", "127.0.0.1", 9000), (device.Name, device.Address, device.Port));
             await discovery;
+
+            // A send that fails (an IPv6 address on the IPv4 socket) still releases the reply port.
+            Assert.ThrowsAny<Exception>(() => client.DiscoverDevices(new[] { IPAddress.IPv6Loopback }, discoveryPort, replyPort));
+            using var again = new UdpClient(new IPEndPoint(IPAddress.Any, replyPort));
+        }
+
+        [Fact]
+        public void ThreadGroupStartsThreadsAddedAfterOthersFinished()
+        {
+            var group = new ThreadGroup();
+            var first = new Thread(() => { });
+            group.AddThread(first);
+            group.StartAll();
+            first.Join();
+            var ran = new ManualResetEventSlim();
+            group.AddThread(new Thread(ran.Set));
+            group.StartAll();
+            Assert.True(ran.Wait(TimeSpan.FromSeconds(10)));
         }
     }
 }

@@ -19,9 +19,9 @@ namespace IntercomLib.Threading
 
         public void StartAll()
         {
-            // Skips threads that are alive; a finished thread is also not alive, and starting it
-            // again throws.
-            foreach (var thread in _threads.Where(t => !t.IsAlive))
+            // Starts only threads that were never started; a running or finished thread cannot be
+            // started again.
+            foreach (var thread in _threads.Where(t => (t.ThreadState & ThreadState.Unstarted) != 0))
             {
                 thread.Start();
             }

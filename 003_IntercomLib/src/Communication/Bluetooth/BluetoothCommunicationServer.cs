@@ -125,6 +125,7 @@ namespace IntercomLib.Communication.Bluetooth
             catch (Exception e)
             {
                 Log.E(Tag, e.Message);
+                cli.Close();
                 return new ConnectDeviceResult(ConnectStatus.FailedToConnect, e.Message);
             }
         }
@@ -140,12 +141,19 @@ namespace IntercomLib.Communication.Bluetooth
             }
             
             var bluetoothClient = new BluetoothClient();
-            // Returns at most 99 devices, counting authenticated, remembered and unknown ones, and
-            // skips discoverable-only filtering.
-            var discoveredDevices = bluetoothClient.DiscoverDevices(99, true, true, true, false);
+            try
+            {
+                // Returns at most 99 devices, counting authenticated, remembered and unknown ones,
+                // and skips discoverable-only filtering.
+                var discoveredDevices = bluetoothClient.DiscoverDevices(99, true, true, true, false);
 
-            return discoveredDevices.Select(d => new IclBluetoothDeviceInfo(d.DeviceName, d.DeviceAddress.ToString(),
-                d.Connected, d.Authenticated, d.Remembered, d.LastSeen, d.LastUsed)).ToArray();
+                return discoveredDevices.Select(d => new IclBluetoothDeviceInfo(d.DeviceName, d.DeviceAddress.ToString(),
+                    d.Connected, d.Authenticated, d.Remembered, d.LastSeen, d.LastUsed)).ToArray();
+            }
+            finally
+            {
+                bluetoothClient.Close();
+            }
         }
 
         public static async Task<IclBluetoothDeviceInfo[]> DiscoverBluetoothDevicesAsync()

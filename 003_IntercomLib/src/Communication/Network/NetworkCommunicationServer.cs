@@ -30,6 +30,7 @@ namespace IntercomLib.Communication.Network
 
         public override ConnectDeviceResult ConnectDevice(string deviceAddress)
         {
+            Socket socket = null;
             try
             {
                 string ipAddressString;
@@ -48,7 +49,7 @@ namespace IntercomLib.Communication.Network
                 {
                     return new ConnectDeviceResult(ConnectStatus.FailedToConnect, $"Invalid remote device address: {deviceAddress}");
                 }
-                var socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 Log.D(Tag, () => $"Connecting device: {ipAddressString}:{tcpPort}");
                 socket.Connect(IPAddress.Parse(ipAddressString), tcpPort);
                 Log.D(Tag, () => $"Device {ipAddressString}:{tcpPort} connected");
@@ -57,6 +58,7 @@ namespace IntercomLib.Communication.Network
             catch (Exception e)
             {
                 Log.E(Tag, e.Message);
+                socket?.Close();
                 return new ConnectDeviceResult(ConnectStatus.FailedToConnect, e.Message);
             }
         }

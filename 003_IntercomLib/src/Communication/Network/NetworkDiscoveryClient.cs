@@ -67,18 +67,25 @@ namespace IntercomLib.Communication.Network
                     }
                 }
             });
-            for (int i = 30; i > 0; i--)
+            try
             {
-                var sendBytes = Encoding.ASCII.GetBytes($"VALREVIO-DISCOVERY|1|{discoveryGuid}|{DateTime.Now.Ticks}");
-                var endPoints = broadcastAddresses.Select(x => new IPEndPoint(x, discoveryPort));
-                foreach (var endpoint in endPoints)
+                for (int i = 30; i > 0; i--)
                 {
-                    udpClient.Send(sendBytes, sendBytes.Length, endpoint);
-                    Thread.Sleep(100);
+                    var sendBytes = Encoding.ASCII.GetBytes($"VALREVIO-DISCOVERY|1|{discoveryGuid}|{DateTime.Now.Ticks}");
+                    var endPoints = broadcastAddresses.Select(x => new IPEndPoint(x, discoveryPort));
+                    foreach (var endpoint in endPoints)
+                    {
+                        udpClient.Send(sendBytes, sendBytes.Length, endpoint);
+                        Thread.Sleep(100);
+                    }
                 }
             }
-            udpClient.Close();
-            udpListenerClient.Close();
+            finally
+            {
+                // Closing the listener also ends its receive loop, whether or not a send failed.
+                udpClient.Close();
+                udpListenerClient.Close();
+            }
         }
 
     }

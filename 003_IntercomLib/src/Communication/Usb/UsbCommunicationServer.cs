@@ -40,6 +40,7 @@ namespace IntercomLib.Communication.Usb
         /// </summary>
         public override ConnectDeviceResult ConnectDevice(string deviceAddress)
         {
+            Socket socket = null;
             try
             {
                 GetExistingOrStartNewAdbServer();
@@ -56,7 +57,7 @@ namespace IntercomLib.Communication.Usb
                     return new ConnectDeviceResult(ConnectStatus.FailedToConnect, "Device not online (not authorized?)");
                 }
 
-                var socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 
                 const int devicePort = 9000;
                 const int hostPort = 9000;
@@ -82,6 +83,7 @@ namespace IntercomLib.Communication.Usb
             catch (Exception ex)
             {
                 Log.E(Tag, ex.Message);
+                socket?.Close();
                 return new ConnectDeviceResult(ConnectStatus.FailedToConnect, ex.Message);
             }
         }

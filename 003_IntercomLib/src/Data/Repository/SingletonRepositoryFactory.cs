@@ -1,7 +1,7 @@
 using IntercomLib.Data.Entity;
 using IntercomLib.Data.Repository.Interfaces;
 using System;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 
 namespace IntercomLib.Data.Repository
 {
@@ -13,7 +13,7 @@ namespace IntercomLib.Data.Repository
     {
         private readonly object[] _repositoryConstructorArgs;
         private readonly object _lock = new object();
-        private readonly Dictionary<Type, object> _repositoryObjects = new Dictionary<Type, object>();
+        private readonly ConcurrentDictionary<Type, object> _repositoryObjects = new ConcurrentDictionary<Type, object>();
 
         public SingletonRepositoryFactory()
         {

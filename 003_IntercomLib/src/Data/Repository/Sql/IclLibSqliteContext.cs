@@ -34,22 +34,31 @@ namespace IntercomLib.Data.Repository.Sql
             _connection = new SQLiteConnection(connectionString);
             _connection.Open();
 
-            var metadataTableSqlRepository = new MetadataSqlRepository(_connection);
-            var metadataValues = new MetadataValues(metadataTableSqlRepository);
-            // A new file runs every library script from version 0; an existing one is upgraded
-            // only from its stored version.
-            if (createTables)
+            try
             {
-                UpgradeIclLibDbSchema(_connection, metadataValues, 0, IclDbSchemaVersion);
-            }
-            else
-            {
-                InitIclLibDb(_connection, metadataValues);
-            }
+                var metadataTableSqlRepository = new MetadataSqlRepository(_connection);
+                var metadataValues = new MetadataValues(metadataTableSqlRepository);
+                // A new file runs every library script from version 0; an existing one is upgraded
+                // only from its stored version.
+                if (createTables)
+                {
+                    UpgradeIclLibDbSchema(_connection, metadataValues, 0, IclDbSchemaVersion);
+                }
+                else
+                {
+                    InitIclLibDb(_connection, metadataValues);
+                }
 
-            // The application schema always comes after the library schema, so application scripts
-            // can refer to library tables.
-            InitAppDb(_connection, metadataValues);
+                // The application schema always comes after the library schema, so application
+                // scripts can refer to library tables.
+                InitAppDb(_connection, metadataValues);
+            }
+            catch
+            {
+                // The object is never handed out, so the connection it opened is released here.
+                _connection.Dispose();
+                throw;
+            }
         }
 
         /// <summary>

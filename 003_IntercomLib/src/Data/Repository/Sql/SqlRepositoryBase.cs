@@ -60,29 +60,29 @@ namespace IntercomLib.Data.Repository.Sql
                 dbParameters.Add($"@{contentValue.Key}", contentValue.Value);
             }
 
-            // An UPDATE yields no result set, so ExecuteScalar returns the default 0 here, not the
-            // number of changed rows.
-            return Connection.ExecuteScalar<int>(sql, dbParameters, transaction);
+            // Returns the number of changed rows.
+            return Connection.Execute(sql, dbParameters, transaction);
         }
 
         public int Remove(TEntity entity, System.Data.IDbTransaction transaction = null)
         {
-            return Connection.ExecuteScalar<int>($"DELETE FROM {TableName} WHERE Id = @Id",
+            return Connection.Execute($"DELETE FROM {TableName} WHERE Id = @Id",
                 param: new { Id = entity.Id },
                 transaction: transaction);
         }
         /// <summary>
-        /// Deletes every row, then compacts the file with VACUUM.
+        /// Deletes every row, then compacts the file with VACUUM unless a transaction is passed in.
         /// </summary>
         public int RemoveAll(System.Data.IDbTransaction transaction = null)
         {
-            var res = Connection.ExecuteScalar<int>($"DELETE FROM {TableName}",
+            var res = Connection.Execute($"DELETE FROM {TableName}",
                 transaction: transaction);
 
-            // SQLite refuses VACUUM inside an open transaction, so this call fails when a
-            // transaction is passed in.
-            Connection.Execute("vacuum",
-                transaction: transaction);
+            // SQLite refuses VACUUM inside an open transaction, so the file is compacted only when
+            // no transaction is passed in.
+            if (transaction == null)
+                Connection.Execute("vacuum",
+                    transaction: transaction);
             return res;
         }
 
