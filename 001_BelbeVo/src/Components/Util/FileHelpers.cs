@@ -55,7 +55,7 @@ namespace BelbeVo.Components.Util
             var baseDirectoryWithSeparator = baseDirectory.EndsWith(Path.DirectorySeparatorChar.ToString())
                 ? baseDirectory
                 : baseDirectory + Path.DirectorySeparatorChar;
-            if (!tempFileName.StartsWith(baseDirectoryWithSeparator, StringComparison.OrdinalIgnoreCase))
+            if (!tempFileName.StartsWith(baseDirectoryWithSeparator, global::System.StringComparison.OrdinalIgnoreCase))
             {
                 return;
             }
