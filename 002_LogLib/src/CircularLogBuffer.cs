@@ -50,15 +50,13 @@ namespace LogLib
         /// <inheritdoc/>
         public override void LogMessage(Log.LogLevel level, string source, string message, string data, int eventId)
         {
-            string formatted = FormatLogLine(level, source, message, data, eventId);
-            Enqueue(formatted);
+            Enqueue(FormatLogLine(level, source, message, data, eventId));
         }
 
         /// <inheritdoc/>
         public override void LogMessage(Log.LogLevel level, string source, string message, string data)
         {
-            string formatted = FormatLogLine(level, source, message, data, null);
-            Enqueue(formatted);
+            Enqueue(FormatLogLine(level, source, message, data, null));
         }
 
         private void Enqueue(string line)
