@@ -19,21 +19,21 @@ namespace BelbeVo.Components.Icl.Data
         {
             // A missing value reads as DateTime.MinValue, so an unset deferral is always in the
             // past.
-            get => _metadataRepository.GetValueAsDateTime("BeldeRixUpdateCheckDeferredTo") ?? DateTime.MinValue;
-            set => _metadataRepository.SetValue("BeldeRixUpdateCheckDeferredTo", value);
+            get => _metadataRepository.GetValueAsDateTime(BeldeRixMetadataKeys.UpdateCheckDeferredToKey) ?? DateTime.MinValue;
+            set => _metadataRepository.SetValue(BeldeRixMetadataKeys.UpdateCheckDeferredToKey, value);
         }
 
         public string UpdateCheckMostRecentVersion
         {
             // Defaults to "0.0" when nothing was stored, so any real version compares as newer.
-            get => _metadataRepository.GetValue("BeldeRixUpdateCheckLastVersionAvailable") ?? "0.0";
-            set => _metadataRepository.SetValue("BeldeRixUpdateCheckLastVersionAvailable", value);
+            get => _metadataRepository.GetValue(BeldeRixMetadataKeys.UpdateCheckLastVersionAvailable) ?? "0.0";
+            set => _metadataRepository.SetValue(BeldeRixMetadataKeys.UpdateCheckLastVersionAvailable, value);
         }
 
         public string UpdateCheckMostRecentVersionAndroid
         {
-            get => _metadataRepository.GetValue("BeldeRixUpdateCheckLastVersionAndroidAvailable") ?? "0.0";
-            set => _metadataRepository.SetValue("BeldeRixUpdateCheckLastVersionAndroidAvailable", value);
+            get => _metadataRepository.GetValue(BeldeRixMetadataKeys.UpdateCheckLastVersionAndroidAvailable) ?? "0.0";
+            set => _metadataRepository.SetValue(BeldeRixMetadataKeys.UpdateCheckLastVersionAndroidAvailable, value);
         }
 
         /// <summary>
@@ -41,16 +41,16 @@ namespace BelbeVo.Components.Icl.Data
         /// </summary>
         public long? LastSeenVersion
         {
-            get => _metadataRepository.GetValueAsLong("BeldeRixLastSeenVersion");
+            get => _metadataRepository.GetValueAsLong(BeldeRixMetadataKeys.LastSeenVersionKey);
             set
             {
                 if (value != null)
                 {
-                    _metadataRepository.SetValue("BeldeRixLastSeenVersion", value.Value);
+                    _metadataRepository.SetValue(BeldeRixMetadataKeys.LastSeenVersionKey, value.Value);
                 }
                 else
                 {
-                    _metadataRepository.RemoveKey("BeldeRixLastSeenVersion");
+                    _metadataRepository.RemoveKey(BeldeRixMetadataKeys.LastSeenVersionKey);
                 }
             }
         }
