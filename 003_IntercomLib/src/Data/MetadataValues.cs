@@ -25,7 +25,7 @@ namespace IntercomLib.Data
         {
             get
             {
-                var address = _metadataRepository.GetValue("LastConnectedDeviceAddress");
+                var address = _metadataRepository.GetValue(MetaDataKeys.LastConnectedDeviceAddressKey);
 
                 if (address != null)
                 {
@@ -39,11 +39,11 @@ namespace IntercomLib.Data
             {
                 if (value == null)
                 {
-                    _metadataRepository.RemoveKey("LastConnectedDeviceAddress");
+                    _metadataRepository.RemoveKey(MetaDataKeys.LastConnectedDeviceAddressKey);
                 }
                 else
                 {
-                    _metadataRepository.SetValue("LastConnectedDeviceAddress", value.ToString());
+                    _metadataRepository.SetValue(MetaDataKeys.LastConnectedDeviceAddressKey, value.ToString());
                 }
             }
         }
@@ -52,18 +52,18 @@ namespace IntercomLib.Data
         {
             get
             {
-                return _metadataRepository.GetValue("LastConnectedDeviceName");
+                return _metadataRepository.GetValue(MetaDataKeys.LastConnectedDeviceNameKey);
             }
 
             set
             {
                 if (value == null)
                 {
-                    _metadataRepository.RemoveKey("LastConnectedDeviceName");
+                    _metadataRepository.RemoveKey(MetaDataKeys.LastConnectedDeviceNameKey);
                 }
                 else
                 {
-                    _metadataRepository.SetValue("LastConnectedDeviceName", value);
+                    _metadataRepository.SetValue(MetaDataKeys.LastConnectedDeviceNameKey, value);
                 }
             }
         }
@@ -76,13 +76,13 @@ namespace IntercomLib.Data
         {
             get
             {
-                var guid = _metadataRepository.GetValue("DeviceGuid");
+                var guid = _metadataRepository.GetValue(MetaDataKeys.DeviceGuidKey);
 
                 if (guid == null)
                 {
                     guid = Guid.NewGuid().ToString("N");
 
-                    _metadataRepository.SetValue("DeviceGuid", guid);
+                    _metadataRepository.SetValue(MetaDataKeys.DeviceGuidKey, guid);
                 }
 
                 return guid;
@@ -93,7 +93,7 @@ namespace IntercomLib.Data
         {
             get
             {
-                var deviceName = _metadataRepository.GetValue("DeviceName");
+                var deviceName = _metadataRepository.GetValue(MetaDataKeys.DeviceNameKey);
 
                 // The machine name is used only when nothing is stored yet. Once stored, a later
                 // machine rename is not picked up.
@@ -102,7 +102,7 @@ namespace IntercomLib.Data
                     deviceName = Environment.MachineName;
 
                     // Just store the current device name in the db
-                    _metadataRepository.SetValue("DeviceName", deviceName);
+                    _metadataRepository.SetValue(MetaDataKeys.DeviceNameKey, deviceName);
                 }
 
                 return deviceName;
@@ -117,18 +117,18 @@ namespace IntercomLib.Data
         {
             get
             {
-                return _metadataRepository.GetValueAsUInt("IclLibDbSchemaVersion");
+                return _metadataRepository.GetValueAsUInt(MetaDataKeys.IclLibDbSchemaVersionKey);
             }
 
             set
             {
                 if (value == null)
                 {
-                    _metadataRepository.RemoveKey("IclLibDbSchemaVersion");
+                    _metadataRepository.RemoveKey(MetaDataKeys.IclLibDbSchemaVersionKey);
                 }
                 else
                 {
-                    _metadataRepository.SetValue("IclLibDbSchemaVersion", value.Value);
+                    _metadataRepository.SetValue(MetaDataKeys.IclLibDbSchemaVersionKey, value.Value);
                 }
             }
         }
@@ -137,18 +137,18 @@ namespace IntercomLib.Data
         {
             get
             {
-                return _metadataRepository.GetValueAsUInt("ApplicationDbSchemaVersion");
+                return _metadataRepository.GetValueAsUInt(MetaDataKeys.ApplicationDbSchemaVersionKey);
             }
 
             set
             {
                 if (value == null)
                 {
-                    _metadataRepository.RemoveKey("ApplicationDbSchemaVersion");
+                    _metadataRepository.RemoveKey(MetaDataKeys.ApplicationDbSchemaVersionKey);
                 }
                 else
                 {
-                    _metadataRepository.SetValue("ApplicationDbSchemaVersion", value.Value);
+                    _metadataRepository.SetValue(MetaDataKeys.ApplicationDbSchemaVersionKey, value.Value);
                 }
             }
         }
