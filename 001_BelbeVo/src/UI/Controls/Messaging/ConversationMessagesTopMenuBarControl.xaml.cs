@@ -22,11 +22,7 @@ namespace BelbeVo.UI.Controls.Messaging
         private static readonly DependencyProperty CallContactCommandProperty = DependencyProperty.Register(nameof(CallContactCommand), typeof(ICommand), typeof(ConversationMessagesTopMenuBarControl));
         private static readonly DependencyProperty RefreshConversationCommandProperty = DependencyProperty.Register(nameof(RefreshConversationCommand), typeof(ICommand), typeof(ConversationMessagesTopMenuBarControl));
         private static readonly DependencyProperty ToggleConversationSearchCommandProperty = DependencyProperty.Register(nameof(ToggleConversationSearchCommand), typeof(ICommand), typeof(ConversationMessagesTopMenuBarControl));
-        /// <summary>
-        /// The field name drops the "Command" suffix, but the registered name comes from
-        /// CopyContactToClipboardCommand, which is what bindings use.
-        /// </summary>
-        private static readonly DependencyProperty CopyContactToClipboardProperty = DependencyProperty.Register(nameof(CopyContactToClipboardCommand), typeof(ICommand), typeof(ConversationMessagesTopMenuBarControl));
+        private static readonly DependencyProperty CopyContactToClipboardCommandProperty = DependencyProperty.Register(nameof(CopyContactToClipboardCommand), typeof(ICommand), typeof(ConversationMessagesTopMenuBarControl));
         private static readonly DependencyProperty DebugClearConversationCommandProperty = DependencyProperty.Register(nameof(DebugClearConversationCommand), typeof(ICommand), typeof(ConversationMessagesTopMenuBarControl));
         /// <summary>
         /// An explicit false default equals the implicit bool default; debug-only actions stay off
@@ -64,8 +60,8 @@ namespace BelbeVo.UI.Controls.Messaging
 
         public ICommand CopyContactToClipboardCommand
         {
-            get { return (ICommand)GetValue(CopyContactToClipboardProperty); }
-            set { SetValue(CopyContactToClipboardProperty, value); }
+            get { return (ICommand)GetValue(CopyContactToClipboardCommandProperty); }
+            set { SetValue(CopyContactToClipboardCommandProperty, value); }
         }
 
         public ICommand DebugClearConversationCommand
