@@ -200,9 +200,7 @@ namespace BelbeVo.UI.Controls.Messaging.Search.ViewModel
                     high = mid;
             }
 
-            var insertIndex = low;
-
-            _items.Insert(insertIndex, item);
+            _items.Insert(low, item);
         }
     }
 }
