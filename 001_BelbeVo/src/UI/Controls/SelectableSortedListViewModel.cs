@@ -36,7 +36,7 @@ namespace BelbeVo.UI.Controls
         /// <summary>
         /// Each read builds a new command instance.
         /// </summary>
-        public ICommand ItemClickCommand => new RelayParameterizedCommand(_ItemClickCommand);
+        public ICommand ItemClickCommand => new RelayParameterizedCommand(OnItemClick);
 
         public TItem SelectedItem
         {
@@ -116,7 +116,7 @@ namespace BelbeVo.UI.Controls
             }
         }
 
-        private void _ItemClickCommand(object sourceControl)
+        private void OnItemClick(object sourceControl)
         {
             // The click source must be a UserControl whose DataContext is a TItem. Anything else
             // selects null and clears the selection.

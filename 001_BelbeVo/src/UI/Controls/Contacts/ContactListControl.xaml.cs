@@ -42,7 +42,7 @@ namespace BelbeVo.UI.Controls.Contacts
 #pragma warning restore S3887 // Mutable, non-public fields should not be "readonly"
 
         /// <summary>
-        /// Команда spouštějící získání všech kontaktů v konverzaci.
+        /// Příkaz spouštějící získání všech kontaktů v konverzaci.
         /// </summary>
         public ICommand GetAllContactsCommand
         {
