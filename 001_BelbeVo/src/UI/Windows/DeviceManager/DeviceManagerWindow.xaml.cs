@@ -111,15 +111,15 @@ public partial class DeviceManagerWindow : Window
         // counts as no change.
         switch (selectedRegisteredDevice.ConnectionTypeCode)
         {
-            case "NETW":
+            case ConnectionTypes.NetworkConnectionCode:
                 changesHaveBeenMade = EditNetworkDevice(selectedRegisteredDevice);
                 break;
 
-            case "BLTH":
+            case ConnectionTypes.BluetoothConnectionCode:
                 changesHaveBeenMade = EditBluetoothDevice(selectedRegisteredDevice);
                 break;
 
-            case "CABL":
+            case ConnectionTypes.UsbAdbConnectionCode:
                 changesHaveBeenMade = EditUsbAdbDevice(selectedRegisteredDevice);
                 break;
 
