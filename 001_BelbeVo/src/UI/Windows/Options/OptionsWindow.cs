@@ -11,7 +11,7 @@ namespace BelbeVo.UI.Windows.Options
         {
             var viewModel = (OptionsViewModel) DataContext;
 
-            var optionsConfigSection = App.BeldeRixConfig.GetConfigSection<OptionsConfigSection>("Options");
+            var optionsConfigSection = App.BeldeRixConfig.GetConfigSection<OptionsConfigSection>(OptionsConfigSection.SectionName);
 
             // Old values are captured before the section is overwritten, because they decide
             // whether the restart prompt is shown.
@@ -65,7 +65,7 @@ namespace BelbeVo.UI.Windows.Options
                         // limit to 0.
                         toastNotificationHandler.SetMaxHistoryCount(
                             viewModel.KeepNotificationsInHistory
-                                ? 20
+                                ? BeldeRixConstants.MaxNotificationsInHistory
                                 : 0);
                         toastNotificationHandler.TaskBarIconNotificationEnabled =
                             viewModel.ActivateTaskBarIconOnNotification;

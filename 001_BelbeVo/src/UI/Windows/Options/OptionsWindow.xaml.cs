@@ -25,7 +25,7 @@ namespace BelbeVo.UI.Windows.Options
 
         private void OptionsWindow_OnLoaded(object sender, RoutedEventArgs e)
         {
-            var optionsConfigSection = App.BeldeRixConfig.GetConfigSection<OptionsConfigSection>("Options");
+            var optionsConfigSection = App.BeldeRixConfig.GetConfigSection<OptionsConfigSection>(OptionsConfigSection.SectionName);
 
             var availableSpellCheckLanguages = GetAvailableSpellCheckLanguages();
             // Spell check counts as on when no language was ever saved or when the saved flag is
