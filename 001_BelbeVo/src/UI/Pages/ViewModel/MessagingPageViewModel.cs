@@ -54,7 +54,7 @@ namespace BelbeVo.UI.Pages.ViewModel
         private ComposedMessageData _composedMessage = new ComposedMessageData();
         private ActiveSubscriptionInfo _selectedActiveSubscription;
         private bool _isUpdateAvailable;
-        private bool _isSearchingContacts;
+        private bool _isSearchContactsInputEnabled;
         private bool _isSendingMessage;
         private RemoteDeviceStatus _remoteDeviceStatus;
         private string _searchConversationListText;
@@ -64,7 +64,7 @@ namespace BelbeVo.UI.Pages.ViewModel
         private string _searchConversationText;
         private bool _isConversationSearchBarVisible;
         private bool _isSearchPolicyGateNotificationVisible;
-        private string _remoteNoCacheNotificationText;
+        private string _searchPolicyGateNotificationText;
         private TipsPanelViewModel _tipsPanel;
         private bool _suppressConversationSearchTextChanged;
         private volatile bool _isDisposed;
@@ -751,15 +751,15 @@ namespace BelbeVo.UI.Pages.ViewModel
 
         public bool IsSearchContactsInputEnabled
         {
-            get { return _isSearchingContacts; }
+            get { return _isSearchContactsInputEnabled; }
             set
             {
-                if (_isSearchingContacts == value)
+                if (_isSearchContactsInputEnabled == value)
                 {
                     return;
                 }
 
-                _isSearchingContacts = value;
+                _isSearchContactsInputEnabled = value;
                 OnPropertyChanged(nameof(IsSearchContactsInputEnabled));
             }
         }
@@ -1286,11 +1286,11 @@ namespace BelbeVo.UI.Pages.ViewModel
 
         public string SearchPolicyGateNotificationText
         {
-            get { return _remoteNoCacheNotificationText; }
+            get { return _searchPolicyGateNotificationText; }
             set
             {
-                if (_remoteNoCacheNotificationText == value) return;
-                _remoteNoCacheNotificationText = value;
+                if (_searchPolicyGateNotificationText == value) return;
+                _searchPolicyGateNotificationText = value;
                 OnPropertyChanged(nameof(SearchPolicyGateNotificationText));
             }
         }
