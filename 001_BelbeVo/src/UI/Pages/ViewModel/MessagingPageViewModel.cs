@@ -867,11 +867,11 @@ namespace BelbeVo.UI.Pages.ViewModel
                 // 12, metadata at 11 and the phone at 10, the threshold is 11 and the result is
                 // true. With the phone at 11 the result is false. Capping at the metadata value
                 // stops a warning from asking for a phone version that has not been published.
-                long remoteVersion = metadataLatestVersion > 0
+                long requiredRemoteVersion = metadataLatestVersion > 0
                     ? Math.Min(clientVersion, metadataLatestVersion)
                     : clientVersion;
                 // A value of -1 means no device, so no warning is raised without a connection.
-                return rawRemoteVersion >= 0 && remoteVersion > rawRemoteVersion;
+                return rawRemoteVersion >= 0 && requiredRemoteVersion > rawRemoteVersion;
             }
         }
 
