@@ -47,7 +47,7 @@ public sealed class SearchPolicyGate {
     /// </summary>
     public bool ShouldFireMatchEvent() {
         return IsActive && IsMatched &&
-               (IsLastInBatch != 0x0 || GraceMessageCount >= PostMatchGraceMessageCount);
+               (IsLastInBatch != 0 || GraceMessageCount >= PostMatchGraceMessageCount);
     }
 
     public void BeginSearch(long androidConversationId, MessageType messageType, long androidMessageId) {
@@ -73,8 +73,8 @@ public sealed class SearchPolicyGate {
         MatchedMessageRepositoryId = messageRepositoryId;
         _androidConversationId = androidConversationId;
         _messageType = MessageType.Sms;
-        _androidMessageId = -0x1;
-        GraceMessageCount = 0x0;
+        _androidMessageId = -1;
+        GraceMessageCount = 0;
         IsSuspended = false;
     }
 
@@ -90,9 +90,9 @@ public sealed class SearchPolicyGate {
     public bool TryGetSearchTarget(out long androidConversationId, out MessageType messageType,
         out long androidMessageId) {
         if (!IsActive) {
-            androidConversationId = 0x0;
+            androidConversationId = 0;
             messageType = MessageType.Sms;
-            androidMessageId = 0x0;
+            androidMessageId = 0;
             return false;
         }
 
@@ -112,7 +112,7 @@ public sealed class SearchPolicyGate {
         LogLib.Log.D(LogTag, () => $"OnTargetMatched: repoId={messageRepositoryId}, pendingCount={_pendingMessageCount}");
         IsMatched = true;
         MatchedMessageRepositoryId = messageRepositoryId;
-        GraceMessageCount = 0x0;
+        GraceMessageCount = 0;
     }
 
     /// <summary>
@@ -135,7 +135,7 @@ public sealed class SearchPolicyGate {
         // The UI count follows the real count only at the first message and every tenth, e.g. 1,
         // 10, 20, so a burst of arrivals refreshes the display rarely. SyncPendingUiCount brings
         // it level on demand.
-        if (_pendingMessageCount == 0x1 || _pendingMessageCount % PendingMessageUiUpdateInterval == 0x0)
+        if (_pendingMessageCount == 1 || _pendingMessageCount % PendingMessageUiUpdateInterval == 0)
             _pendingMessageUiCount = _pendingMessageCount;
     }
 
@@ -165,7 +165,7 @@ public sealed class SearchPolicyGate {
         _androidConversationId = androidConversationId;
         IsActive = true;
         IsMatched = true;
-        GraceMessageCount = 0x0;
+        GraceMessageCount = 0;
         IsSuspended = false;
     }
 
@@ -198,14 +198,14 @@ public sealed class SearchPolicyGate {
         IsActive = false;
         IsMatched = false;
         IsSuspended = false;
-        GraceMessageCount = 0x0;
-        _pendingMessageCount = 0x0;
-        _pendingMessageUiCount = 0x0;
-        IsLastInBatch = -0x1;
+        GraceMessageCount = 0;
+        _pendingMessageCount = 0;
+        _pendingMessageUiCount = 0;
+        IsLastInBatch = -1;
         MatchedMessageRepositoryId = null;
-        _androidConversationId = 0x0;
+        _androidConversationId = 0;
         _messageType = MessageType.Sms;
-        _androidMessageId = 0x0;
+        _androidMessageId = 0;
     }
 }
 
