@@ -30,7 +30,7 @@ namespace BelbeVo.Components.Icl.Data.Messaging
         public override void SetPropertyValues(PropertyValueCollection propertyValues, int propertyValuesVersion)
         {
             this.DataObjectState = (DataObjectState)(propertyValues.GetPropertyValueAsInt("DataObjectState", -1));
-            this.DataObject.Id = (long)(propertyValues.GetPropertyValueAsLong("Id", -1L));
+            this.DataObject.Id = propertyValues.GetPropertyValueAsLong("Id", -1L);
             this.DataObject.Read = propertyValues.GetPropertyValueAsBool("Read", true);
             this.DataObject.Date = propertyValues.GetPropertyValueAsDateTime("Date", DateTime.MinValue);
             // Missing values default to Read true, Date MinValue, count 0, and Id or state -1.

@@ -32,8 +32,8 @@ namespace BelbeVo.Components.Icl.Data.Messaging
                 case MessageType.Sms:
                     this.DataObject = new SmsMessageData
                     {
-                        Id = (long)(propertyValues.GetPropertyValueAsLong("Id", -1L)),
-                        ConversationId = (long)(propertyValues.GetPropertyValueAsLong("ConversationId", -1L)),
+                        Id = propertyValues.GetPropertyValueAsLong("Id", -1L),
+                        ConversationId = propertyValues.GetPropertyValueAsLong("ConversationId", -1L),
                         MessageFolderType = (MessageFolderType)(propertyValues.GetPropertyValueAsInt("MessageFolderType", -1)),
                         Read = propertyValues.GetPropertyValueAsBool("Read", true),
                         Date = propertyValues.GetPropertyValueAsDateTime("Date", DateTime.MinValue),
@@ -45,8 +45,8 @@ namespace BelbeVo.Components.Icl.Data.Messaging
                     // Body and carries parts instead.
                     var dataObj = new MmsMessageData
                     {
-                        Id = (long)(propertyValues.GetPropertyValueAsLong("Id", -1L)),
-                        ConversationId = (long)(propertyValues.GetPropertyValueAsLong("ConversationId", -1L)),
+                        Id = propertyValues.GetPropertyValueAsLong("Id", -1L),
+                        ConversationId = propertyValues.GetPropertyValueAsLong("ConversationId", -1L),
                         MessageFolderType = (MessageFolderType)(propertyValues.GetPropertyValueAsInt("MessageFolderType", -1)),
                         Read = propertyValues.GetPropertyValueAsBool("Read", true),
                         Date = propertyValues.GetPropertyValueAsDateTime("Date", DateTime.MinValue)

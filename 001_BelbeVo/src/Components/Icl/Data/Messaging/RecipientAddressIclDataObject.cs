@@ -38,7 +38,7 @@ namespace BelbeVo.Components.Icl.Data.Messaging
         public override void SetPropertyValues(PropertyValueCollection propertyValues, int propertyValuesVersion)
         {
             // A missing Id becomes -1.
-            this.DataObject.Id = (long)(propertyValues.GetPropertyValueAsLong("Id", -1L));
+            this.DataObject.Id = propertyValues.GetPropertyValueAsLong("Id", -1L);
             this.DataObject.ConversationAddress.Address = propertyValues.GetPropertyValueAsString("Address");
             this.DataObject.ConversationAddress.DisplayName = propertyValues.GetPropertyValueAsString("DisplayName");
         }
