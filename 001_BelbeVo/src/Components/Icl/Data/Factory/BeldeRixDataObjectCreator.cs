@@ -28,19 +28,19 @@ namespace BelbeVo.Components.Icl.Data.Factory
                     return new RecipientAddressIclDataObject();
                 case MmsPartIclDataObject.DataNameString:
                     return new MmsPartIclDataObject();
-                case "contact.data.valrevio":
+                case ContactIclDataObject.DataNameString:
                     return new ContactIclDataObject();
-                case "contactgroup.data.valrevio":
+                case ContactGroupIclDataObject.DataNameString:
                     return new ContactGroupIclDataObject();
-                case "contactgroupmember.data.valrevio":
+                case ContactGroupMemberIclDataObject.DataNameString:
                     return new ContactGroupMemberIclDataObject();
-                case "phone.item.contact.data.valrevio":
+                case ContactPhoneItemIclDataObject.DataNameString:
                     return new ContactPhoneItemIclDataObject();
-                case "call-log.data.valrevio":
+                case CallLogIclDataObject.DataNameString:
                     return new CallLogIclDataObject();
                 case RemoteConversationSearchConversationIclDataObject.DataNameString:
                     return new RemoteConversationSearchConversationIclDataObject();
-                case "remote-conversation-search-snippet.data.valrevio":
+                case RemoteConversationSearchSnippetIclDataObject.DataNameString:
                     return new RemoteConversationSearchSnippetIclDataObject();
                 // An unknown name yields null rather than throwing, so callers must handle null.
                 default:
