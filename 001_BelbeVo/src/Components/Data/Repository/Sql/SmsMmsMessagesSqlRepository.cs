@@ -242,15 +242,13 @@ namespace BelbeVo.Components.Data.Repository.Sql
     /// </summary>
     public long GetConversationIncrementalSyncMessageCount(uint repositoryConversationId)
     {
-      var androidMessageId = Connection.ExecuteScalar<uint>(@"SELECT
+      return Connection.ExecuteScalar<uint>(@"SELECT
   count(*)
  FROM " + TableName + @" WHERE SmsMmsConversationId = @ConversationId AND IncrementalSyncFlag = 1",
         new
         {
           ConversationId = repositoryConversationId
         });
-
-      return androidMessageId;
     }
 
     /// <summary>
@@ -271,15 +269,13 @@ namespace BelbeVo.Components.Data.Repository.Sql
   AND C.AndroidConversationId = @AndroidConversationId
    AND M.AndroidMessageId = @AndroidMessageId");
 
-      var entity = Connection.QueryFirstOrDefault<SmsMmsMessageEntity>(query.ToString(),
+      return Connection.QueryFirstOrDefault<SmsMmsMessageEntity>(query.ToString(),
         new
         {
           RegisteredDeviceId = registeredDeviceId,
           AndroidConversationId = androidConversationId,
           AndroidMessageId = androidMessageId,
         });
-
-      return entity;
     }
 
     /// <summary>
@@ -301,7 +297,7 @@ namespace BelbeVo.Components.Data.Repository.Sql
    AND M.MessageType = @MessageType
    AND M.AndroidMessageId = @AndroidMessageId");
 
-      var entity = Connection.QueryFirstOrDefault<SmsMmsMessageEntity>(query.ToString(),
+      return Connection.QueryFirstOrDefault<SmsMmsMessageEntity>(query.ToString(),
         new
         {
           RegisteredDeviceId = registeredDeviceId,
@@ -309,8 +305,6 @@ namespace BelbeVo.Components.Data.Repository.Sql
           MessageType = (int)messageType,
           AndroidMessageId = androidMessageId
         });
-
-      return entity;
     }
 
     /// <summary>
@@ -340,7 +334,7 @@ namespace BelbeVo.Components.Data.Repository.Sql
     public IEnumerable<SmsMmsMessageEntity> GetMessagesWithNullAndroidMessageIdByAndroidConversationId(
       uint registeredDeviceId, long androidConversationId)
     {
-      var lastPageRows = Connection.Query<SmsMmsMessageEntity>(@"SELECT
+      return Connection.Query<SmsMmsMessageEntity>(@"SELECT
   M.*
 FROM " + TableName + @" M
  INNER JOIN " +
@@ -355,7 +349,6 @@ FROM " + TableName + @" M
             RegisteredDeviceId = registeredDeviceId
           , AndroidConversationId = androidConversationId
           });
-      return lastPageRows;
     }
 
     public void RemoveAllForSmsMmsConversationId(long repositoryConversationId)
