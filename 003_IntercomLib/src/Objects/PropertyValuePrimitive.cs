@@ -173,13 +173,11 @@ namespace IntercomLib.Objects
 
         public string[] GetValueAsStringArray()
         {
-            var stringForSplitting = _value;
-
-            if (stringForSplitting == null) return null;
+            if (_value == null) return null;
 
             // Each item ends with CRLF, which the XML reader may have turned into LF; the empty
             // piece after the last separator is no item.
-            var items = stringForSplitting.Replace("\r\n", "\n").Split('\n').ToList();
+            var items = _value.Replace("\r\n", "\n").Split('\n').ToList();
             if (items[items.Count - 1].Length == 0) items.RemoveAt(items.Count - 1);
             return items.ToArray();
         }

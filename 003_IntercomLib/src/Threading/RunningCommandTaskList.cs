@@ -53,9 +53,8 @@ namespace IntercomLib.Threading
 
         public bool GetIsSameCommandAlreadyRunning(IclCommandObject command)
         {
-            var itemForRemove = _runningCommandTaskList.Any(x => x.Command.Name.Equals(command.Name)
+            return _runningCommandTaskList.Any(x => x.Command.Name.Equals(command.Name)
             );
-            return itemForRemove;
         }
 
         /// <summary>

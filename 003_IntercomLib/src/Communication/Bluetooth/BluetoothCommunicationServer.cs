@@ -49,8 +49,7 @@ namespace IntercomLib.Communication.Bluetooth
             {
                 try
                 {
-                    bool bIsSupported = BluetoothRadio.IsSupported;
-                    return bIsSupported;
+                    return BluetoothRadio.IsSupported;
                 }
                 catch
                 {
@@ -174,8 +173,7 @@ namespace IntercomLib.Communication.Bluetooth
 
             try
             {
-                var bResult = BluetoothSecurity.RemoveDevice(new BluetoothAddress(AddressUtils.ConvertMacToLong(deviceAddress)));
-                return bResult;
+                return BluetoothSecurity.RemoveDevice(new BluetoothAddress(AddressUtils.ConvertMacToLong(deviceAddress)));
             }
             catch (Exception e)
             {
@@ -201,9 +199,8 @@ namespace IntercomLib.Communication.Bluetooth
 
             try
             {
-                var pResult = BluetoothSecurity.PairRequest(
+                return BluetoothSecurity.PairRequest(
                     new BluetoothAddress(AddressUtils.ConvertMacToLong(deviceAddress)), pin);
-                return pResult;
             }
             catch (Exception e)
             {

@@ -150,10 +150,9 @@ namespace IntercomLib.Communication.Usb
             {
                 GetExistingOrStartNewAdbServer();
 
-                var result = new AdbClient().GetDevices().Select(d => new IclUsbDeviceInfo(
+                return new AdbClient().GetDevices().Select(d => new IclUsbDeviceInfo(
                    string.IsNullOrEmpty(d.Model) ? d.Name ?? string.Empty : d.Model, 
                    d.Serial, d.State.ToString(), d.State == DeviceState.Online)).ToArray();
-                return result;
             });
         }
 

@@ -17,8 +17,7 @@ namespace IntercomLib.Objects.Commands
 
         protected string GenerateNewGuid()
         {
-            var newGuid = System.Guid.NewGuid().ToString("N");
-            return newGuid;
+            return System.Guid.NewGuid().ToString("N");
         }
 
         public override PropertyValueCollection GetPropertyValues()

@@ -167,15 +167,14 @@ namespace IntercomLib.Objects.Serialization.Xml
                         xmlWriter.WriteEndElement();
                         break;
 
-                    case PropertyValueIclObject iclObject:
+                    case PropertyValueIclObject singleIclObject:
                         // A container whose object is null is dropped entirely. On reading it
                         // back, the property is then simply absent, not null.
-                        if (iclObject.IclObject == null)
+                        if (singleIclObject.IclObject == null)
                         {
                             break;
                         }
 
-                        var singleIclObject = iclObject;
                         xmlWriter.WriteStartElement(PropertySingleIclObjectContainerXmlTag);
                         xmlWriter.WriteAttributeString(PropertyNameXmlAttribute, singleIclObject.Name);
                         SerializePropertyValueIclObject(xmlWriter, singleIclObject);
