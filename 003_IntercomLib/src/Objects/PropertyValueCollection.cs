@@ -146,7 +146,7 @@ namespace IntercomLib.Objects
         /// </summary>
         public void AddPropertyValueCollection(PropertyValueCollection propertyValueCollection)
         {
-            _collection.Add(propertyValueCollection.Name, (PropertyValueElement) propertyValueCollection);
+            _collection.Add(propertyValueCollection.Name, propertyValueCollection);
         }
         
         public void AddPropertyValueIclObjectList(PropertyValueIclObjectList propertyValueIclObjectList)

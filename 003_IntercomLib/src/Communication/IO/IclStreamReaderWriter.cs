@@ -27,7 +27,7 @@ namespace IntercomLib.Communication.IO
         {
             lock (StreamWriterLock)
             {
-                var valueBytes = (Encoding.UTF8).GetBytes(value);
+                var valueBytes = Encoding.UTF8.GetBytes(value);
                 _bufferedOutputStream.Write(valueBytes, 0, valueBytes.Length);
                 _bufferedOutputStream.WriteByte(LineFeed);
                 _bufferedOutputStream.Flush();

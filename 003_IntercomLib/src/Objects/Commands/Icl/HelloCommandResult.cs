@@ -57,7 +57,7 @@ namespace IntercomLib.Objects.Commands.Icl
             // SetPropertyValues treats that as an empty list.
             if (HelloParameters.Count == 0)
             {
-                return (propVals);
+                return propVals;
             }
 
             var parametersListValue = new PropertyValueIclObjectList("Parameters");
@@ -67,7 +67,7 @@ namespace IntercomLib.Objects.Commands.Icl
                 parametersListValue.AddIclObject(new HelloParameterIclDataObject(helloParameter));
             }
 
-            return (propVals);
+            return propVals;
         }
 
         public override void SetPropertyValues(PropertyValueCollection propertyValues, int propertyValuesVersion)

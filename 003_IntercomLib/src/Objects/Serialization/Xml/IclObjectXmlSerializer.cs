@@ -250,33 +250,33 @@ namespace IntercomLib.Objects.Serialization.Xml
                 }
                 catch (DeserializeException e)
                 {
-                    Log.W(Tag, e.Message ?? "", (string)null);
+                    Log.W(Tag, e.Message ?? "");
                     return null;
                 }
             }
             catch (System.Threading.ThreadAbortException)
             {
-                Log.D(Tag, () => "Thread aborted.", (string)null);
+                Log.D(Tag, () => "Thread aborted.");
                 throw;
             }
             catch (System.Threading.ThreadInterruptedException)
             {
-                Log.D(Tag, () => "Thread interrupted.", (string)null);
+                Log.D(Tag, () => "Thread interrupted.");
                 throw;
             }
             catch (OperationCanceledException)
             {
-                Log.D(Tag, () => "Operation canceled.", (string)null);
+                Log.D(Tag, () => "Operation canceled.");
                 throw;
             }
             catch (IOException e)
             {
-                Log.D(Tag, () => "IO Exception: " + e.Message, (string)null);
+                Log.D(Tag, () => "IO Exception: " + e.Message);
                 return null;
             }
             catch (Exception e)
             {
-                Log.E(Tag, e.Message, (string)null);
+                Log.E(Tag, e.Message);
                 throw new DeserializeException(e.Message, e.InnerException);
             }
         }
@@ -309,8 +309,8 @@ namespace IntercomLib.Objects.Serialization.Xml
                                         Convert.FromBase64String(propertyValueCollectionElement.Value)));
                                 break;
                             default:
-                                throw new DeserializeException(String.Format(
-                                    $"Invalid PropertyValueEncoding ({_propertyValueEncoding})"));
+                                throw new DeserializeException(
+                                    $"Invalid PropertyValueEncoding ({_propertyValueEncoding})");
                         }
 
                         break;
