@@ -54,9 +54,9 @@ namespace IntercomLib.Objects
             var dateTimeUtc = value.ToUniversalTime();
             // Local minus UTC is the offset; adding it back on read restores the local wall-clock
             // time.
-            var utcMinusLocalUtcOffset = value - value.ToUniversalTime();
+            var localMinusUtcOffset = value - value.ToUniversalTime();
             _value = dateTimeUtc.Ticks.ToString(CultureInfo.InvariantCulture) + "|" +
-                     utcMinusLocalUtcOffset.TotalMilliseconds.ToString(CultureInfo.InvariantCulture);
+                     localMinusUtcOffset.TotalMilliseconds.ToString(CultureInfo.InvariantCulture);
             ValueType = PropertyValuePrimitiveType.Date;
         }
 
@@ -161,9 +161,9 @@ namespace IntercomLib.Objects
                 // added.
                 var dateTime = new DateTime(long.Parse(dateTimeStringParts[0]));
                 // The offset is stored in milliseconds and turned back into ticks here.
-                var utcMinusLocalUtcOffset = new TimeSpan(long.Parse(dateTimeStringParts[1]) * TimeSpan.TicksPerMillisecond);
+                var localMinusUtcOffset = new TimeSpan(long.Parse(dateTimeStringParts[1]) * TimeSpan.TicksPerMillisecond);
 
-                return dateTime.Add(utcMinusLocalUtcOffset);
+                return dateTime.Add(localMinusUtcOffset);
             }
             catch (Exception e)
             {

@@ -46,9 +46,9 @@ namespace IntercomLib.Threading
         /// </summary>
         public IclCommandObject GetFirstSameCommandAlreadyRunning(IclCommandObject command)
         {
-            var itemForRemove = _runningCommandTaskList.FirstOrDefault(x => x.Command.Name.Equals(command.Name)
+            var runningItem = _runningCommandTaskList.FirstOrDefault(x => x.Command.Name.Equals(command.Name)
             );
-            return itemForRemove?.Command;
+            return runningItem?.Command;
         }
 
         public bool GetIsSameCommandAlreadyRunning(IclCommandObject command)

@@ -37,13 +37,13 @@ namespace IntercomLib.Communication.Network
                 int tcpPort;
                 try
                 {
-                    var arr = deviceAddress.Split(':');
-                    if (arr.Length != 2)
+                    var addressParts = deviceAddress.Split(':');
+                    if (addressParts.Length != 2)
                     {
                         return new ConnectDeviceResult(ConnectStatus.FailedToConnect, $"Invalid remote device address: {deviceAddress}");
                     }
-                    ipAddressString = arr[0];
-                    tcpPort = int.Parse(arr[1]);
+                    ipAddressString = addressParts[0];
+                    tcpPort = int.Parse(addressParts[1]);
                 }
                 catch (Exception)
                 {

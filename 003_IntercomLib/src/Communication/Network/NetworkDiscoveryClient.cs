@@ -37,28 +37,28 @@ namespace IntercomLib.Communication.Network
                         string response = Encoding.UTF8.GetString(receiveBytes);
                         if (!response.StartsWith("VALREVIO-DISCOVERY-REPLY|")) continue;
 
-                        var arr = response.Split('|');
-                        if (arr.Length != 7) continue;
+                        var replyParts = response.Split('|');
+                        if (replyParts.Length != 7) continue;
 
                         int version;
-                        string gui;
+                        string replyGuid;
                         string deviceName;
                         int port;
                         string address;
                         try
                         {
-                            version = int.Parse(arr[1]);
-                            gui = arr[2];
-                            deviceName = arr[4];
-                            port = int.Parse(arr[5]);
-                            address = arr[6];
+                            version = int.Parse(replyParts[1]);
+                            replyGuid = replyParts[2];
+                            deviceName = replyParts[4];
+                            port = int.Parse(replyParts[5]);
+                            address = replyParts[6];
                         }
                         catch (Exception)
                         {
                             continue;
                         }
                         if (version != 1) continue;
-                        if (discoveryGuid != gui) continue;
+                        if (discoveryGuid != replyGuid) continue;
                         OnNetworkDeviceDiscovered?.Invoke(this, new NetworkDiscoveryDeviceInfoEventArgs(new NetworkDiscoveryDeviceInfo(deviceName, address, port)));
                     }
                     catch (Exception)

@@ -20,19 +20,19 @@ namespace IntercomLib.Objects.Commands
 
         public override PropertyValueCollection GetPropertyValues()
         {
-            var results = base.GetPropertyValues();
+            var propertyValues = base.GetPropertyValues();
 
             var propValObjectList =
                 new PropertyValueIclObjectList(Name + "-data");
             // The list is added even when empty, so the peer always receives the property.
-            results.AddPropertyValueIclObjectList(propValObjectList);
+            propertyValues.AddPropertyValueIclObjectList(propValObjectList);
                 
             foreach (var item in _items)
             {
                 propValObjectList.AddIclObject(item);
             }
 
-            return results;
+            return propertyValues;
         }
 
         public override void SetPropertyValues(PropertyValueCollection propertyValues, int propertyValuesVersion)

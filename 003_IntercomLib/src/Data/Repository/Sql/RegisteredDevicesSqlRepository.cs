@@ -82,7 +82,7 @@ namespace IntercomLib.Data.Repository.Sql
                         "RD.ConnectionTypeId = CT.Id " +
                         "  WHERE RD.Id = @Id";
 
-            var x = Connection.Query<RegisteredDeviceEntity, ConnectionTypeEntity, RegisteredDeviceEntity>(sql,
+            var registeredDevices = Connection.Query<RegisteredDeviceEntity, ConnectionTypeEntity, RegisteredDeviceEntity>(sql,
                 (registeredDevice, connectionType) =>
                 {
                     registeredDevice.ConnectionType = connectionType;
@@ -94,7 +94,7 @@ namespace IntercomLib.Data.Repository.Sql
                 }
             );
 
-            return x.FirstOrDefault();
+            return registeredDevices.FirstOrDefault();
         }
 
         /// <summary>
@@ -110,7 +110,7 @@ namespace IntercomLib.Data.Repository.Sql
                          "RD.ConnectionTypeId = CT.Id " +
                          "  WHERE RD.DeviceGuid = @DeviceGuid";
 
-            var x = Connection.Query<RegisteredDeviceEntity, ConnectionTypeEntity, RegisteredDeviceEntity>(sql,
+            var registeredDevices = Connection.Query<RegisteredDeviceEntity, ConnectionTypeEntity, RegisteredDeviceEntity>(sql,
                 (registeredDevice, connectionType) =>
                 {
                     registeredDevice.ConnectionType = connectionType;
@@ -122,7 +122,7 @@ namespace IntercomLib.Data.Repository.Sql
                 }
             );
 
-            return x.FirstOrDefault();
+            return registeredDevices.FirstOrDefault();
         }
 
         /// <summary>
@@ -137,7 +137,7 @@ namespace IntercomLib.Data.Repository.Sql
                          "A.ConnectionTypeId = B.Id " +
                          "  WHERE A.DeviceAddress = @DeviceAddress AND B.Code = @ConnectionTypeCode";
 
-            var x = Connection.Query<RegisteredDeviceEntity, ConnectionTypeEntity, RegisteredDeviceEntity>(sql,
+            var registeredDevices = Connection.Query<RegisteredDeviceEntity, ConnectionTypeEntity, RegisteredDeviceEntity>(sql,
                 (registeredDevice, connectionType) =>
                 {
                     registeredDevice.ConnectionType = connectionType;
@@ -151,7 +151,7 @@ namespace IntercomLib.Data.Repository.Sql
             );
 
 
-            return x.FirstOrDefault();
+            return registeredDevices.FirstOrDefault();
         }
 
 

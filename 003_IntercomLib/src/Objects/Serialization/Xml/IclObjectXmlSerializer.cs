@@ -188,14 +188,14 @@ namespace IntercomLib.Objects.Serialization.Xml
             }
         }
 
-        private void SerializePropertyValueIclObjectList(XmlWriter serializer,
+        private void SerializePropertyValueIclObjectList(XmlWriter xmlWriter,
             PropertyValueIclObjectList propertyValueIclObjectList)
         {
             // Objects in the list are written as bare "o" elements, and null entries are skipped
             // by SerializePropertyValueIclObject.
             foreach (var iclObj in propertyValueIclObjectList.GetChildElements())
             {
-                SerializePropertyValueIclObject(serializer, iclObj);
+                SerializePropertyValueIclObject(xmlWriter, iclObj);
             }
         }
 
