@@ -12,10 +12,10 @@ namespace IntercomLib.Objects.Commands.Icl.Factory
         {
             switch (iclObjectName)
             {
-                case "result.hello.icl":
+                case HelloCommandResult.CommandResultNameString:
                     return new HelloCommandResult();
 
-                case "simple-result.icl":
+                case IclCommandSimpleResult.CommandResultNameString:
                     return new IclCommandSimpleResult();
 
                 default:
