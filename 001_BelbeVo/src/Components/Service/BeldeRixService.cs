@@ -1100,9 +1100,9 @@ namespace BelbeVo.Components.Service
         {
             var searchServices = this.GetRemoteSearchServicesForSessionGuid<TData>(searchSessionGuid);
 
-            foreach (IRemoteSearchService<TData> searchContactsService in searchServices)
+            foreach (IRemoteSearchService<TData> searchService in searchServices)
             {
-                searchContactsService.ProcessSearchData(searchSessionGuid, data, isLastInBatch);
+                searchService.ProcessSearchData(searchSessionGuid, data, isLastInBatch);
             }
         }
 
@@ -1129,9 +1129,9 @@ namespace BelbeVo.Components.Service
 
             IEnumerable<IRemoteSearchService<TService>> searchServices = this.GetRemoteSearchServicesForSessionGuid<TService>(searchSessionGuid);
 
-            foreach (IRemoteSearchService<TService> searchContactsService in searchServices)
+            foreach (IRemoteSearchService<TService> searchService in searchServices)
             {
-                searchContactsService.ProcessSearchResult(searchSessionGuid, searchResultCount, hasMoreResults);
+                searchService.ProcessSearchResult(searchSessionGuid, searchResultCount, hasMoreResults);
             }
         }
 

@@ -13,11 +13,11 @@ namespace BelbeVo.Components.Util
 	        var allRecipients = recipients
 	            .Split(new[] {";", Environment.NewLine}, StringSplitOptions.RemoveEmptyEntries);
 
-	        var allRecipientValidModels =
+	        var allRecipientModels =
 	            new global::System.Collections.Generic.List<RecipientViewModel>();
-	        var validRecipientValidModels =
+	        var validRecipientModels =
 	            new global::System.Collections.Generic.List<RecipientViewModel>();
-	        var invalidRecipientValidModels =
+	        var invalidRecipientModels =
 	            new global::System.Collections.Generic.List<RecipientViewModel>();
 
 	        foreach (var r in allRecipients)
@@ -26,15 +26,15 @@ namespace BelbeVo.Components.Util
 	            if (recipient == null)
 	                continue;
 
-	            allRecipientValidModels.Add(recipient);
+	            allRecipientModels.Add(recipient);
 
 	            if (PhoneNumberHelpers.IsPossibleMobileNumber(recipient.Address))
-	                validRecipientValidModels.Add(recipient);
+	                validRecipientModels.Add(recipient);
 	            else
-	                invalidRecipientValidModels.Add(recipient);
+	                invalidRecipientModels.Add(recipient);
 	        }
 
-	        return new ParseRecipientsResult(allRecipientValidModels, validRecipientValidModels, invalidRecipientValidModels);
+	        return new ParseRecipientsResult(allRecipientModels, validRecipientModels, invalidRecipientModels);
 	    }
 
         public static RecipientViewModel ParseRecipient(string recipient)

@@ -83,33 +83,33 @@ namespace BelbeVo.Components.Util
 
                 using (var webRequestResponse = await updateCheckRequest.GetResponseAsync())
                 {
-                    var updateCheckHttpResponseWeb = webRequestResponse as HttpWebResponse;
-                    if (updateCheckHttpResponseWeb == null)
+                    var updateCheckHttpResponse = webRequestResponse as HttpWebResponse;
+                    if (updateCheckHttpResponse == null)
                         return UpdateCheckResult.Failed("Invalid HTTP response, not HttpWebResponse object.");
 
-                    if (updateCheckHttpResponseWeb.StatusCode != HttpStatusCode.OK)
+                    if (updateCheckHttpResponse.StatusCode != HttpStatusCode.OK)
                         return UpdateCheckResult.Failed(
-                            $"Update check web request was not successful, received HTTP response code: {updateCheckHttpResponseWeb.StatusCode}");
+                            $"Update check web request was not successful, received HTTP response code: {updateCheckHttpResponse.StatusCode}");
 
-                    using (var dataStream2 = webRequestResponse.GetResponseStream())
+                    using (var responseStream = webRequestResponse.GetResponseStream())
                     {
-                        if (dataStream2 == null)
+                        if (responseStream == null)
                             throw new Exception("Invalid HTTP response, data stream is NULL.");
 
-                        using (var reader = new StreamReader(dataStream2))
+                        using (var reader = new StreamReader(responseStream))
                         {
                             var body = await reader.ReadToEndAsync();
 
                             var defaultVersionResponseJson = new { MostRecentVersion = "0.0", MostRecentVersionAndroid = "0.0" };
-                            var deviceList = JsonConvert.DeserializeAnonymousType(body, defaultVersionResponseJson);
+                            var versionResponse = JsonConvert.DeserializeAnonymousType(body, defaultVersionResponseJson);
 
                             // Save version
-                            beldeRixService.BeldeRixMetadataValues.UpdateCheckMostRecentVersion = deviceList.MostRecentVersion;
-                            beldeRixService.BeldeRixMetadataValues.UpdateCheckMostRecentVersionAndroid = deviceList.MostRecentVersionAndroid;
+                            beldeRixService.BeldeRixMetadataValues.UpdateCheckMostRecentVersion = versionResponse.MostRecentVersion;
+                            beldeRixService.BeldeRixMetadataValues.UpdateCheckMostRecentVersionAndroid = versionResponse.MostRecentVersionAndroid;
                             beldeRixService.BeldeRixMetadataValues.UpdateCheckDeferredTo = DateTime.UtcNow.AddDays(1);
 
                             // Success
-                            return UpdateCheckResult.Success(deviceList.MostRecentVersion, deviceList.MostRecentVersionAndroid);
+                            return UpdateCheckResult.Success(versionResponse.MostRecentVersion, versionResponse.MostRecentVersionAndroid);
                         }
                     }
                 }

@@ -54,10 +54,10 @@ namespace BelbeVo.Components.System.Notifications
                 // Restores a minimized window to normal size.
                 mainWindow.WindowState = WindowState.Normal;
 
-                var r = mainWindow.BeldeRixService;
+                var beldeRixService = mainWindow.BeldeRixService;
                 // Without a service the window is still brought forward, but no conversation can
                 // be selected.
-                if (r == null)
+                if (beldeRixService == null)
                 {
                     return;
                 }
@@ -91,7 +91,7 @@ namespace BelbeVo.Components.System.Notifications
                         return;
                     }
 
-                    SelectConversationById(r, registeredDeviceId.Value, conversationId.Value);
+                    SelectConversationById(beldeRixService, registeredDeviceId.Value, conversationId.Value);
                 }
             });
         }

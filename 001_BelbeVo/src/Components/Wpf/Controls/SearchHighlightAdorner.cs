@@ -56,10 +56,10 @@ namespace BelbeVo.Components.Wpf.Controls
                 {
                     // The resource brush is cloned so setting opacity 0.45 leaves the shared
                     // application brush untouched; freezing makes the copy immutable.
-                    var key = sourceBrush.Clone();
-                    key.Opacity = 0.45;
-                    key.Freeze();
-                    _cachedHighlightBrush = key;
+                    var clonedBrush = sourceBrush.Clone();
+                    clonedBrush.Opacity = 0.45;
+                    clonedBrush.Freeze();
+                    _cachedHighlightBrush = clonedBrush;
                 }
                 else
                 {
