@@ -25,8 +25,7 @@ namespace BelbeVo.Components.Util
 			try
 			{
 				var currentRegion = RegionInfo.CurrentRegion;
-				var possible = PhoneNumberUtilInstance.IsPossibleNumber(phoneNumber, currentRegion.Name);
-				return possible;
+				return PhoneNumberUtilInstance.IsPossibleNumber(phoneNumber, currentRegion.Name);
 			}
 			catch (Exception)
 			{

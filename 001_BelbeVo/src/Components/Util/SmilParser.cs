@@ -18,11 +18,9 @@ namespace BelbeVo.Components.Util
                 if (bodyElement == null)
                     return null;
 
-                var smilFileNames = bodyElement.Descendants()
+                return bodyElement.Descendants()
                     .Where(x => x.Attributes().Any(xx => xx.Name.LocalName.ToLower().Equals("src")))
                     .Select(x => x.Attributes().First(xx => xx.Name.LocalName.ToLower().Equals("src")).Value).ToArray();
-
-                return smilFileNames;
             }
             catch (Exception e)
             {

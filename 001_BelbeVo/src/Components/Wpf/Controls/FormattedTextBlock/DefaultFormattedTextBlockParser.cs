@@ -10,12 +10,10 @@ namespace BelbeVo.Components.Wpf.Controls.FormattedTextBlock
     {
         public IEnumerable<Inline> Parse(string text)
         {
-            var inlines = new List<Inline>
+            return new List<Inline>
             {
                 new Run(text)
             };
-
-            return inlines;
         }
     }
 }
