@@ -1593,7 +1593,7 @@ namespace BelbeVo.Components.Service
                 return new RegisteredDeviceOptions
                 {
                     DefaultSimCardIndex = 1,
-                    ThrottlingDelay = 2
+                    ThrottlingDelay = BeldeRixConstants.ThrottlingDelayDefaultValue
                 };
             }
 
