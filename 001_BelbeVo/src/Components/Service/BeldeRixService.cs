@@ -213,12 +213,12 @@ namespace BelbeVo.Components.Service
             this.BeldeRixMetadataValues = new BeldeRixMetadataValues(_iclRepositoryFactory.MetadataRepository);
 
             this.CommunicationService = new IclCommunicationService(
-                "BeldeRix",
+                BeldeRixConstants.CommunicationServiceAppName,
                 BeldeRixConstants.AppVersion.Major,
                 BeldeRixConstants.AppVersion.Minor,
                 iclMetadataValues.DeviceGuid,
                 iclMetadataValues.DeviceName,
-                "CF8A701B-F2A3-4102-AD01-D4EC381E4513",
+                BeldeRixConstants.BeldeRixBluetoothServiceClassId,
                 helloParameters,
                 new IclObjectXmlSerializer(objectFactory, PropertyValueEncoding.WrapWithCData),
                 _iclRepositoryFactory
