@@ -897,9 +897,9 @@ namespace BelbeVo.Components.Service
 
                     // These parameters come back when the toast is activated. They carry the
                     // device and conversation to open.
-                    builder.AddParameter("action", "show-conversation");
-                    builder.AddParameter("rdId", this.CommunicationService.ConnectedRemoteDeviceInfo.RegisteredDeviceId);
-                    builder.AddParameter("id", conversationData?.Id ?? -1);
+                    builder.AddParameter(ToastNotificationParameterCodes.Action, "show-conversation");
+                    builder.AddParameter(ToastNotificationParameterCodes.RegisteredDeviceId, this.CommunicationService.ConnectedRemoteDeviceInfo.RegisteredDeviceId);
+                    builder.AddParameter(ToastNotificationParameterCodes.Id, conversationData?.Id ?? -1);
 
                     // The notification level is applied when the toast is built and decides how
                     // much of the name and content is shown.

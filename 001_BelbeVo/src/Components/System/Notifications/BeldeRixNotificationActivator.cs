@@ -69,7 +69,7 @@ namespace BelbeVo.Components.System.Notifications
                 }
 
                 // Select conversation
-                if (!launchArgs.TryGetValue("action", out var action))
+                if (!launchArgs.TryGetValue(ToastNotificationParameterCodes.Action, out var action))
                 {
                     return;
                 }
@@ -79,8 +79,8 @@ namespace BelbeVo.Components.System.Notifications
                 {
                     // rdId is the BeldeRix database device id, and id is the Android
                     // conversation id. Both must parse, otherwise nothing is selected.
-                    var registeredDeviceId = launchArgs.GetValueAsUint("rdId");
-                    var conversationId = launchArgs.GetValueAsLong("id");
+                    var registeredDeviceId = launchArgs.GetValueAsUint(ToastNotificationParameterCodes.RegisteredDeviceId);
+                    var conversationId = launchArgs.GetValueAsLong(ToastNotificationParameterCodes.Id);
                     if (conversationId == null)
                     {
                         return;

@@ -237,7 +237,7 @@ namespace BelbeVo.Components.System.Notifications
                         return;
                     }
 
-                    if (!query.TryGetValue("action", out var action))
+                    if (!query.TryGetValue(ToastNotificationParameterCodes.Action, out var action))
                     {
                         return;
                     }
@@ -245,8 +245,8 @@ namespace BelbeVo.Components.System.Notifications
                     switch(action)
                     {
                         case "show-conversation":
-                            var rdId = query.GetValueAsUint("rdId");
-                            var id = query.GetValueAsLong("id");
+                            var rdId = query.GetValueAsUint(ToastNotificationParameterCodes.RegisteredDeviceId);
+                            var id = query.GetValueAsLong(ToastNotificationParameterCodes.Id);
                             // Both ids must parse; a toast with one of them missing or malformed
                             // opens nothing.
                             if(id != null && rdId != null)
