@@ -2,8 +2,7 @@ using System.Collections.Generic;
 
 using System.Linq;
 
-using System.Windows
-    ;
+using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Media;
 using BelbeVo.Extensions;
