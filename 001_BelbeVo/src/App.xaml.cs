@@ -163,7 +163,7 @@ namespace BelbeVo
             BeldeRixConfig.ReadConfig();
 
             // Apply skin to the app.
-            var optionsSection = BeldeRixConfig.GetConfigSection<OptionsConfigSection>("Options");
+            var optionsSection = BeldeRixConfig.GetConfigSection<OptionsConfigSection>(OptionsConfigSection.SectionName);
             // Both collections are cleared so that the app resources end up being exactly the
             // files applied below.
             Resources.Clear();

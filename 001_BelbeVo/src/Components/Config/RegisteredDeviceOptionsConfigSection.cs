@@ -19,7 +19,7 @@ namespace BelbeVo.Components.Config
 		public RegisteredDeviceOptionsConfigSection()
 		{
 			// Defaults used when a value is missing from the XML.
-			ThrottlingDelay = 2;
+			ThrottlingDelay = BeldeRixConstants.ThrottlingDelayDefaultValue;
 			DefaultSimIndex = 1;
 		}
 

@@ -172,7 +172,7 @@ namespace BelbeVo.Components.Service
                 this);
             
             OptionsConfigSection optionsConfig =
-                App.BeldeRixConfig.GetConfigSection<OptionsConfigSection>("Options");
+                App.BeldeRixConfig.GetConfigSection<OptionsConfigSection>(OptionsConfigSection.SectionName);
             
             // The backing field is set directly so that loading the stored value does not write
             // the config back.
@@ -687,7 +687,7 @@ namespace BelbeVo.Components.Service
             SmsMmsConversationEntity[] conversationsArray = conversations as SmsMmsConversationEntity[] ?? conversations.ToArray();
 
             // simple approach - using straight equals
-            SmsMmsConversationEntity conversationEntity = conversationsArray .FirstOrDefault(x => 
+            SmsMmsConversationEntity conversationEntity = conversationsArray.FirstOrDefault(x => 
                 x.Addresses.FirstOrDefault()?.Address == addresses.First());
 
             if (conversationEntity != null)
@@ -1471,7 +1471,7 @@ namespace BelbeVo.Components.Service
         
         public OptionsConfigSection GetOptionsConfig()
         {
-            return App.BeldeRixConfig.GetConfigSection<OptionsConfigSection>("Options");
+            return App.BeldeRixConfig.GetConfigSection<OptionsConfigSection>(OptionsConfigSection.SectionName);
         }
 
         public void UpdateOptionsConfig(OptionsConfigSection optionsConfig)
