@@ -53,11 +53,11 @@ namespace BelbeVo.UI.Wizards.PairNewDeviceWizard
             };
             WizardWindow.IsEnabled = false;
             progressWindow.Show();
-            var bluetoothRemoteDevice = await BeldeRixService.ConnectRemoteDeviceAsync(new RemoteDevice(ConnectionType.Bluetooth, bluetoothDeviceInfo.DeviceAddress), true);
+            var connectDeviceResult = await BeldeRixService.ConnectRemoteDeviceAsync(new RemoteDevice(ConnectionType.Bluetooth, bluetoothDeviceInfo.DeviceAddress), true);
             // Closed after the await in every outcome, before the result is inspected.
             progressWindow.Close();
             WizardWindow.IsEnabled = true;
-            if (bluetoothRemoteDevice == null)
+            if (connectDeviceResult == null)
             {
                 MessageBox.Show(
                     StringResources.Get("PairNewDeviceWizard-Bluetooth-FailedToInitializeConnection"),
@@ -70,12 +70,12 @@ namespace BelbeVo.UI.Wizards.PairNewDeviceWizard
             }
             // A non-null result must still report Connected; otherwise its status message is shown
             // and the page stays.
-            if (bluetoothRemoteDevice.ConnectionStatus == ConnectStatus.Connected)
+            if (connectDeviceResult.ConnectionStatus == ConnectStatus.Connected)
             {
                 return true;
             }
             MessageBox.Show(
-                bluetoothRemoteDevice.StatusMessage,
+                connectDeviceResult.StatusMessage,
                 StringResources.Get("Global-Error"),
                 MessageBoxButton.OK,
                 MessageBoxImage.Hand

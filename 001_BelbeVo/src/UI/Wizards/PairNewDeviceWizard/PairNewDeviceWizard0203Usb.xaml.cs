@@ -61,12 +61,12 @@ namespace BelbeVo.UI.Wizards.PairNewDeviceWizard
             progressWindow.Show();
             // The second argument is passed as true to the service; it is the same value the
             // Bluetooth page uses.
-            var usbRemoteDevice = await BeldeRixService.ConnectRemoteDeviceAsync(new RemoteDevice(ConnectionType.UsbAdb, iclUsbDeviceInfo.DeviceAddress), true);
+            var connectDeviceResult = await BeldeRixService.ConnectRemoteDeviceAsync(new RemoteDevice(ConnectionType.UsbAdb, iclUsbDeviceInfo.DeviceAddress), true);
             // The window is closed after the await whatever the result; the next attempt makes a
             // new one.
             progressWindow.Close();
             WizardWindow.IsEnabled = true;
-            if (usbRemoteDevice == null)
+            if (connectDeviceResult == null)
             {
                 MessageBox.Show("Failed to initialize connection.", "Connection error", MessageBoxButton.OK, MessageBoxImage.Hand);
                 WizardWindow.SetPageIsValid(true);
@@ -74,12 +74,12 @@ namespace BelbeVo.UI.Wizards.PairNewDeviceWizard
             }
             // A non-null result still has to report Connected; any other status shows its message
             // and blocks advancing.
-            if (usbRemoteDevice.ConnectionStatus == ConnectStatus.Connected)
+            if (connectDeviceResult.ConnectionStatus == ConnectStatus.Connected)
             {
                 return true;
             }
             MessageBox.Show(
-                usbRemoteDevice.StatusMessage,
+                connectDeviceResult.StatusMessage,
                 "Connection failed",
                 MessageBoxButton.OK,
                 MessageBoxImage.Hand
